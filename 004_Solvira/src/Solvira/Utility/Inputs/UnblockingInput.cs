@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Solvira.Utility.Inputs
+{
+    /// <summary>
+    /// Polls every KeyCode itself and diffs against the previous snapshot, giving down, held and up
+    /// answers to any caller at any time.
+    /// </summary>
+    public class UnblockingInput
+    {
+        List<KeyCode> s_pressed = new List<KeyCode>();
+        List<KeyCode> s_pressedPrevious = new List<KeyCode>();
+        static int s_keycodeCount;
+
+        private long lastUpdateTime = 0;
+
+        public UnblockingInput()
+        {
+            // Static, so every instance shares it; the value is the same for all.
+            s_keycodeCount = Enum.GetValues(typeof(KeyCode)).Length;
+
+            Update();
+        }
+
+        private void Update()
+        {
+            // Rescans only when the tick count changed, so several queries within one tick share
+            // one snapshot and GetKeyDown does not flip to false between them.
+            if (lastUpdateTime != DateTime.Now.Ticks)
+            {
+                // Copied before the scan so the previous snapshot is unaffected by the changes
+                // below.
+                s_pressedPrevious = new List<KeyCode>(s_pressed);
+
+                // Casts each index 0..count-1 to KeyCode, so enum members whose numeric value is
+                // not in that range are never scanned.
+                for (int e = 0; e < s_keycodeCount; e++)
+                {
+                    KeyCode i = (KeyCode)e;
+                    if (Input.GetKey(i))
+                    {
+                        if (!s_pressed.Contains(i))
+                        {
+                            s_pressed.Add(i);
+                        }
+                    }
+                    else if (s_pressed.Contains(i))
+                    {
+                        s_pressed.Remove(i);
+                    }
+                }
+
+                lastUpdateTime = DateTime.Now.Ticks;
+            }
+        }
+
+        public bool GetKeyDown(KeyCode keyCode)
+        {
+            Update();
+            return s_pressed.Contains(keyCode) && !s_pressedPrevious.Contains(keyCode);
+        }
+
+        public bool GetKey(KeyCode keyCode)
+        {
+            Update();
+            return s_pressed.Contains(keyCode);
+        }
+
+        public bool GetKeyUp(KeyCode keyCode)
+        {
+            Update();
+            return !s_pressed.Contains(keyCode) && s_pressedPrevious.Contains(keyCode);
+        }
+
+        public bool IsControlPressed()
+        {
+            Update();
+            return GetKey(KeyCode.LeftControl) || GetKey(KeyCode.RightControl);
+        }
+
+        public bool IsShiftPressed()
+        {
+            Update(); 
+            return GetKey(KeyCode.LeftShift) || GetKey(KeyCode.RightShift);
+        }
+
+        public bool IsAltPressed()
+        {
+            Update();
+            return GetKey(KeyCode.LeftAlt) || GetKey(KeyCode.RightAlt);
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using Solvira.PatientManager;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Solvira.Utility.UI
+{
+    [ExecuteInEditMode]
+    public class DropdownBlock : InterfaceParameterBlock<int, Dropdown>
+    {
+        protected override void Update()
+        {
+            base.Update();
+            try
+            {
+                // Deselect the dropdown so that it does not keep keyboard focus
+                GameObject go = EventSystem.current.currentSelectedGameObject;
+                if (go == interfaceElement.gameObject)
+                {
+                    EventSystem.current.SetSelectedGameObject(null);
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        protected override void SetStaticLabelsAndValues()
+        {
+            base.SetStaticLabelsAndValues();
+            if(interfaceElement)
+                interfaceElement.options = GetOptions().Select(x => new Dropdown.OptionData(x)).ToList();
+        }
+
+        private string[] GetOptions()
+        {
+            Parameter p = GPv3.GetParameterConstraint(parameterKey);
+            if (p == null)
+            {
+                // An unknown parameter gives an empty dropdown instead of throwing.
+                return new string[0];
+            }
+            else
+            {
+                string[] keys = p.options.Keys.ToArray();
+                for (int i = 0; i < keys.Length; ++i)
+                {
+                    keys[i] = GPv3.GetTranslation(keys[i]);
+                }
+                return keys;
+            }
+        }
+
+        protected override string GetValueLabel()
+        {
+            Parameter p = GPv3.GetParameterConstraint(parameterKey);
+            if (p == null)
+            {
+                return "---";
+            }
+            else
+            {
+                int value = GetValue();
+                // Matches the value against the option value strings; when nothing matches, Find
+                // returns a default pair whose Key is null, so the lookup then uses an empty
+                // string.
+                string valueKey = p.options.ToList().Find(pair => pair.Value == value.ToString()).Key;
+
+                return GPv3.GetTranslation(valueKey ?? "");
+            }
+        }
+
+        protected override void SetValue(Dropdown interfaceElement, int value)
+        {
+            interfaceElement.value = value;
+        }
+    }
+}
