@@ -1,4 +1,3 @@
-using Common;
 using System.Collections;
 using System.Collections.Generic;
 using Solvira;
@@ -135,6 +134,9 @@ public class Ball : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        // The sweep looks for limb colliders only, with the ball collider's radius.
+        _mask = 1 << LIMB_LAYER;
+        _radius = GameManager.RADIUS_COLLIDER;
         transform.forward = (TargetPosition - transform.position).normalized;
         // Converts km/h to m/s, e.g. 50 km/h / 3.6 ≈ 13.9 m/s; this overwrites the field's initial
         // 10.
@@ -378,7 +380,7 @@ public class Ball : MonoBehaviour
 
     /// <summary>
     /// Registers a hit only when the collider belongs to the ball's limb, or is any hand or foot
-    /// when the limb is Hands or Feet. Otherwise the ball just moves on.
+    /// when the limb is AnyHand or AnyFoot. Otherwise the ball just moves on.
     /// </summary>
     protected virtual void OnCollison(RaycastHit hit, Vector3 pos, float speed) {
         LimbCollisionHandler handler = hit.collider.gameObject.GetComponent<LimbCollisionHandler>();
@@ -386,7 +388,7 @@ public class Ball : MonoBehaviour
         // A collider without a LimbCollisionHandler throws here and is treated as a miss.
         try {
             // Check if collision concern the good limb
-            hasHit = handler.limb == _limb || (_limb == Limb.Hands && handler.limb.IsHand()) || (_limb == Limb.Feet && handler.limb.IsFoot());
+            hasHit = handler.limb == _limb || (_limb == Limb.AnyHand && handler.limb.IsHand()) || (_limb == Limb.AnyFoot && handler.limb.IsFoot());
         } catch {}
         
         if(hasHit)

@@ -42,7 +42,7 @@ public class ChangeSportUI : MonoBehaviour
         // Choosing the already selected sport leaves the validate button unchanged.
         if((int)selected != pos) {
             selected = (Sport)pos;
-            sportValidateButton.interractable = true;
+            sportValidateButton.interactable = true;
         }
     }
 
@@ -50,13 +50,13 @@ public class ChangeSportUI : MonoBehaviour
     {
         PersistentSingleton<Variables>.Instance.Sport = selected;
         GameManager.SPORT_DIRTY = true;
-        sportValidateButton.interractable = false;
+        sportValidateButton.interactable = false;
     }
 
     public void ChangeSport(Sport sport)
     {
         selected = sport;
         sportDropdown.SetValueWithoutNotify((int)sport);
-        sportValidateButton.interractable = false;
+        sportValidateButton.interactable = false;
     }
 }

@@ -16,6 +16,7 @@ public class CircleZoneGenerator : TargetPositionGenerator
         // Picks a random zone, then a random point inside its ellipse. CircleZones must be set and
         // not empty.
         CircleZone circle = CircleZones[Random.Range(0, CircleZones.Count)];
+        Zone = circle;
 
         float theta = Random.Range(0, 2 * Mathf.PI);
 

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Events;
 using Solvira;
-using Solvira.Databases;
 using Solvira.Device.Tracker;
 using Solvira.PatientManager;
 using Solvira.Tools;
@@ -78,6 +77,11 @@ public class GameManager : MonoBehaviour
 	private GameObject launcher;
 	[SerializeField]
 	private GameObject launcherPivot;
+
+	/// <summary>
+	/// Where the balls leave from: the launcher, or its pivot when no launcher is set.
+	/// </summary>
+	public Transform Launcher => (launcher != null ? launcher : launcherPivot).transform;
 
 	private Vector3 launcherObjective;
 	private bool launcherAtPosition = true;
@@ -279,11 +283,11 @@ public class GameManager : MonoBehaviour
 
 		//Get current zones and make a list all zones with their id :
 		List<CircleZone> currentZones = PersistentSingleton<Variables>.Instance.CircleZones;
-		// Saved deleted zones get ids after the current zones so the two lists merged below never
-		// share an id, e.g. 3 current zones give saved ids 3, 4, ...
+		// Saved deleted zones get ids above the current zones' highest id so the two lists merged
+		// below never share an id, e.g. current ids 1, 2 give saved ids 3, 4, ...
 		for(int i = 0; i < savedCircleZone.Count; i++) {
 			//rebase index to append to current zones
-			savedCircleZone[i].Id = i + currentZones.Count();
+			savedCircleZone[i].Id = i + 1 + currentZones.Select(zone => zone.Id).DefaultIfEmpty(-1).Max();
 		}
 		//append
 		foreach (CircleZone zone in currentZones) {
@@ -607,7 +611,7 @@ public class GameManager : MonoBehaviour
 	public void Calibrate()
 	{
 		_firstCalibrationDone = true;
-		recenter.Recenter();
+		recenter.Recenter(false);
 		onCalibrate.Invoke();
 	}
 

@@ -64,6 +64,7 @@ public class GeneratorManager : MonoBehaviour
 
     private void SetParams()
     {
+        init = true;
         UpdateGenerators(PersistentSingleton<Variables>.Instance.CircleZones);
     }
 }

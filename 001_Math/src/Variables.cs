@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using Solvira;
+using PatientManager = Solvira.PatientManager;
 
 /// <summary>
 /// Permet de stocker les variables a l'echelle de l'application.

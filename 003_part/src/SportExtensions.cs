@@ -8,7 +8,14 @@ public enum Sport
     Handball,
     Basketball,
     Baseball,
-    AmericanFootball
+    AmericanFootball,
+    Biking,
+    Fencing,
+    Cricket,
+    TableTennis,
+    FootVolleyball,
+    BeachVolley,
+    Volleyball
 }
 public static class SportExtensions
 {

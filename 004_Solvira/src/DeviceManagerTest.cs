@@ -16,8 +16,8 @@ public class DeviceManagerTest : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // The first flag means every required device started, the second means every device
-        // started.
+        // The first flag means every required device started, the second that at least one
+        // used device started.
         ExternalDeviceManager.OnStarted.AddListener((allRequired, all) =>
         {
             if(all)

@@ -120,10 +120,11 @@ namespace ServerEasy.Internal
 
                     receivedData += receivedMessage;
 
-                    if (receivedData.EndsWith(endOfLine))
+                    int end = receivedData.LastIndexOf(endOfLine);
+                    if (end >= 0)
                     {
-                        InvokeEventFromReceivedMessage(receivedData);
-                        receivedData = "";
+                        InvokeEventFromReceivedMessage(receivedData.Substring(0, end));
+                        receivedData = receivedData.Substring(end + endOfLine.Length);
                     }
 
                 }

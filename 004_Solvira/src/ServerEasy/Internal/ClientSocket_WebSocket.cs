@@ -21,7 +21,6 @@ namespace ServerEasy.Internal
         private ClientWebSocket _client;
 
         internal ClientSocket_WebSocket(ClientWebSocket client) : base() {
-            _serverUri = new Uri("");
             _client = client;
         }
         public ClientSocket_WebSocket(string serverAddress, uint serverPort) : base(serverAddress ?? "localhost", serverPort) 
@@ -77,10 +76,11 @@ namespace ServerEasy.Internal
                     string receivedMessage = Encoding.UTF8.GetString(buffer, 0, result.Count);
                     receivedData += receivedMessage;
 
-                    if (receivedData.EndsWith(endOfLine))
+                    int end = receivedData.LastIndexOf(endOfLine);
+                    if (end >= 0)
                     {
-                        InvokeEventFromReceivedMessage(receivedData);
-                        receivedData = "";
+                        InvokeEventFromReceivedMessage(receivedData.Substring(0, end));
+                        receivedData = receivedData.Substring(end + endOfLine.Length);
                     }
 
                 }

@@ -66,10 +66,11 @@ namespace ServerEasy.Internal
 
                     receivedData += Encoding.UTF8.GetString(buffer, 0, bytesRead);
 
-                    if (receivedData.EndsWith(endOfLine))
+                    int end = receivedData.LastIndexOf(endOfLine);
+                    if (end >= 0)
                     {
-                        InvokeEventFromReceivedMessage(receivedData, tCPClient);
-                        receivedData = "";
+                        InvokeEventFromReceivedMessage(receivedData.Substring(0, end), tCPClient);
+                        receivedData = receivedData.Substring(end + endOfLine.Length);
                     }
 
                 }

@@ -31,7 +31,6 @@ namespace ServerEasy.Internal
                 {
                     WebSocketContext wsContext = context.AcceptWebSocketAsync(null).GetAwaiter().GetResult();
                     var scInfo = new SocketClientInfo_WebSocket(wsContext.WebSocket, context.Request.RemoteEndPoint);
-                    _socketClientInfos.Add(scInfo);
 
                     return scInfo;
                 }
@@ -74,10 +73,11 @@ namespace ServerEasy.Internal
 
                     message += Encoding.UTF8.GetString(buffer, 0, result.Count);
 
-                    if (message.EndsWith(endOfLine))
+                    int end = message.LastIndexOf(endOfLine);
+                    if (end >= 0)
                     {
-                        InvokeEventFromReceivedMessage(message, client);
-                        message = "";
+                        InvokeEventFromReceivedMessage(message.Substring(0, end), client);
+                        message = message.Substring(end + endOfLine.Length);
                     }
                     else if (message.Length > BUFFER_SIZE)
                     {

@@ -623,7 +623,7 @@ namespace Solvira.PatientManager
         /// </summary>
         private static void LoadTranslation()
         {
-            Dictionary<string, string> translation = FileLoader.ImportTranslationFile(CommonSettings.Singleton.localization.language, true);
+            Dictionary<string, string> translation = FileLoader.ImportTranslationFile(CommonSettings.Singleton.localization.language, true) ?? new Dictionary<string, string>();
             Dictionary<string, string> iTranslations = InternalTranslationTerms.GetTerms(CommonSettings.Singleton.localization.language);
             foreach (var key in iTranslations.Keys)
             {

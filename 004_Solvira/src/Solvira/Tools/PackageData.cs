@@ -172,6 +172,7 @@ namespace Solvira.Tools
                 // its translations.
                 return "{\n" + string.Join(",\n", GPV3.ToList().Select(pair => "\"" + pair.Key + "\":" + pair.Value.ConvertToJSON()).ToList()) + "\n}";
             }
+            public List<Element> elements = new List<Element>();
 
             [Serializable]
             public class Element

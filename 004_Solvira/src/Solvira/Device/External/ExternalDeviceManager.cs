@@ -75,24 +75,25 @@ namespace Solvira.Device.External
         void Update()
         {
             // Raised at most once, because _startedCallbackSent is static and this class never
-            // clears it.
+            // clears it: on the first frame where every required device has started.
             if (!_startedCallbackSent && ExternalDeviceCommunication._communicationEtablished)
             {
-                bool area1AreRequiredAndStarted = StaticVR == Usage.Required && staticVRData.started
-                                            && MotionVR == Usage.Required && motionVRData.started
-                                            && MotionVRPlus == Usage.Required && motionVRPlusData.started;
+                bool area1AreRequiredAndStarted = (StaticVR != Usage.Required || staticVRData.started)
+                                            && (MotionVR != Usage.Required || motionVRData.started)
+                                            && (MotionVRPlus != Usage.Required || motionVRPlusData.started);
 
                 bool atLeastOneAreRequiredAndStarted = StaticVR != Usage.NotUsed && staticVRData.started
-                                                        && MotionVR != Usage.NotUsed && motionVRData.started
-                                                        && MotionVRPlus != Usage.NotUsed && motionVRPlusData.started;
+                                                        || MotionVR != Usage.NotUsed && motionVRData.started
+                                                        || MotionVRPlus != Usage.NotUsed && motionVRPlusData.started;
 
-                _startedCallbackSent = true;
-                OnStarted.Invoke(area1AreRequiredAndStarted, atLeastOneAreRequiredAndStarted);
+                _startedCallbackSent = area1AreRequiredAndStarted;
+                if (_startedCallbackSent)
+                    OnStarted.Invoke(area1AreRequiredAndStarted, atLeastOneAreRequiredAndStarted);
             }
 
             // While a device is connected but not started, this runs every frame and resends its
             // Start command. The data stream itself is opened only once per connection.
-            if (_startedCallbackSent &&
+            if (ExternalDeviceCommunication._communicationEtablished &&
                 StaticVR != Usage.NotUsed &&
                 Solvira.Device.External.StaticVR.IsConnected() &&
                 !Solvira.Device.External.StaticVR.IsStarted())
@@ -101,7 +102,7 @@ namespace Solvira.Device.External
             }
             // The motion platform is also skipped while initializing or initialized, so Start is
             // not resent during its own start-up.
-            if (_startedCallbackSent &&
+            if (ExternalDeviceCommunication._communicationEtablished &&
                 MotionVR != Usage.NotUsed &&
                 Solvira.Device.External.MotionVR.IsConnected() &&
                 !Solvira.Device.External.MotionVR.IsInitialized() &&
@@ -110,7 +111,7 @@ namespace Solvira.Device.External
             {
                 StartCommunicationStream_MotionVR();
             }
-            if (_startedCallbackSent &&
+            if (ExternalDeviceCommunication._communicationEtablished &&
                 MotionVRPlus != Usage.NotUsed &&
                 Solvira.Device.External.MotionVRPlus.IsConnected() &&
                 !Solvira.Device.External.MotionVRPlus.IsStarted() &&

@@ -213,7 +213,7 @@ namespace Solvira.Device.Tracker
 
         void Start()
         {
-            if (_trackerContainer == null)
+            if (TrackerContainer == null)
             {
                 SolviraPackageDebug.LogWarning("Can't find the CameraRig", "Trackers will be created under the scene's root.", Verbose, "TrackerManager");
             }

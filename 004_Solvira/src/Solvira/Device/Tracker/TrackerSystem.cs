@@ -1,9 +1,6 @@
 using Valve.VR;
 using UnityEngine;
-using Solvira.Log;
 using Solvira.PatientManager;
-using Solvira.Status;
-using Solvira.OpenVR;
 
 namespace Solvira.Device.Tracker
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using System.Windows.Forms;
 using UnityEngine;
 using Solvira.Utility;
 using static Solvira.PatientManager.Settings.DeviceSettings;

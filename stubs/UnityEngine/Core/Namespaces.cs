@@ -1,0 +1,24 @@
+// Stand-in for the Unity engine: namespaces the scripts import without using any of their types.
+namespace UnityEngine.Diagnostics
+{
+    /// <summary>Keeps the namespace present.</summary>
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace UnityEngine.SocialPlatforms
+{
+    /// <summary>Keeps the namespace present.</summary>
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace UnityEngine.UIElements
+{
+    /// <summary>Keeps the namespace present.</summary>
+    internal static class NamespaceMarker
+    {
+    }
+}

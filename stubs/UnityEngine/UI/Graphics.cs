@@ -1,0 +1,93 @@
+// Stand-in for the Unity engine: UnityEngine.Canvas, UnityEngine.TextMesh (legacy 3D text) and the UI
+// graphics of UnityEngine.UI (Graphic, MaskableGraphic, Image, Text). Nothing is drawn: a graphic is
+// the state the program sets and reads.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    /// <summary>Root of a UI tree. Rects are computed when read, so there is nothing pending to update.</summary>
+    [RequireComponent(typeof(RectTransform))]
+    public partial class Canvas : Behaviour
+    {
+        /// <summary>Brings every canvas's layout up to date: rects here are always current.</summary>
+        public static void ForceUpdateCanvases()
+        {
+        }
+    }
+
+    /// <summary>Legacy text shown in the 3D scene.</summary>
+    public partial class TextMesh : Component
+    {
+        [SerializeField] private string m_Text = "";
+        [SerializeField] private Color m_Color = Color.white;
+
+        public string text
+        {
+            get => m_Text;
+            set => m_Text = value;
+        }
+
+        public Color color
+        {
+            get => m_Color;
+            set => m_Color = value;
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    /// <summary>Base of the UI elements that are drawn: a colour on a RectTransform.</summary>
+    [RequireComponent(typeof(RectTransform))]
+    public abstract partial class Graphic : UIBehaviour
+    {
+        [SerializeField] private Color m_Color = Color.white;
+
+        /// <summary>Tint of the element.</summary>
+        public virtual Color color
+        {
+            get => m_Color;
+            set => m_Color = value;
+        }
+
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    /// <summary>A graphic that a mask can clip.</summary>
+    public abstract partial class MaskableGraphic : Graphic
+    {
+    }
+
+    /// <summary>Shows a sprite, possibly partly filled.</summary>
+    public partial class Image : MaskableGraphic
+    {
+        [SerializeField] private Sprite m_Sprite;
+        [SerializeField] private float m_FillAmount = 1f;
+
+        public Sprite sprite
+        {
+            get => m_Sprite;
+            set => m_Sprite = value;
+        }
+
+        /// <summary>Shown share of the image, 0 to 1.</summary>
+        public float fillAmount
+        {
+            get => m_FillAmount;
+            set => m_FillAmount = Mathf.Clamp01(value);
+        }
+    }
+
+    /// <summary>Legacy UI text.</summary>
+    public partial class Text : MaskableGraphic
+    {
+        [SerializeField] private string m_Text = "";
+
+        /// <summary>The shown string; null reads back as empty.</summary>
+        public virtual string text
+        {
+            get => m_Text;
+            set => m_Text = value ?? "";
+        }
+    }
+}

@@ -1,0 +1,600 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using ServerEasy;
+using ServerEasy.Internal;
+using Solvira.Device.External;
+using Solvira.Device.External.DataStructures;
+using Solvira.Device.External.Platform;
+using Solvira.Device.External.UI;
+using Solvira.Device.Tracker;
+using Solvira.PatientManager.Settings;
+using Solvira.Tools;
+using Solvira.Utility.UI;
+using UnityEngine;
+using UnityEngine.Events;
+using Valve.VR;
+using Xunit;
+using Object = UnityEngine.Object;
+using SocketType = ServerEasy.SocketType;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue D's jobs: the hardware-server link, the device facades, manual control, the device UI,
+    /// ServerEasy itself and the trackers. The devices run in the hardware-server stand-in
+    /// (stubs/hardware-server), started here as a child process.
+    /// </summary>
+    public class DeviceTests
+    {
+        [Theory]
+        [InlineData("TCP")]
+        [InlineData("WebSocket")]
+        public void Link_StartsStreamsNoticesLossAndStopsOnQuit(string socket)
+        {
+            var first = new HardwareServerProcess(socket);
+            using var second = new HardwareServerProcess(socket, start: false);
+            using var program = new DeviceProgram(Usage.Required, Usage.Required, Usage.Optionnal);
+            var started = new List<(bool, bool)>();
+            ExternalDeviceManager.OnStarted.AddListener((allRequired, any) => started.Add((allRequired, any)));
+            try
+            {
+                program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted(), "the devices start");
+                program.Step(3);
+                Assert.Equal(new[] { (true, true) }, started);
+                foreach (string device in new[] { "StaticVR", "MotionVR", "MotionVRPlus" })
+                {
+                    Assert.True(first.Received($"[API] {device}.Start"));
+                    Assert.True(first.Received($"[API] Stream.Start ({device}.GetExtendedData ,90)"));
+                }
+
+                first.Dispose();
+                program.StepUntil(() => !ExternalDeviceManager.IsCommunicationEtablished() && !StaticVR.IsConnected() && !MotionVR.IsConnected(), "the loss is noticed");
+                second.Start();
+                program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted(), "the link comes back");
+            }
+            finally
+            {
+                first.Dispose();
+            }
+            program.Quit();
+            foreach (string line in new[] { "[API] StaticVR.Stop", "[API] MotionVR.Stop", "[API] MotionVRPlus.Stop", "[API] Stream.Stop" })
+                WaitFor(() => second.Received(line), line);
+            Assert.Equal(1, started.Count);
+        }
+
+        [Fact]
+        public void Facades_ReturnTheStreamAndCommandsReachTheServer()
+        {
+            using var server = new HardwareServerProcess();
+            server.Input("load 70 40 -60 -100 0 100 30");
+            using var program = new DeviceProgram(Usage.Required, Usage.Required, Usage.Required);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            // A culture that writes "0,5": the commands must still carry numbers the server reads.
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted() && StaticVR.GetWeight() == 70, "the devices start");
+                Near(new Vector2(40, -60), StaticVR.GetRealCoP());
+                Near(new Vector2(0.2f, -0.2f), StaticVR.GetCoP());
+                Near(new Vector2(400, 600), StaticVR.GetSize());
+                Near(new Vector2(100, -60), StaticVR.Convert.ToRealCoP(new Vector2(0.5f, -0.2f)));
+                Assert.True(StaticVR.HasConsistentWeight() && StaticVR.HasMinimalWeight() && StaticVR.IsADualPlateSystem());
+                Near(new Vector2(-0.5f, 0), StaticVR.GetLeftFootData().cop);
+                Near(new Vector2(0.5f, 0.1f), StaticVR.GetRightFootData().cop);
+                StaticVR.Tare();
+                program.StepUntil(() => StaticVR.GetWeight() == 0, "the tare");
+
+                program.StepUntil(() => { MotionVR.Move(0.5f, -0.25f, 1.5f); return MotionVR.Pitch == 0.5f && MotionVR.Roll == -0.25f && MotionVR.Heave == 1; }, "the move");
+                Assert.Equal(-0.25f, MotionVR.GetModifiers().Roll);
+                Assert.Equal(24, MotionVR.GetExtendedData().max_pitch_amplitude);
+                Assert.Equal(0.5f, MotionVR.GetLogicalModifiersFromAngles(12, 0, 0).Pitch);
+                program.StepUntil(() => { MotionVR.MoveRaw(2, 0, 0); return MotionVR.Pitch == 2; }, "the raw move");
+                MotionVR.SetFactors(new[] { 0.9f, 0.8f, 0.7f, 0.6f, 0.5f, 0.4f, 0.3f });
+                program.StepUntil(() => MotionVR.GetFactors().rear == 0.7f && MotionVR.GetFactors().bottom == 0.3f && MotionVR.GetFactor() == 0.9f, "the factors");
+                MotionVR.SetFactor(0.75f);
+                program.StepUntil(() => MotionVR.GetFactor() == 0.75f, "the factor");
+                MotionVR.EnableFlexibleMode(false);
+                MotionVR.SetFlexibleModeMask(0.5f, 1, 2);
+                program.StepUntil(() => { MotionVR.Move(1, 0, 0); return MotionVR.IsFlexibleModeEnabled() && MotionVR.Pitch == 0.5f; }, "the flexible mode's mask");
+                MotionVR.DisableFlexibleMode();
+                program.StepUntil(() => !MotionVR.IsFlexibleModeEnabled(), "the flexible mode's end");
+                MotionVR.SetEmergencyStop();
+                program.StepUntil(() => MotionVR.IsEmergencyStopEnabled() && MotionVR.Heave == -1, "the emergency stop");
+                MotionVR.MoveEmergencyStop_Top();
+                program.StepUntil(() => MotionVR.Heave == 1, "the emergency stop at the top");
+                MotionVR.ReleaseEmergencyStop();
+                program.StepUntil(() => !MotionVR.IsEmergencyStopEnabled(), "the release");
+
+                MotionVRPlus.Move(0.5f, 1);
+                program.StepUntil(() => MotionVRPlus.Surge == 0.5f && MotionVRPlus.Speed == 1, "the surge");
+                Assert.Equal(400, MotionVRPlus.RealSurge);
+                Assert.Equal(400, MotionVRPlus.RealSpeed);
+                MotionVRPlus.MoveReal(800, 40);
+                program.StepUntil(() => MotionVRPlus.Speed == 0.1f && MotionVRPlus.Surge > 0.5f, "the slow surge");
+                MotionVRPlus.Cancel();
+                program.Step(30, realTime: true);
+                float surge = MotionVRPlus.Surge;
+                program.Step(30, realTime: true);
+                Assert.True(MotionVRPlus.Surge == surge && surge < 1, "Cancel stops the surge.");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ManualControlAndDeviceManagerTest_MoveThePlatformFromTheKeyboard()
+        {
+            using var server = new HardwareServerProcess();
+            using var program = new DeviceProgram(Usage.Disabled, Usage.Required, Usage.Disabled, data =>
+            {
+                data.dynamicPlatform_allowManualControlOption = true;
+                data.dynamicPlatform_allowFlexibleModeOption = true;
+            });
+            program.StepUntil(MotionVR.IsStarted, "MotionVR starts");
+            var control = Object.FindObjectOfType<UIDeviceAdvancedControl>();
+            Assert.True(control.control_manual.gameObject.activeInHierarchy && control.control_flexible.gameObject.activeInHierarchy);
+
+            control.control_manual.isOn = true;
+            Input.SetAxis("Vertical", 0.5f);
+            Input.SetAxis("Horizontal", -0.25f);
+            Input.SetKey(KeyCode.KeypadPlus, true);
+            program.StepUntil(() => MotionVR.Pitch == 0.5f && MotionVR.Roll == -0.25f && MotionVR.Heave == 1, "the manual move");
+            Input.SetKey(KeyCode.KeypadPlus, false);
+            Input.SetKey(KeyCode.KeypadMinus, true);
+            program.StepUntil(() => MotionVR.Heave == -1, "the manual heave");
+            Assert.True(control.control_manual.isOn);
+            control.control_flexible.isOn = true;
+            program.StepUntil(() => MotionVR.IsFlexibleModeEnabled() && control.control_flexible.isOn, "the flexible mode");
+            control.control_flexible.isOn = false;
+            control.control_manual.isOn = false;
+            program.StepUntil(() => !MotionVR.IsFlexibleModeEnabled(), "the flexible mode's end");
+            Input.SetKey(KeyCode.KeypadMinus, false);
+
+            new GameObject("DeviceManagerTest").AddComponent<DeviceManagerTest>();
+            Input.SetAxis("Vertical", -0.75f);
+            Input.SetAxis("Horizontal", 0.5f);
+            program.StepUntil(() => MotionVR.Pitch == -0.75f && MotionVR.Roll == 0.5f && MotionVR.Heave == 0, "DeviceManagerTest's move");
+            Assert.False(control.control_manual.isOn);
+        }
+
+        [Fact]
+        public void DeviceCanvas_FollowsTheDeviceState()
+        {
+            using var server = new HardwareServerProcess(start: false);
+            string unitSystem = CommonSettings.Singleton.localization.unitSystem;
+            using var program = new DeviceProgram(Usage.Required, Usage.Optionnal, Usage.Required);
+            try
+            {
+                CommonSettings.Singleton.localization.unitSystem = "metric";
+                var popups = Object.FindObjectOfType<UIDevicePopups>();
+                var main = Object.FindObjectOfType<UIDevicePlatforms_MainPanelContent>();
+                Assert.Equal("[Solvira] DeviceCanvas", popups.transform.parent.name);
+                program.StepUntil(() => popups.popup_connection.activeSelf && popups.blocker.activeSelf, "the link-down popup");
+
+                server.Input("load 80 100 150");
+                server.Start();
+                program.StepUntil(() => StaticVR.IsStarted() && MotionVRPlus.IsStarted() && MotionVR.IsStarted(), "the devices start");
+                program.Step(2);
+                Assert.False(popups.blocker.activeSelf);
+                Assert.Equal(Localization.GetTranslation("state_started"), main.state_forceplate.stateLabel.text);
+                Assert.Equal(Localization.GetTranslation("device_usage_optionnal"), main.state_dynamicPlatform.stateSubLabel.text);
+                Assert.True(main.block_forceplate.activeSelf && main.block_dynamicPlatform.activeSelf && main.block_surgePlatform.activeSelf && main.block_emergencyStop.activeSelf);
+
+                var weight = Object.FindObjectOfType<UIDeviceWeight>();
+                string Weight(string value, string unit) => Localization.GetTranslation("device_forceplate_weight", new Dictionary<string, object> { { "poids", value }, { "unit", unit } });
+                program.StepUntil(() => weight.label.text == Weight("80.0", "kg"), "the weight in kg: " + Weight("80.0", "kg") + " / " + weight.label.text);
+                CommonSettings.Singleton.localization.unitSystem = "imperial";
+                program.StepUntil(() => weight.label.text == Weight("176.4", "lbs"), "the weight in lbs");
+                var cop = Object.FindObjectOfType<UIDeviceCenterOfPressure>();
+                Near(new Vector2(0.75f, 0.75f), cop.cursor.anchorMin);
+                Near(new Vector2(400f / 600f, 0), new Vector2(cop.platformSpaceFitter.aspectRatio, 0));
+
+                // A tare with the patient on the plate: once the patient steps down, the weight is inconsistent.
+                weight.Tare();
+                program.StepUntil(() => StaticVR.GetWeight() == 0, "the tare");
+                server.Input("load 0");
+                program.StepUntil(() => popups.popup_tare_issue.activeSelf && popups.blocker.activeSelf, "the tare popup");
+                program.StepUntil(() => popups.popup_tare_issue_weight.text == Weight("-176.37", "lbs"), "the tare popup's weight");
+                popups.Tare();
+                program.StepUntil(() => !popups.popup_tare_issue.activeSelf && !popups.blocker.activeSelf, "the tare popup's end");
+
+                var factor = Object.FindObjectOfType<UIDeviceFactor>();
+                var factors = Object.FindObjectOfType<UIDeviceFactors>();
+                MotionVR.SetFactors(new[] { 0.8f, 1, 0.5f, 0.25f, 0.75f, 0.2f, 0.1f });
+                program.StepUntil(() => factor.Slider.normalizedValue == 0.8f && factors.slider_rear.normalizedValue == 0.5f, "the factor sliders");
+                Assert.Equal(Localization.GetTranslation("device_factor_left", new Dictionary<string, object> { { "factor", "25" } }), factors.label_left.text);
+                Near(new Vector2(0.5f + 0.75f * 0.5f, 0.5f), factors.bounds.Points[0]);
+                Assert.True(factor.Slider.interactable);
+
+                MotionVR.SetEmergencyStop();
+                program.StepUntil(() => popups.popup_emergency.activeSelf && popups.blocker.activeSelf, "the emergency popup");
+                popups.CloseApplication();
+                program.Step();
+                Assert.True(EngineHost.QuitRequested);
+                WaitFor(() => server.Received("[API] MotionVR.ReleaseEmergencyStop"), "the release before quitting");
+            }
+            finally
+            {
+                CommonSettings.Singleton.localization.unitSystem = unitSystem;
+            }
+        }
+
+        [Theory]
+        [InlineData("TCP")]
+        [InlineData("WebSocket")]
+        public void ServerEasy_ClientServerStreamsConsoleAndApi(string socket)
+        {
+            SocketType type = Enum.Parse<SocketType>(socket);
+            int port = HardwareServerProcess.FreePort();
+            Server server = Server.Open(type, "127.0.0.1", (uint)port);
+            var said = new List<string>();
+            server.on("Echo.Say", m =>
+            {
+                lock (said)
+                    said.Add(string.Join("|", m.args));
+                m.Reply("echo " + string.Join("|", m.args));
+            });
+            server.Start();
+            Client client = Client.Open(type, "127.0.0.1", (uint)port);
+            try
+            {
+                client.Connect(new CancellationTokenSource(5000).Token);
+                WaitFor(() => server.GetClientCount() == 1 && client.IsOpened(), "one client");
+
+                string reply = null;
+                client.Get("Echo.Say", m => reply = m.args[0], CancellationToken.None, "a", "b c");
+                WaitFor(() => reply == "echo a|b c", "the reply");
+                TimeSpan? ping = null;
+                client.Ping(t => ping = t);
+                WaitFor(() => ping.HasValue, "the pong");
+                server.InvokeEventFromInput("Echo.Say \"typed at the console\" 2");
+                Assert.Contains("typed at the console|2", said);
+
+                // A read that stops inside a frame: the whole frame before it is handled at once.
+                string Frame(string word) => JsonConvert.SerializeObject(new MessageInfo("Echo.Say", word)) + "<EOL>";
+                string data = Frame("first") + Frame("second");
+                using (var raw = new RawClient(type, port))
+                {
+                    raw.Send(data.Substring(0, data.Length - 10));
+                    WaitFor(() => { lock (said) return said.Contains("first"); }, "the complete frame");
+                    Assert.DoesNotContain("second", said);
+                    raw.Send(data.Substring(data.Length - 10));
+                    WaitFor(() => { lock (said) return said.Contains("second"); }, "the rest of the frame");
+                }
+            }
+            finally
+            {
+                client.Close();
+                Stop(server);
+            }
+
+            // The stand-in's [APIClass] classes: request, reply, streams and its console.
+            using var hardware = new HardwareServerProcess(socket);
+            Client device = Client.Open(type, "127.0.0.1", (uint)hardware.Port);
+            try
+            {
+                device.Connect(new CancellationTokenSource(5000).Token);
+                MotionVRPlusExtendedData surge = null;
+                device.Get("MotionVRPlus.GetExtendedData", m => surge = JsonConvert.DeserializeObject<MotionVRPlusExtendedData>(m.args[0]), CancellationToken.None);
+                WaitFor(() => surge != null, "the reply");
+                Assert.True(surge.powered && surge.max_surge_amplitude > 0);
+
+                var plates = new List<StaticVRExtendedData>();
+                string stream = device.StartStream("StaticVR.GetExtendedData", m => { lock (plates) plates.Add(JsonConvert.DeserializeObject<StaticVRExtendedData>(m.args[0])); }, 90);
+                hardware.Input("load 42");
+                hardware.Input("StaticVR.Start");
+                WaitFor(() => { lock (plates) return plates.Any(p => p.started && p.weight == 42); }, "the streamed weight");
+                device.StopStream(stream);
+                Thread.Sleep(100);
+                int count;
+                lock (plates)
+                    count = plates.Count;
+                Thread.Sleep(200);
+                Assert.Equal(count, plates.Count);
+            }
+            finally
+            {
+                device.Close();
+            }
+        }
+
+        [Fact]
+        public void Trackers_AreFoundAttachedAndCounted()
+        {
+            var system = new CVRSystem();
+            OpenVR.System = system;
+            system.SetDevice(0, ETrackedDeviceClass.HMD, "HMD-1", "generic_hmd");
+            system.SetDevice(3, ETrackedDeviceClass.GenericTracker, "LHR-A", "{htc}vr_tracker_vive_3_0", "product 129 rev 2.1.0 lot 2000/0/0 0");
+            system.SetConnected(0, true);
+            system.SetConnected(3, true);
+            var logs = new List<string>();
+            Application.LogCallback log = (condition, trace, type) => logs.Add(condition);
+            Application.logMessageReceived += log;
+            try
+            {
+                using var program = new DeviceProgram(Usage.Disabled, Usage.Disabled, Usage.Disabled, data => data.tracker_verbose = true, rig =>
+                {
+                    rig.AddComponent<SteamVR_PlayArea>();
+                    new GameObject("Foot").AddComponent<TrackerBehaviour>().transform.SetParent(rig.transform, false);
+                });
+                var manager = Object.FindObjectOfType<TrackerManager>();
+                var events = new List<string>();
+                manager.NewTrackerConnected.AddListener(go => events.Add("new " + go.name));
+                manager.TrackerDisconnected.AddListener(go => events.Add("lost " + go.name));
+                manager.TrackerReconnected.AddListener(go => events.Add("back " + go.name));
+                var foot = Object.FindObjectOfType<TrackerBehaviour>();
+                program.Step(2);
+
+                Assert.Equal(1, TrackerManager.Count);
+                Transform tracker = TrackerManager.GetTracker(0);
+                Assert.Null(TrackerManager.GetTracker(1));
+                Assert.Equal(tracker, foot.transform.parent);
+                Assert.Equal("Tracker_LHR-A", tracker.root.GetComponentInChildren<SteamVR_TrackedObject>().name);
+                Assert.Equal(new[] { "new invertedTrackerTransform" }, events);
+                Assert.DoesNotContain(logs, l => l.Contains("Can't find the CameraRig"));
+                system.SetPose(3, new Vector3(1, 2, 3), Quaternion.identity);
+                Near(new Vector2(1, 2), foot.transform.position);
+                Assert.Equal(3, foot.transform.position.z, 4);
+
+                system.SetConnected(3, false);
+                program.Step();
+                Assert.Equal(0, TrackerManager.Count);
+                Assert.False(foot.gameObject.activeSelf);
+                Assert.Equal("CameraRig", foot.transform.parent.name);
+
+                system.SetDevice(5, ETrackedDeviceClass.GenericTracker, "LHR-A", "{htc}vr_tracker_vive_3_0", "product 129 rev 2.1.0 lot 2000/0/0 0");
+                system.SetConnected(5, true);
+                program.Step();
+                Assert.Equal(1, TrackerManager.Count);
+                Assert.True(foot.gameObject.activeSelf);
+                Assert.Equal(TrackerManager.GetTracker(0), foot.transform.parent);
+                Assert.Equal(new[] { "new invertedTrackerTransform", "lost invertedTrackerTransform", "back invertedTrackerTransform" }, events);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                OpenVR.System = null;
+            }
+        }
+
+        // ---- Helpers ----
+
+        static void Near(Vector2 expected, Vector2 actual) =>
+            Assert.True((expected - actual).magnitude < 1e-4f, $"Expected {expected.x}, {expected.y}; got {actual.x}, {actual.y}.");
+
+        static void WaitFor(Func<bool> condition, string what, double seconds = 15)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < seconds, "Timed out waiting for " + what + ".");
+                Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>Stops an in-process ServerEasy server (it has no Stop of its own).</summary>
+        static void Stop(Server server)
+        {
+            server.CancelToken();
+            object listener = server.GetType().GetField("_server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            listener.GetType().GetMethod("Stop", Type.EmptyTypes).Invoke(listener, null);
+        }
+
+        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), ".."));
+
+        /// <summary>
+        /// The program behind the licence check, with devices in use: the scene's root objects, the
+        /// device usages set in the project's PackageData (in memory, put back on Dispose), then
+        /// what the bootstrap adds for devices. On Dispose the program quits.
+        /// </summary>
+        sealed class DeviceProgram : IDisposable
+        {
+            readonly Project _project = Projects.GetProject();
+            readonly PackageData _shipped;
+
+            public DeviceProgram(Usage plate, Usage motion, Usage surge, Action<PackageData> settings = null, Action<GameObject> scene = null)
+            {
+                EngineHost.Reset();
+                ResetStatics();
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture; // as the bootstrap does first
+                Example.Scene.SetDataPath();
+                Application.dataPath = Path.Combine(RepoRoot(), "Game_Data");
+                GameObject rig = Example.Scene.Build();
+                scene?.Invoke(rig);
+
+                _shipped = _project.packageData;
+                _project.packageData = (PackageData)typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_shipped, null);
+                _project.packageData.forceMesurementPlatform_usage = plate;
+                _project.packageData.dynamicPlatform_usage = motion;
+                _project.packageData.dynamicPlatform_surgeUsage = surge;
+                settings?.Invoke(_project.packageData);
+                typeof(SolviraPackage).GetMethod("ImportDevices", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            }
+
+            public void Step(int frames = 1, bool realTime = false)
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    EngineHost.Step();
+                    Thread.Sleep(realTime ? 11 : 2);
+                }
+            }
+
+            public void StepUntil(Func<bool> condition, string what, double seconds = 15)
+            {
+                var clock = Stopwatch.StartNew();
+                while (!condition())
+                {
+                    Assert.True(clock.Elapsed.TotalSeconds < seconds, "Timed out waiting for " + what + ".");
+                    Step();
+                }
+            }
+
+            public void Quit()
+            {
+                if (!EngineHost.QuitRequested)
+                {
+                    Application.Quit();
+                    EngineHost.Step();
+                }
+            }
+
+            public void Dispose()
+            {
+                Quit();
+                _project.packageData = _shipped;
+                Input.SetAxis("Vertical", 0);
+                Input.SetAxis("Horizontal", 0);
+            }
+
+            /// <summary>The static state that a new process starts with and that the device classes keep for the whole run.</summary>
+            static void ResetStatics()
+            {
+                const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+                typeof(ExternalDeviceManager).GetField("_startedCallbackSent", flags).SetValue(null, false);
+                ExternalDeviceManager.OnStarted.RemoveAllListeners();
+                foreach (string name in new[] { "OnCommunicationEtablished", "OnCommunicationLost" })
+                    ((UnityEvent)typeof(ExternalDeviceCommunication).GetField(name, flags).GetValue(null)).RemoveAllListeners();
+                typeof(UIDeviceFactor).GetField("_pendingAction", flags).SetValue(null, false);
+                foreach (string name in new[] { "_enabledBlock_forceplate", "_enabledBlock_dynamicPlatform", "_enabledBlock_surgePlatform" })
+                    typeof(UIDevicePlatforms_MainPanelContent).GetField(name, flags).SetValue(null, true);
+            }
+        }
+
+        /// <summary>
+        /// The hardware-server stand-in as a child process, at a free local port. It writes its
+        /// address, port and process ID to hw_server.settings, where the program finds it. Built
+        /// once per test run, into the tests' output folder.
+        /// </summary>
+        sealed class HardwareServerProcess : IDisposable
+        {
+            static readonly Lazy<string> s_Dll = new Lazy<string>(Build);
+            readonly List<string> _output = new List<string>();
+            readonly string _socket;
+            Process _process;
+            public readonly int Port = FreePort();
+
+            public HardwareServerProcess(string socket = "TCP", bool start = true)
+            {
+                _socket = socket;
+                if (start)
+                    Start();
+            }
+
+            public void Start()
+            {
+                var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+                foreach (string arg in new[] { s_Dll.Value, "--port", Port.ToString(), "--socket", _socket })
+                    info.ArgumentList.Add(arg);
+                var ready = new ManualResetEventSlim();
+                _process = new Process { StartInfo = info };
+                _process.OutputDataReceived += (s, e) =>
+                {
+                    lock (_output)
+                        _output.Add(e.Data ?? "");
+                    if (e.Data?.StartsWith("[HardwareServer] Ready") == true)
+                        ready.Set();
+                };
+                _process.Start();
+                _process.BeginOutputReadLine();
+                Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "The hardware-server stand-in did not start.");
+                foreach (string line in _pending)
+                    Input(line);
+            }
+
+            /// <summary>A line typed on the stand-in's standard input (kept until it starts).</summary>
+            public void Input(string line)
+            {
+                if (_process == null)
+                    _pending.Add(line);
+                else
+                    _process.StandardInput.WriteLine(line);
+            }
+
+            readonly List<string> _pending = new List<string>();
+
+            public bool Received(string text)
+            {
+                lock (_output)
+                    return _output.Any(line => line.Contains(text));
+            }
+
+            public void Dispose()
+            {
+                if (_process != null && !_process.HasExited)
+                {
+                    _process.Kill(true);
+                    _process.WaitForExit();
+                }
+            }
+
+            public static int FreePort()
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                return port;
+            }
+
+            static string Build()
+            {
+                string artifacts = Path.Combine(AppContext.BaseDirectory, "hardware-server");
+                var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+                foreach (string arg in new[] { "build", Path.Combine(RepoRoot(), "stubs", "hardware-server", "HardwareServer.csproj"), "--artifacts-path", artifacts, "-nodeReuse:false", "-v:q" })
+                    info.ArgumentList.Add(arg);
+                using Process build = Process.Start(info);
+                string output = build.StandardOutput.ReadToEnd();
+                build.WaitForExit();
+                Assert.True(build.ExitCode == 0, "The hardware-server stand-in does not build:\n" + output);
+                return Path.Combine(artifacts, "bin", "HardwareServer", "debug", "HardwareServer.dll");
+            }
+        }
+
+        /// <summary>A bare TCP or WebSocket connection that sends text as it is given.</summary>
+        sealed class RawClient : IDisposable
+        {
+            readonly TcpClient _tcp;
+            readonly ClientWebSocket _ws;
+
+            public RawClient(SocketType type, int port)
+            {
+                if (type == SocketType.TCP)
+                    (_tcp = new TcpClient()).Connect(IPAddress.Loopback, port);
+                else
+                    (_ws = new ClientWebSocket()).ConnectAsync(new Uri($"ws://127.0.0.1:{port}/ws"), CancellationToken.None).Wait();
+            }
+
+            public void Send(string text)
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                if (_tcp != null)
+                    _tcp.GetStream().Write(bytes, 0, bytes.Length);
+                else
+                    _ws.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+            }
+
+            public void Dispose()
+            {
+                _tcp?.Close();
+                _ws?.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
+            }
+        }
+    }
+}
