@@ -36,38 +36,31 @@ namespace Tests
     /// ServerEasy itself and the trackers. The devices run in the hardware-server stand-in
     /// (stubs/hardware-server), started here as a child process.
     /// </summary>
-    public class DeviceTests
+    public class DeviceTests : IClassFixture<DeviceTests.SettingsTurn>
     {
         [Theory]
         [InlineData("TCP")]
         [InlineData("WebSocket")]
         public void Link_StartsStreamsNoticesLossAndStopsOnQuit(string socket)
         {
-            var first = new HardwareServerProcess(socket);
+            using var first = new HardwareServerProcess(socket);
             using var second = new HardwareServerProcess(socket, start: false);
             using var program = new DeviceProgram(Usage.Required, Usage.Required, Usage.Optionnal);
             var started = new List<(bool, bool)>();
             ExternalDeviceManager.OnStarted.AddListener((allRequired, any) => started.Add((allRequired, any)));
-            try
+            program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted(), "the devices start");
+            program.Step(3);
+            Assert.Equal(new[] { (true, true) }, started);
+            foreach (string device in new[] { "StaticVR", "MotionVR", "MotionVRPlus" })
             {
-                program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted(), "the devices start");
-                program.Step(3);
-                Assert.Equal(new[] { (true, true) }, started);
-                foreach (string device in new[] { "StaticVR", "MotionVR", "MotionVRPlus" })
-                {
-                    Assert.True(first.Received($"[API] {device}.Start"));
-                    Assert.True(first.Received($"[API] Stream.Start ({device}.GetExtendedData ,90)"));
-                }
+                Assert.True(first.Received($"[API] {device}.Start"));
+                Assert.True(first.Received($"[API] Stream.Start ({device}.GetExtendedData ,90)"));
+            }
 
-                first.Dispose();
-                program.StepUntil(() => !ExternalDeviceManager.IsCommunicationEtablished() && !StaticVR.IsConnected() && !MotionVR.IsConnected(), "the loss is noticed");
-                second.Start();
-                program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted(), "the link comes back");
-            }
-            finally
-            {
-                first.Dispose();
-            }
+            first.Dispose();
+            program.StepUntil(() => !ExternalDeviceManager.IsCommunicationEtablished() && !StaticVR.IsConnected() && !MotionVR.IsConnected(), "the loss is noticed");
+            second.Start();
+            program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted(), "the link comes back");
             program.Quit();
             foreach (string line in new[] { "[API] StaticVR.Stop", "[API] MotionVR.Stop", "[API] MotionVRPlus.Stop", "[API] Stream.Stop" })
                 WaitFor(() => second.Received(line), line);
@@ -198,7 +191,7 @@ namespace Tests
 
                 var weight = Object.FindObjectOfType<UIDeviceWeight>();
                 string Weight(string value, string unit) => Localization.GetTranslation("device_forceplate_weight", new Dictionary<string, object> { { "poids", value }, { "unit", unit } });
-                program.StepUntil(() => weight.label.text == Weight("80.0", "kg"), "the weight in kg: " + Weight("80.0", "kg") + " / " + weight.label.text);
+                program.StepUntil(() => weight.label.text == Weight("80.0", "kg"), "the weight in kg");
                 CommonSettings.Singleton.localization.unitSystem = "imperial";
                 program.StepUntil(() => weight.label.text == Weight("176.4", "lbs"), "the weight in lbs");
                 var cop = Object.FindObjectOfType<UIDeviceCenterOfPressure>();
@@ -264,7 +257,12 @@ namespace Tests
                 client.Ping(t => ping = t);
                 WaitFor(() => ping.HasValue, "the pong");
                 server.InvokeEventFromInput("Echo.Say \"typed at the console\" 2");
-                Assert.Contains("typed at the console|2", said);
+                bool Said(string args)
+                {
+                    lock (said)
+                        return said.Contains(args);
+                }
+                Assert.True(Said("typed at the console|2"));
 
                 // A read that stops inside a frame: the whole frame before it is handled at once.
                 string Frame(string word) => JsonConvert.SerializeObject(new MessageInfo("Echo.Say", word)) + "<EOL>";
@@ -272,10 +270,10 @@ namespace Tests
                 using (var raw = new RawClient(type, port))
                 {
                     raw.Send(data.Substring(0, data.Length - 10));
-                    WaitFor(() => { lock (said) return said.Contains("first"); }, "the complete frame");
-                    Assert.DoesNotContain("second", said);
+                    WaitFor(() => Said("first"), "the complete frame");
+                    Assert.False(Said("second"));
                     raw.Send(data.Substring(data.Length - 10));
-                    WaitFor(() => { lock (said) return said.Contains("second"); }, "the rest of the frame");
+                    WaitFor(() => Said("second"), "the rest of the frame");
                 }
             }
             finally
@@ -323,16 +321,10 @@ namespace Tests
             system.SetDevice(3, ETrackedDeviceClass.GenericTracker, "LHR-A", "{htc}vr_tracker_vive_3_0", "product 129 rev 2.1.0 lot 2000/0/0 0");
             system.SetConnected(0, true);
             system.SetConnected(3, true);
-            var logs = new List<string>();
-            Application.LogCallback log = (condition, trace, type) => logs.Add(condition);
-            Application.logMessageReceived += log;
             try
             {
-                using var program = new DeviceProgram(Usage.Disabled, Usage.Disabled, Usage.Disabled, data => data.tracker_verbose = true, rig =>
-                {
-                    rig.AddComponent<SteamVR_PlayArea>();
-                    new GameObject("Foot").AddComponent<TrackerBehaviour>().transform.SetParent(rig.transform, false);
-                });
+                using var program = new DeviceProgram(Usage.Disabled, Usage.Disabled, Usage.Disabled, data => data.tracker_verbose = true,
+                    rig => new GameObject("Foot").AddComponent<TrackerBehaviour>().transform.SetParent(rig.transform, false));
                 var manager = Object.FindObjectOfType<TrackerManager>();
                 var events = new List<string>();
                 manager.NewTrackerConnected.AddListener(go => events.Add("new " + go.name));
@@ -347,7 +339,7 @@ namespace Tests
                 Assert.Equal(tracker, foot.transform.parent);
                 Assert.Equal("Tracker_LHR-A", tracker.root.GetComponentInChildren<SteamVR_TrackedObject>().name);
                 Assert.Equal(new[] { "new invertedTrackerTransform" }, events);
-                Assert.DoesNotContain(logs, l => l.Contains("Can't find the CameraRig"));
+                Assert.False(TestHost.Logged("Can't find the CameraRig"));
                 system.SetPose(3, new Vector3(1, 2, 3), Quaternion.identity);
                 Near(new Vector2(1, 2), foot.transform.position);
                 Assert.Equal(3, foot.transform.position.z, 4);
@@ -368,22 +360,47 @@ namespace Tests
             }
             finally
             {
-                Application.logMessageReceived -= log;
                 OpenVR.System = null;
             }
         }
 
         // ---- Helpers ----
 
+        /// <summary>
+        /// hw_server.settings is one file for the whole machine (/Solvira/Settings on Linux): test
+        /// runs that start hardware servers take turns, through a lock file beside it.
+        /// </summary>
+        public sealed class SettingsTurn : IDisposable
+        {
+            readonly FileStream _lock;
+
+            public SettingsTurn()
+            {
+                string folder = Directory.CreateDirectory(Path.GetPathRoot(Environment.ProcessPath) + "Solvira/Settings").FullName;
+                for (var clock = Stopwatch.StartNew(); _lock == null; Thread.Sleep(100))
+                {
+                    try
+                    {
+                        _lock = new FileStream(Path.Combine(folder, "hw_server.settings.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    }
+                    catch (IOException) when (clock.Elapsed.TotalMinutes < 10)
+                    {
+                    }
+                }
+            }
+
+            public void Dispose() => _lock.Dispose();
+        }
+
         static void Near(Vector2 expected, Vector2 actual) =>
             Assert.True((expected - actual).magnitude < 1e-4f, $"Expected {expected.x}, {expected.y}; got {actual.x}, {actual.y}.");
 
-        static void WaitFor(Func<bool> condition, string what, double seconds = 15)
+        static void WaitFor(Func<bool> condition, string what)
         {
             var clock = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(clock.Elapsed.TotalSeconds < seconds, "Timed out waiting for " + what + ".");
+                    Assert.True(clock.Elapsed.TotalSeconds < 15, "Timed out waiting for " + what + ".");
                 Thread.Sleep(5);
             }
         }
@@ -410,12 +427,9 @@ namespace Tests
 
             public DeviceProgram(Usage plate, Usage motion, Usage surge, Action<PackageData> settings = null, Action<GameObject> scene = null)
             {
-                EngineHost.Reset();
+                GameObject rig = TestHost.StartScene();
                 ResetStatics();
                 CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture; // as the bootstrap does first
-                Example.Scene.SetDataPath();
-                Application.dataPath = Path.Combine(RepoRoot(), "Game_Data");
-                GameObject rig = Example.Scene.Build();
                 scene?.Invoke(rig);
 
                 _shipped = _project.packageData;
@@ -436,15 +450,13 @@ namespace Tests
                 }
             }
 
-            public void StepUntil(Func<bool> condition, string what, double seconds = 15)
+            public void StepUntil(Func<bool> condition, string what) => WaitFor(() =>
             {
-                var clock = Stopwatch.StartNew();
-                while (!condition())
-                {
-                    Assert.True(clock.Elapsed.TotalSeconds < seconds, "Timed out waiting for " + what + ".");
-                    Step();
-                }
-            }
+                bool done = condition();
+                if (!done)
+                    EngineHost.Step();
+                return done;
+            }, what);
 
             public void Quit()
             {

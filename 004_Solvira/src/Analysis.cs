@@ -284,7 +284,7 @@ public static class Analysis
         float a = samples.Select(take_m).Average();
 
         var dir_a = new Vector2(1, a).normalized;
-        float angle_a = Vector2.SignedAngle(dir_a, Vector2.right);
+        float angle_a = Vector2.SignedAngle(Vector2.right, dir_a);
         float take_d(Vector2 sample) {
             return DistanceToLine(sample, dir_a, p);
         }
@@ -303,7 +303,7 @@ public static class Analysis
 
         float take_relative_amplitude(Vector2 point)
         {
-            return (Quaternion.AngleAxis(-angle_a, Vector3.forward) * point * new Vector2(amplitude_a, amplitude_b)).magnitude;
+            return (Quaternion.AngleAxis(-angle_a, Vector3.forward) * (point - p) * new Vector2(amplitude_a, amplitude_b)).magnitude;
         }
 
         List<Vector2> sorted = new List<Vector2>(samples);
@@ -325,7 +325,7 @@ public static class Analysis
         amplitude_a = sorted.Select(take_d_a).Max();
         amplitude_b = sorted.Select(take_d_b_2).Max();
 
-        return (amplitude_a, amplitude_b, p, angle_a);
+        return (amplitude_b, amplitude_a, p, angle_a);
     }
 
     internal static Vector2 ProjectPointToLine(Vector2 point, Vector2 lineDirection, Vector2 linePoint)
@@ -351,16 +351,14 @@ public static class Analysis
         resultsComputing = true;
         resultsComputed = false;
 
-        // Ticks are 100 ns, so dividing by 10,000,000 gives seconds. Integer division truncates
-        // before the float assignment, so 123,456,789 ticks becomes 12 s and any session under one
-        // second gives 0.
-        analysisResult.duration = ((_datasets.Last()?.utc_time_ticks ?? 0) - (_datasets.First()?.utc_time_ticks ?? 0)) / 10000000;
+        // Ticks are 100 ns, so dividing by 10,000,000 gives seconds.
+        analysisResult.duration = ((_datasets.Last()?.utc_time_ticks ?? 0) - (_datasets.First()?.utc_time_ticks ?? 0)) / 10000000f;
         analysisResult.sampling = 90;
 
         // avg
 
-        analysisResult.cop_avg_x = _datasets.Select(x => x.cop_x).Average();
-        analysisResult.cop_avg_y = _datasets.Select(x => x.cop_y).Average();
+        analysisResult.cop_avg_x = _datasets.Select(x => x.cop_real_x).Average();
+        analysisResult.cop_avg_y = _datasets.Select(x => x.cop_real_y).Average();
 
         // speed
 
@@ -369,8 +367,8 @@ public static class Analysis
         for(int i=1; i<_datasets.Count; i++)
         {
             distances_sum += Vector2.Distance(
-                new Vector2(_datasets[i-1].cop_x, _datasets[i-1].cop_y),
-                new Vector2(_datasets[i].cop_x, _datasets[i].cop_y)
+                new Vector2(_datasets[i-1].cop_real_x, _datasets[i-1].cop_real_y),
+                new Vector2(_datasets[i].cop_real_x, _datasets[i].cop_real_y)
             );
         }
 

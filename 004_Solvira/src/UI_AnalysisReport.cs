@@ -101,7 +101,7 @@ public class UI_AnalysisReport : MonoBehaviour
         subtitle.text = $"{appName} - v{appVersion} - {DateTime.Now.ToString(dateFormat)}";
         // Duration is in seconds and a TimeSpan tick is 100 ns, hence the factor of 10^7. For
         // example, 12.5 s becomes 125,000,000 ticks and shows as 00:00:12.5000000.
-        data_duration.text = new TimeSpan(Mathf.FloorToInt(Analysis.analysisResult.duration * 10_000_000)).ToString();
+        data_duration.text = new TimeSpan((long)(Analysis.analysisResult.duration * 10_000_000)).ToString();
         data_sampling.text = $"{Analysis.analysisResult.sampling} Hz";
         data_cop_avg_x.text = $"{Analysis.analysisResult.cop_avg_x:F0} mm";
         data_cop_avg_y.text = $"{Analysis.analysisResult.cop_avg_y:F0} mm";

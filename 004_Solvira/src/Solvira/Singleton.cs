@@ -7,7 +7,7 @@ namespace Solvira
     /// </summary>
     public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
-        static T s_instance;
+        protected static T s_instance;
 
         public static T Instance
         {
@@ -26,22 +26,8 @@ namespace Solvira
     /// A behaviour of which one instance lives for the whole run: the first one awoken is kept
     /// across scene loads, and any later one destroys its object.
     /// </summary>
-    public class PersistentSingleton<T> : MonoBehaviour where T : MonoBehaviour
+    public class PersistentSingleton<T> : Singleton<T> where T : MonoBehaviour
     {
-        static T s_instance;
-
-        public static T Instance
-        {
-            get
-            {
-                if (!s_instance)
-                {
-                    s_instance = FindObjectOfType<T>();
-                }
-                return s_instance;
-            }
-        }
-
         protected bool DuplicatedSingleton { get; private set; }
 
         protected virtual void Awake()

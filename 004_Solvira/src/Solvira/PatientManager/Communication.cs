@@ -86,6 +86,15 @@ namespace Solvira.PatientManager
                 SolviraPackageDebug.Log("Communication etablished", "Callback", "GPv3");
             };
 
+            // ConnectAsync keeps retrying while nothing answers; the first failed attempt is reported.
+            socketClient.OnReconnectAttempt += (sender, attempt) =>
+            {
+                if (attempt == 1)
+                {
+                    SolviraPackageDebug.LogWarning("No patient manager answers", EntryPoint);
+                }
+            };
+
             socketClient.OnAny((eventName, response) =>
             {
                 SolviraPackageDebug.Log("OnAny (" + eventName + ")", response.ToString(), "Callback", "GPv3");
@@ -400,10 +409,10 @@ namespace Solvira.PatientManager
             }
             else if (type == typeof(object))
             {
-                // Deserializing to object with System.Text.Json yields a JsonElement, so
-                // object-typed parameters hold a JsonElement and not a dictionary or list.
+                // Held as a Newtonsoft JToken, as params.json's defaults are, so Send writes the
+                // same JSON back.
                 var rawString = element.GetRawText();
-                GPv3.SetParameter<object>(key, System.Text.Json.JsonSerializer.Deserialize<object>(rawString));
+                GPv3.SetParameter<object>(key, JToken.Parse(rawString));
             }
         }
     }

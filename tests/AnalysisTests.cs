@@ -1,0 +1,151 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Solvira.Device.External;
+using Solvira.Device.External.Platform;
+using Solvira.PatientManager.Settings;
+using Solvira.Tools;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue E's report: the posturography analysis of the force plate's centre of pressure, with
+    /// the plate run by the hardware-server stand-in (started here as DeviceTests starts it).
+    /// </summary>
+    public class AnalysisTests
+    {
+        [Fact]
+        public void Report_ShowsTheSwayOfThePlateLoad()
+        {
+            TestHost.StartScene();
+            PackageData data = Projects.GetProject().packageData;
+            Usage plate = data.forceMesurementPlatform_usage;
+            string dateFormat = CommonSettings.Singleton.localization.dateFormat, folder = Directory.GetCurrentDirectory();
+            using var server = new HardwareServer();
+            try
+            {
+                // The analysis writes tmp.txt into the working folder.
+                Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(TestHost.DataHome, "analysis")).FullName);
+                CommonSettings.Singleton.localization.dateFormat = "YMD";
+                data.forceMesurementPlatform_usage = Usage.Required;
+                server.Input("load 70 40 -60");
+                UnityEngine.Object.Instantiate(SolviraPackage.Resources.template_DeviceManager);
+                Assert.True(TestHost.StepUntil(() => StaticVR.IsStarted() && StaticVR.GetRealCoP() == new Vector2(40, -60), 15), "The plate starts.");
+
+                Analysis._datasets.Clear();
+                UI_AnalysisReport report = Report();
+                var clock = Stopwatch.StartNew();
+                Frames(45);
+                Assert.Equal(("40 mm", "-60 mm", "0 mm/s", "0 mm"), (report.data_cop_avg_x.text, report.data_cop_avg_y.text, report.data_cop_speed.text, report.data_ellipse_amplitude_x.text));
+
+                // One step of 50 mm, from (40, -60) to (80, -30).
+                server.Input("load 70 80 -30");
+                Assert.True(TestHost.StepUntil(() => StaticVR.GetRealCoP() == new Vector2(80, -30), 15), "The load moves.");
+                Frames(60);
+                double duration = TimeSpan.Parse(report.data_duration.text, CultureInfo.InvariantCulture).TotalSeconds;
+                Assert.InRange(duration, clock.Elapsed.TotalSeconds - 0.25, clock.Elapsed.TotalSeconds);
+                Assert.Equal(50 / duration, Number(report.data_cop_speed.text), 0.5);
+                Assert.Equal(Math.Asin(50 / duration / 1650) * 180 / Math.PI, Number(report.data_cop_angular_speed.text), 0.05);
+                Assert.Equal(("40 mm", "30 mm", "0 mm²"), (report.data_ellipse_amplitude_x.text, report.data_ellipse_amplitude_y.text, report.data_ellipse_surface.text));
+                Assert.StartsWith($"VR Ball Exercise - v1.0.0 - {DateTime.Now:yyyy/MM/dd} ", report.subtitle.text);
+
+                // Plotted on 0..1: the plate's ±(200, 300) mm. The 90 % ellipse of a load on two
+                // points is the segment between them.
+                Vector2 from = new Vector2(0.6f, 0.4f), to = new Vector2(0.7f, 0.45f);
+                Vector2[] stato = report.stato_lineRenderer.Points;
+                Assert.True(Near(stato[0], from) && Near(stato[^1], to) && stato.All(p => Near(p, from) || Near(p, to)), "The statokinesigram.");
+                Assert.All(report.ellipse_lineRenderer.Points, p => Assert.Equal(0, (p.x - from.x) * (to.y - from.y) - (p.y - from.y) * (to.x - from.x), 4));
+            }
+            finally
+            {
+                Application.Quit();
+                EngineHost.Step();
+                Directory.SetCurrentDirectory(folder);
+                CommonSettings.Singleton.localization.dateFormat = dateFormat;
+                data.forceMesurementPlatform_usage = plate;
+                Analysis._datasets.Clear();
+                Analysis.analysisResult = new AnalysisResult();
+                Analysis.resultsComputed = false;
+            }
+        }
+
+        /// <summary>The report with a view of its fields: texts, line renderers, axis containers and templates.</summary>
+        static UI_AnalysisReport Report()
+        {
+            var report = new GameObject("AnalysisReport", typeof(RectTransform)).AddComponent<UI_AnalysisReport>();
+            foreach (FieldInfo field in typeof(UI_AnalysisReport).GetFields())
+            {
+                var part = new GameObject(field.Name, typeof(RectTransform));
+                part.transform.SetParent(report.transform);
+                field.SetValue(report, field.FieldType == typeof(Transform) ? part.transform : part.AddComponent(field.FieldType));
+                if (field.Name.EndsWith("_template"))
+                    new GameObject("Label", typeof(RectTransform), typeof(Text)).transform.SetParent(part.transform);
+            }
+            return report;
+        }
+
+        /// <summary>Frames at about the engine's pace, as the samples are timed by the clock.</summary>
+        static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineHost.Step();
+                Thread.Sleep(11);
+            }
+        }
+
+        static float Number(string text) => float.Parse(text.Split(' ')[0], CultureInfo.InvariantCulture);
+
+        static bool Near(Vector2 a, Vector2 b) => (a - b).magnitude < 1e-4f;
+
+        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), ".."));
+
+        /// <summary>
+        /// The hardware-server stand-in as a child process at a free local port (as in DeviceTests):
+        /// it writes its address to hw_server.settings, where the program finds it.
+        /// </summary>
+        sealed class HardwareServer : IDisposable
+        {
+            readonly Process _process;
+
+            public HardwareServer()
+            {
+                string artifacts = Path.Combine(AppContext.BaseDirectory, "hardware-server");
+                Run(false, "build", Path.Combine(RepoRoot(), "stubs", "hardware-server", "HardwareServer.csproj"), "--artifacts-path", artifacts, "-nodeReuse:false", "-v:q").WaitForExit();
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                _process = Run(true, Path.Combine(artifacts, "bin", "HardwareServer", "debug", "HardwareServer.dll"), "--port", port.ToString());
+                var ready = new ManualResetEventSlim();
+                _process.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("[HardwareServer] Ready") == true) ready.Set(); };
+                _process.BeginOutputReadLine();
+                Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "The hardware-server stand-in starts.");
+            }
+
+            static Process Run(bool input, params string[] args)
+            {
+                var info = new ProcessStartInfo("dotnet", args) { RedirectStandardInput = input, RedirectStandardOutput = true, UseShellExecute = false };
+                return Process.Start(info);
+            }
+
+            public void Input(string line) => _process.StandardInput.WriteLine(line);
+
+            public void Dispose()
+            {
+                _process.Kill(true);
+                _process.WaitForExit();
+            }
+        }
+    }
+}

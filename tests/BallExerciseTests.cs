@@ -1,0 +1,442 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using Solvira;
+using Solvira.Device.Tracker;
+using Solvira.PatientManager;
+using Solvira.Tools;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Valve.VR;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>
+    /// The ball exercise (issue C), one test per job, behind the licence check: the example's
+    /// scene, the session's parameters given as the patient-manager link gives them, then frames.
+    /// </summary>
+    public class BallExerciseTests : IDisposable
+    {
+        /// <summary>A small left-hand zone, so that every ball of it flies to about Target.</summary>
+        const string LeftHandZone = "{\"Id\":0,\"Height\":0.04,\"Width\":0.04,\"CenterX\":-0.3,\"CenterY\":1.2,\"Limb\":0}";
+        const string RightFootZone = "{\"Id\":1,\"Height\":0.5,\"Width\":1,\"CenterX\":0.27,\"CenterY\":0.25,\"Limb\":3}";
+        static readonly Vector3 Target = new Vector3(-0.3f, 1.2f, 0.5f);
+
+        /// <summary>
+        /// Reaches the link's socket, which Communication keeps to itself and its subclasses.
+        /// </summary>
+        class Link : Communication
+        {
+            public static SocketIOClient.SocketIO Socket { get => socketClient; set => socketClient = value; }
+        }
+
+        /// <summary>
+        /// GPv3's values as the test found them: they outlive a reload (the loader caches the parsed
+        /// files), so they are put back after the test.
+        /// </summary>
+        Dictionary<string, object> _parameters, _results;
+
+        public void Dispose()
+        {
+            OpenVR.System = null;
+            if (_parameters == null) return;
+            foreach (var (key, value) in _parameters) GPv3.GetParameterConstraint(key).value = value;
+            foreach (var (key, value) in _results) GPv3.GetResultConstraints(key).@default = value;
+        }
+
+        [Fact]
+        public void Parameters_FromThePatientManager_ReachTheSession()
+        {
+            TestHost.StartScene();
+            EngineHost.Step();
+            WithPatientManager("{\"SESSION_DURATION\":90,\"spawn_rate\":2,\"launch_distance\":12,\"launch_sideways_angle\":20,\"circle_zone_params\":[" + LeftHandZone + "," + RightFootZone + "]}", store =>
+            {
+                Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
+                TestHost.Steps(2);
+
+                Assert.Equal(new[] { 0, 3 }, PersistentSingleton<Variables>.Instance.CircleZones.Select(zone => zone.Limb));
+                Assert.Equal(new[] { 0, 3 }, Object.FindObjectsOfType<PreviewArea>().Select(area => area.CircleZone.Limb).OrderBy(limb => limb));
+                Assert.Equal("1:30 s", Text("Time"));
+                Assert.StartsWith("2.0 balls per second", Text("SpawnRateDetails"));
+                Near(new Vector3(12 * Mathf.Cos(70 * Mathf.Deg2Rad), 0, 12 * Mathf.Sin(70 * Mathf.Deg2Rad)), GameObject.Find("LauncherPivot").transform.position);
+            });
+        }
+
+        [Fact]
+        public void Space_StartsAndPauses_AndTheTimerEndsTheSession()
+        {
+            Session("[]", () => GPv3.SetParameter("SESSION_DURATION", 2));
+            var state = PersistentSingleton<GameState>.Instance;
+            Assert.True(state.IsPaused());
+
+            TestHost.Press(KeyCode.Space);
+            Assert.True(state.IsStarted() && !state.IsPaused());
+            TestHost.Steps(45);
+            Assert.Equal("0:01 s", Text("Time"));
+            TestHost.Press(KeyCode.Space);
+            Assert.True(state.IsPaused());
+            TestHost.Steps(300);
+            Assert.Equal("0:01 s", Text("Time"));
+
+            TestHost.Press(KeyCode.Space);
+            int frames = 0;
+            while (!EngineHost.QuitRequested && frames++ < 300) EngineHost.Step();
+            Assert.InRange(frames, 125, 135);
+        }
+
+        [Fact]
+        public void Balls_SpawnAtTheRate_TowardsTheirZones_AlongTheirCurve_AndBombsAtThePercentage()
+        {
+            Session("[" + LeftHandZone + "," + RightFootZone + "]", () => GPv3.SetParameter("spawn_rate", 2f));
+            GPv3.SetParameter("trajectory_height", 50f);
+            Vector3 launcher = GameObject.Find("Launcher").transform.position;
+            TestHost.Press(KeyCode.Space);
+            var paths = new Dictionary<Ball, List<Vector3>>();
+            for (int frame = 0; frame < 106; frame++)
+            {
+                foreach (var ball in Object.FindObjectsOfType<Ball>())
+                {
+                    if (!paths.ContainsKey(ball)) paths[ball] = new List<Vector3>();
+                    paths[ball].Add(ball.transform.position);
+                }
+                EngineHost.Step();
+            }
+
+            Assert.Equal(3, paths.Count);
+            foreach (var (ball, path) in paths)
+            {
+                Assert.IsNotType<Bomb>(ball);
+                CircleZone zone = ball.Zone;
+                Assert.Equal(zone.Limb, (int)ball.Limb);
+                Vector3 target = ball.TargetPosition;
+                Assert.InRange(Mathf.Pow((target.x - zone.CenterX) / zone.Width * 2, 2) + Mathf.Pow((target.y - zone.CenterY) / zone.Height * 2, 2), 0, 1);
+                Assert.Equal(0.5f, target.z, 4);
+                Assert.True(Vector3.Distance(path[0], launcher) < 0.2f, path[0] + " " + launcher + " " + path[1]);
+            }
+            var first = paths.First();
+            Assert.True(first.Value.Min(p => Vector3.Distance(p, first.Key.TargetPosition)) < 0.1f);
+            Assert.True(first.Value.Max(p => DistanceToLine(p, launcher, first.Key.TargetPosition)) > 0.3f);
+
+            GPv3.SetParameter("bomb_percent", 100f);
+            Assert.True(TestHost.StepUntil(() => Object.FindObjectOfType<Bomb>() != null));
+        }
+
+        [Fact]
+        public void LimbCollider_ScoresItsOwnBalls_PassingBallsAndHitBombsAreMisses()
+        {
+            Session("[" + LeftHandZone + "]", () => GPv3.SetParameter("spawn_rate", 0.5f));
+            var hand = LimbModel("LeftHand", Target);
+            TestHost.Press(KeyCode.Space);
+
+            Assert.True(TestHost.StepUntil(() => Text("Total") == "1"));
+            Assert.Equal("1", Text("LeftHandHits"));
+            Assert.Equal("1/1", Object.FindObjectOfType<TextMeshProUGUI>().text);
+
+            Object.Destroy(hand);
+            hand = LimbModel("RightHand", Target);
+            Assert.True(TestHost.StepUntil(() => Text("Total") == "2"));
+            Assert.Equal("1/2", Object.FindObjectOfType<TextMeshProUGUI>().text);
+
+            Object.Destroy(hand);
+            LimbModel("LeftHand", Target);
+            GPv3.SetParameter("bomb_percent", 100f);
+            Assert.True(TestHost.StepUntil(() => Text("Total") == "3"));
+            Assert.Equal("1/3", Object.FindObjectOfType<TextMeshProUGUI>().text);
+            Assert.Equal(new[] { "1", "0" }, new[] { Text("LeftHandHits"), Text("RightHandHits") });
+        }
+
+        [Fact]
+        public void Controller_CatchesABallWhenItGrips_AndThrowsItOnRelease()
+        {
+            var system = new CVRSystem();
+            OpenVR.System = system;
+            system.SetDevice(1, ETrackedDeviceClass.Controller, "CTRL-L", "vr_controller_vive_1_5", role: ETrackedControllerRole.LeftHand);
+            system.SetConnected(1, true);
+            system.SetPose(1, Target, Quaternion.identity);
+            Session("[" + LeftHandZone + "]", () => GPv3.SetParameter("spawn_rate", 0.1f));
+            var hand = GameObject.Find("Controller (left)").GetComponent<ControllerCollisionHandler>();
+            // The calibration half a second after the start puts the left hand model on it.
+            Assert.True(TestHost.StepUntil(() => hand.VisualElement != null));
+            try
+            {
+                TestHost.Press(KeyCode.Space);
+                Ball ball = null;
+                Assert.True(TestHost.StepUntil(() => (ball = Object.FindObjectOfType<Ball>()) != null && ball.transform.position.z < Target.z + 1.5f));
+                hand.gripAction.SetState(SteamVR_Input_Sources.LeftHand, true);
+                Assert.True(TestHost.StepUntil(() => ball.transform.parent == hand.transform));
+                Assert.Equal("1", Text("LeftHandHits"));
+
+                for (int i = 1; i <= 10; i++)
+                {
+                    system.SetPose(1, Target + new Vector3(0, 0.02f * i, 0.05f * i), Quaternion.identity);
+                    EngineHost.Step();
+                }
+                hand.gripAction.SetState(SteamVR_Input_Sources.LeftHand, false);
+                TestHost.Steps(2);
+                var body = ball.GetComponent<Rigidbody>();
+                Assert.Null(ball.transform.parent);
+                Assert.True(body.useGravity && body.velocity.z > 2f, body.velocity.ToString());
+                float z = ball.transform.position.z;
+                TestHost.Steps(10);
+                Assert.True(ball.transform.position.z > z + 0.2f);
+            }
+            finally
+            {
+                hand.gripAction.SetState(SteamVR_Input_Sources.LeftHand, false);
+            }
+        }
+
+        [Fact]
+        public void ZoneEditor_AddsDragsResizesAndDeletesZones_IntoTheParameters()
+        {
+            Session("[]");
+            Send(GameObject.Find("AddLeftHand"), Vector2.zero, ExecuteEvents.pointerClickHandler);
+            TestHost.Steps(2);
+            CircleZone added = Assert.Single(ZoneParameters());
+            Assert.Equal((0, PreviewArea.BaseLeftHandZone.Width, PreviewArea.BaseLeftHandZone.CenterX), (added.Limb, added.Width, added.CenterX));
+
+            var area = Object.FindObjectOfType<PreviewArea>();
+            const float metresPerPixel = 2.52f / 600;
+            Vector2 center = area.transform.position;
+            Drag(area.gameObject, center, center + new Vector2(60, 30));
+            CircleZone moved = Assert.Single(ZoneParameters());
+            Assert.Equal(added.CenterX + 60 * metresPerPixel, moved.CenterX, 3);
+            Assert.Equal(added.CenterY + 30 * metresPerPixel, moved.CenterY, 3);
+
+            Send(area.gameObject, center, ExecuteEvents.pointerEnterHandler);
+            var right = area.transform.Find("Right").gameObject;
+            Drag(right, right.transform.position, (Vector2)right.transform.position + new Vector2(40, 0));
+            CircleZone resized = Assert.Single(ZoneParameters());
+            Assert.Equal(moved.Width + 40 * metresPerPixel, resized.Width, 3);
+            Assert.Equal(moved.Height, resized.Height, 3);
+
+            Send(area.transform.Find("Delete").gameObject, Vector2.zero, ExecuteEvents.pointerClickHandler);
+            Assert.Empty(ZoneParameters());
+            TestHost.Steps(1);
+            Assert.Null(Object.FindObjectOfType<PreviewArea>());
+        }
+
+        [Fact]
+        public void LauncherSliders_MoveTheLauncherWithItsSound()
+        {
+            Session("[]");
+            var pivot = GameObject.Find("LauncherPivot").transform;
+            var sound = Object.FindObjectOfType<SoundManager>().GetComponent<AudioSource>();
+            Near(new Vector3(0, 0, 10), pivot.position);
+
+            GameObject.Find("LaunchDistance").GetComponent<Slider>().value = 15;
+            Assert.Equal(15, GPv3.GetParameter<int>("launch_distance"));
+            Assert.True(sound.isPlaying);
+            TestHost.Steps(10);
+            Assert.InRange(pivot.position.z, 10.5f, 14.5f);
+            Assert.True(TestHost.StepUntil(() => !sound.isPlaying));
+            Near(new Vector3(0, 0, 15), pivot.position);
+
+            GameObject.Find("LaunchSidewaysAngle").GetComponent<Slider>().value = 30;
+            Assert.True(sound.isPlaying);
+            Assert.True(TestHost.StepUntil(() => !sound.isPlaying));
+            Near(new Vector3(7.5f, 0, 15 * Mathf.Sin(60 * Mathf.Deg2Rad)), pivot.position);
+            Near(-pivot.position.normalized, pivot.forward);
+        }
+
+        [Fact]
+        public void SportChange_ChangesTheEnvironmentAndTheBalls()
+        {
+            Session("[" + LeftHandZone + "]");
+            var dropdown = GameObject.Find("SportDropdown").GetComponent<TMP_Dropdown>();
+            dropdown.value = (int)Sport.Handball;
+            TestHost.Steps(1);
+            Send(GameObject.Find("ValidateSport"), Vector2.zero, ExecuteEvents.pointerClickHandler);
+            TestHost.Steps(2);
+
+            Assert.Equal((int)Sport.Handball, GPv3.GetParameter<int>("sport"));
+            var terrains = Object.FindObjectOfType<EnvironmentSelector>().transform;
+            Assert.True(terrains.Find("Handball").gameObject.activeSelf);
+            Assert.False(terrains.Find("Football").gameObject.activeSelf);
+            var game = Object.FindObjectOfType<GameManager>();
+            Near(terrains.Find("Handball/ScoreAnchor").position + game.scoreTextOffset, Object.FindObjectOfType<TextMeshProUGUI>().transform.position);
+
+            TestHost.Press(KeyCode.Space);
+            Ball ball = null;
+            Assert.True(TestHost.StepUntil(() => (ball = Object.FindObjectOfType<Ball>()) != null));
+            Assert.Same(Resources.Load<Material>("Materials/Handball/Ball"), ball.GetComponent<MeshRenderer>().sharedMaterial);
+        }
+
+        [Fact]
+        public void Calibrate_RecentersAndPutsTheLimbModelsOnTheControllersAndTrackers()
+        {
+            var system = new CVRSystem();
+            OpenVR.System = system;
+            Session("[]");
+            TestHost.Steps(45);
+            Object.Instantiate(SolviraPackageResources.Instance.template_TrackerManager);
+            var head = Camera.main.transform;
+            head.localPosition = new Vector3(0.4f, 1.6f, 0.2f);
+            head.localRotation = Quaternion.Euler(0, 30, 0);
+            // Around the player, who faces 30° to the right: the controller of the left role is in
+            // the right hand.
+            Vector3 At(float right, float up) => new Vector3(0.4f, up, 0.2f) + Quaternion.Euler(0, 30, 0) * new Vector3(right, 0, 0.3f);
+            Device(system, 1, ETrackedDeviceClass.Controller, ETrackedControllerRole.LeftHand, At(0.25f, 1f));
+            Device(system, 2, ETrackedDeviceClass.Controller, ETrackedControllerRole.RightHand, At(-0.25f, 1f));
+            Device(system, 3, ETrackedDeviceClass.GenericTracker, ETrackedControllerRole.Invalid, At(-0.15f, 0.1f));
+            Device(system, 4, ETrackedDeviceClass.GenericTracker, ETrackedControllerRole.Invalid, At(0.15f, 0.1f));
+            TestHost.Steps(2);
+
+            Send(GameObject.Find("Calibrate"), Vector2.zero, ExecuteEvents.pointerClickHandler);
+            TestHost.Steps(2);
+
+            Near(new Vector3(0, head.position.y, 0), head.position);
+            Near(Vector3.forward, head.forward);
+            foreach (var (name, limb) in new[] { ("Controller (left)", Limb.RightHand), ("Controller (right)", Limb.LeftHand) })
+            {
+                var controller = GameObject.Find(name).GetComponent<ControllerCollisionHandler>();
+                Assert.Equal(limb, controller.limb);
+                Assert.Equal(controller.transform, controller.VisualElement.transform.parent);
+                Assert.False(controller.VisualElement.GetComponent<Collider>().enabled);
+            }
+            var feet = Enumerable.Range(0, TrackerManager.Count).Select(i => TrackerManager.GetTracker((uint)i)).OrderBy(tracker => tracker.position.x).ToList();
+            Assert.Equal(new[] { Limb.LeftFoot, Limb.RightFoot }, feet.Select(tracker => tracker.GetComponentInChildren<LimbCollisionHandler>().limb));
+            Assert.All(feet, tracker => Assert.Equal(0.07f, tracker.GetComponentInChildren<LimbCollisionHandler>().transform.position.y, 3));
+        }
+
+        [Fact]
+        public void Quit_SendsTheSessionsResultsToThePatientManager()
+        {
+            TestHost.StartScene();
+            EngineHost.Step();
+            WithPatientManager("{\"SESSION_DURATION\":5,\"spawn_rate\":0.34,\"circle_zone_params\":[" + LeftHandZone + "]}", store =>
+            {
+                Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
+                TestHost.Steps(12);
+                var hand = LimbModel("LeftHand", Target);
+                TestHost.Press(KeyCode.Space);
+                Assert.True(TestHost.StepUntil(() => Text("Total") == "1"));
+                Object.Destroy(hand);
+                Assert.True(TestHost.StepUntil(() => EngineHost.QuitRequested, 15));
+
+                JObject results = null;
+                var clock = Stopwatch.StartNew();
+                while ((results = (JObject)JObject.Parse(File.ReadAllText(store))["results"]).Count == 0 && clock.Elapsed.TotalSeconds < 5) System.Threading.Thread.Sleep(50);
+                Assert.Equal((1, 1, 0, 0, 5, 50f), ((int)results["left_hand_hits"], (int)results["left_hand_misses"], (int)results["right_hand_hits"], (int)results["combined_hands_hits"], (int)results["time_elapsed"], (float)results["total_success_rate"]));
+                var zone = Assert.Single(CircleZone.FromJsonArray(results["circle_zone_data"].ToString()));
+                Assert.Equal((0, 1, 1), (zone.Limb, zone.HitBalls, zone.MissedBalls));
+            });
+        }
+
+        // ---- Helpers ----
+
+        /// <summary>
+        /// The scene after its first frame, given the session's parameters (set by the action, and
+        /// the zones) as the patient-manager link gives them; then frames until the launcher is set.
+        /// </summary>
+        void Session(string zones, Action parameters = null)
+        {
+            TestHost.StartScene();
+            EngineHost.Step();
+            DefaultParameters();
+            GPv3.SetParameter<object>("circle_zone_params", JToken.Parse(zones));
+            parameters?.Invoke();
+            Communication.OnInitialization.Invoke();
+            TestHost.Steps(12);
+        }
+
+        /// <summary>
+        /// Starts the patient-manager stand-in on a free port with the session and links to it as
+        /// the bootstrap does; gives the test the stand-in's store file. Then puts the link back.
+        /// </summary>
+        void WithPatientManager(string session, Action<string> test)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ball-pm-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "session.json"), session);
+            string store = Path.Combine(folder, "store.json");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var start = new ProcessStartInfo("node") { WorkingDirectory = Example.Scene.Root, RedirectStandardOutput = true, RedirectStandardInput = true };
+            foreach (string argument in new[] { "stubs/patient-manager/server.js", Path.Combine(folder, "session.json"), "--port", port.ToString(), "--store", store }) start.ArgumentList.Add(argument);
+            var established = typeof(Communication).GetField("_communicationEtablished", BindingFlags.NonPublic | BindingFlags.Static);
+            string entryPoint = Communication.EntryPoint;
+            var socket = Link.Socket;
+            using var process = Process.Start(start);
+            process.BeginOutputReadLine();
+            try
+            {
+                DefaultParameters();
+                established.SetValue(null, false);
+                Communication.EntryPoint = "http://localhost:" + port + "/";
+                Communication.Initialize();
+                test(store);
+            }
+            finally
+            {
+                if (Link.Socket != socket) Link.Socket?.Dispose();
+                Link.Socket = socket;
+                Communication.EntryPoint = entryPoint;
+                established.SetValue(null, false);
+                process.Kill();
+                process.WaitForExit();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// Keeps GPv3's values to put them back, and gives the test the parameters' defaults.
+        /// </summary>
+        void DefaultParameters()
+        {
+            GPv3.Initialize(true);
+            _parameters ??= GPv3.GetParametersConstraints().ToDictionary(p => p.Key, p => p.Value.value);
+            _results ??= GPv3.GetResultsConstraints().ToDictionary(r => r.Key, r => r.Value.@default);
+            foreach (var parameter in GPv3.GetParametersConstraints().Values) parameter.value = null;
+        }
+
+        /// <summary>A limb model of the exercise, placed in the scene.</summary>
+        static GameObject LimbModel(string name, Vector3 position) => Object.Instantiate(Resources.Load<GameObject>("Prefabs/Limbs/" + name), position, Quaternion.identity);
+
+        static void Device(CVRSystem system, uint index, ETrackedDeviceClass type, ETrackedControllerRole role, Vector3 position)
+        {
+            system.SetDevice(index, type, "LHR-" + index, type == ETrackedDeviceClass.Controller ? "vr_controller_vive_1_5" : "{htc}vr_tracker_vive_3_0", null, role);
+            system.SetConnected(index, true);
+            system.SetPose(index, position, Quaternion.identity);
+        }
+
+        static List<CircleZone> ZoneParameters() => CircleZone.FromJsonArray(GPv3.GetParameter<object>("circle_zone_params").ToString());
+
+        static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
+
+        static void Send<T>(GameObject target, Vector2 position, ExecuteEvents.EventFunction<T> function) where T : IEventSystemHandler
+        {
+            ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current) { position = position, button = PointerEventData.InputButton.Left }, function);
+        }
+
+        /// <summary>
+        /// A left-button drag as the event system sends it: press on the object, then the drag
+        /// events to the zone that it belongs to, release.
+        /// </summary>
+        static void Drag(GameObject pressed, Vector2 from, Vector2 to)
+        {
+            var area = pressed.GetComponentInParent<PreviewArea>().gameObject;
+            Send(pressed, from, ExecuteEvents.pointerDownHandler);
+            Send(area, from, ExecuteEvents.beginDragHandler);
+            Send(area, to, ExecuteEvents.dragHandler);
+            Send(pressed, to, ExecuteEvents.pointerUpHandler);
+            Send(area, to, ExecuteEvents.endDragHandler);
+        }
+
+        static float DistanceToLine(Vector3 point, Vector3 a, Vector3 b) => Vector3.Cross(b - a, point - a).magnitude / (b - a).magnitude;
+
+        static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"Expected {expected}, got {actual}.");
+    }
+}
