@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Solvira.Device.External;
 using Solvira.Device.External.Platform;
+using Solvira.PatientManager;
 using Solvira.PatientManager.Settings;
 using Solvira.Tools;
 using UnityEngine;
@@ -39,6 +40,7 @@ namespace Tests
                 CommonSettings.Singleton.localization.dateFormat = "YMD";
                 data.forceMesurementPlatform_usage = Usage.Required;
                 server.Input("load 70 40 -60");
+                GPv3.Initialize(); // as Communication does at start: patient_height (m) is known
                 UnityEngine.Object.Instantiate(SolviraPackage.Resources.template_DeviceManager);
                 Assert.True(TestHost.StepUntil(() => StaticVR.IsStarted() && StaticVR.GetRealCoP() == new Vector2(40, -60), 15), "The plate starts.");
 
@@ -52,19 +54,21 @@ namespace Tests
                 server.Input("load 70 80 -30");
                 Assert.True(TestHost.StepUntil(() => StaticVR.GetRealCoP() == new Vector2(80, -30), 15), "The load moves.");
                 Frames(60);
-                double duration = TimeSpan.Parse(report.data_duration.text, CultureInfo.InvariantCulture).TotalSeconds;
-                Assert.InRange(duration, clock.Elapsed.TotalSeconds - 0.25, clock.Elapsed.TotalSeconds);
+                EngineHost.Step(0.2f); // long enough for the report to rerun the analysis now
+                double elapsed = clock.Elapsed.TotalSeconds, duration = TimeSpan.Parse(report.data_duration.text, CultureInfo.InvariantCulture).TotalSeconds;
+                Assert.InRange(duration, elapsed - 0.25, elapsed);
                 Assert.Equal(50 / duration, Number(report.data_cop_speed.text), 0.5);
-                Assert.Equal(Math.Asin(50 / duration / 1650) * 180 / Math.PI, Number(report.data_cop_angular_speed.text), 0.05);
+                Assert.Equal(Math.Asin(50 / duration / (GPv3.GetParameter<float>("patient_height") * 1000)) * 180 / Math.PI, Number(report.data_cop_angular_speed.text), 0.05);
                 Assert.Equal(("40 mm", "30 mm", "0 mm²"), (report.data_ellipse_amplitude_x.text, report.data_ellipse_amplitude_y.text, report.data_ellipse_surface.text));
                 Assert.StartsWith($"VR Ball Exercise - v1.0.0 - {DateTime.Now:yyyy/MM/dd} ", report.subtitle.text);
 
                 // Plotted on 0..1: the plate's ±(200, 300) mm. The 90 % ellipse of a load on two
-                // points is the segment between them.
+                // points is flat, on the line through them, and at least as long as their distance.
                 Vector2 from = new Vector2(0.6f, 0.4f), to = new Vector2(0.7f, 0.45f);
-                Vector2[] stato = report.stato_lineRenderer.Points;
+                Vector2[] stato = report.stato_lineRenderer.Points, ellipse = report.ellipse_lineRenderer.Points;
                 Assert.True(Near(stato[0], from) && Near(stato[^1], to) && stato.All(p => Near(p, from) || Near(p, to)), "The statokinesigram.");
-                Assert.All(report.ellipse_lineRenderer.Points, p => Assert.Equal(0, (p.x - from.x) * (to.y - from.y) - (p.y - from.y) * (to.x - from.x), 4));
+                Assert.All(ellipse, p => Assert.Equal(0, (p.x - from.x) * (to.y - from.y) - (p.y - from.y) * (to.x - from.x), 4));
+                Assert.True(ellipse.Max(p => (p - ellipse[0]).magnitude) > (to - from).magnitude - 1e-4f, "The ellipse's length.");
             }
             finally
             {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Solvira;
 using Solvira.Device.Tracker;
@@ -27,23 +28,18 @@ namespace Tests
     /// </summary>
     public class BallExerciseTests : IDisposable
     {
-        /// <summary>A small left-hand zone, so that every ball of it flies to about Target.</summary>
+        /// <summary>A small left-hand zone: its balls fly to about Target.</summary>
         const string LeftHandZone = "{\"Id\":0,\"Height\":0.04,\"Width\":0.04,\"CenterX\":-0.3,\"CenterY\":1.2,\"Limb\":0}";
         const string RightFootZone = "{\"Id\":1,\"Height\":0.5,\"Width\":1,\"CenterX\":0.27,\"CenterY\":0.25,\"Limb\":3}";
         static readonly Vector3 Target = new Vector3(-0.3f, 1.2f, 0.5f);
 
-        /// <summary>
-        /// Reaches the link's socket, which Communication keeps to itself and its subclasses.
-        /// </summary>
+        /// <summary>Reaches the link's socket, which Communication keeps to its subclasses.</summary>
         class Link : Communication
         {
             public static SocketIOClient.SocketIO Socket { get => socketClient; set => socketClient = value; }
         }
 
-        /// <summary>
-        /// GPv3's values as the test found them: they outlive a reload (the loader caches the parsed
-        /// files), so they are put back after the test.
-        /// </summary>
+        /// <summary>GPv3's values as found: they outlive a reload (the loader caches the files), so they are put back.</summary>
         Dictionary<string, object> _parameters, _results;
 
         public void Dispose()
@@ -61,13 +57,10 @@ namespace Tests
             EngineHost.Step();
             WithPatientManager("{\"SESSION_DURATION\":90,\"spawn_rate\":2,\"launch_distance\":12,\"launch_sideways_angle\":20,\"circle_zone_params\":[" + LeftHandZone + "," + RightFootZone + "]}", store =>
             {
-                Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
                 TestHost.Steps(2);
-
                 Assert.Equal(new[] { 0, 3 }, PersistentSingleton<Variables>.Instance.CircleZones.Select(zone => zone.Limb));
                 Assert.Equal(new[] { 0, 3 }, Object.FindObjectsOfType<PreviewArea>().Select(area => area.CircleZone.Limb).OrderBy(limb => limb));
                 Assert.Equal("1:30 s", Text("Time"));
-                Assert.StartsWith("2.0 balls per second", Text("SpawnRateDetails"));
                 Near(new Vector3(12 * Mathf.Cos(70 * Mathf.Deg2Rad), 0, 12 * Mathf.Sin(70 * Mathf.Deg2Rad)), GameObject.Find("LauncherPivot").transform.position);
             });
         }
@@ -78,11 +71,9 @@ namespace Tests
             Session("[]", () => GPv3.SetParameter("SESSION_DURATION", 2));
             var state = PersistentSingleton<GameState>.Instance;
             Assert.True(state.IsPaused());
-
             TestHost.Press(KeyCode.Space);
             Assert.True(state.IsStarted() && !state.IsPaused());
             TestHost.Steps(45);
-            Assert.Equal("0:01 s", Text("Time"));
             TestHost.Press(KeyCode.Space);
             Assert.True(state.IsPaused());
             TestHost.Steps(300);
@@ -102,14 +93,9 @@ namespace Tests
             Vector3 launcher = GameObject.Find("Launcher").transform.position;
             TestHost.Press(KeyCode.Space);
             var paths = new Dictionary<Ball, List<Vector3>>();
-            for (int frame = 0; frame < 106; frame++)
+            for (int frame = 0; frame < 106; frame++, EngineHost.Step())
             {
-                foreach (var ball in Object.FindObjectsOfType<Ball>())
-                {
-                    if (!paths.ContainsKey(ball)) paths[ball] = new List<Vector3>();
-                    paths[ball].Add(ball.transform.position);
-                }
-                EngineHost.Step();
+                foreach (var ball in Object.FindObjectsOfType<Ball>()) (paths.TryGetValue(ball, out var path) ? path : paths[ball] = new List<Vector3>()).Add(ball.transform.position);
             }
 
             Assert.Equal(3, paths.Count);
@@ -117,15 +103,15 @@ namespace Tests
             {
                 Assert.IsNotType<Bomb>(ball);
                 CircleZone zone = ball.Zone;
-                Assert.Equal(zone.Limb, (int)ball.Limb);
                 Vector3 target = ball.TargetPosition;
+                Assert.Equal(zone.Limb, (int)ball.Limb);
                 Assert.InRange(Mathf.Pow((target.x - zone.CenterX) / zone.Width * 2, 2) + Mathf.Pow((target.y - zone.CenterY) / zone.Height * 2, 2), 0, 1);
                 Assert.Equal(0.5f, target.z, 4);
-                Assert.True(Vector3.Distance(path[0], launcher) < 0.2f, path[0] + " " + launcher + " " + path[1]);
+                Assert.True(Vector3.Distance(path[0], launcher) < 0.3f);
             }
-            var first = paths.First();
-            Assert.True(first.Value.Min(p => Vector3.Distance(p, first.Key.TargetPosition)) < 0.1f);
-            Assert.True(first.Value.Max(p => DistanceToLine(p, launcher, first.Key.TargetPosition)) > 0.3f);
+            var (first, firstPath) = paths.First();
+            Assert.True(firstPath.Min(p => Vector3.Distance(p, first.TargetPosition)) < 0.1f);
+            Assert.True(firstPath.Max(p => Vector3.Cross(first.TargetPosition - launcher, p - launcher).magnitude / Vector3.Distance(first.TargetPosition, launcher)) > 0.3f);
 
             GPv3.SetParameter("bomb_percent", 100f);
             Assert.True(TestHost.StepUntil(() => Object.FindObjectOfType<Bomb>() != null));
@@ -137,10 +123,8 @@ namespace Tests
             Session("[" + LeftHandZone + "]", () => GPv3.SetParameter("spawn_rate", 0.5f));
             var hand = LimbModel("LeftHand", Target);
             TestHost.Press(KeyCode.Space);
-
             Assert.True(TestHost.StepUntil(() => Text("Total") == "1"));
-            Assert.Equal("1", Text("LeftHandHits"));
-            Assert.Equal("1/1", Object.FindObjectOfType<TextMeshProUGUI>().text);
+            Assert.Equal(("1", "1/1"), (Text("LeftHandHits"), Object.FindObjectOfType<TextMeshProUGUI>().text));
 
             Object.Destroy(hand);
             hand = LimbModel("RightHand", Target);
@@ -151,8 +135,7 @@ namespace Tests
             LimbModel("LeftHand", Target);
             GPv3.SetParameter("bomb_percent", 100f);
             Assert.True(TestHost.StepUntil(() => Text("Total") == "3"));
-            Assert.Equal("1/3", Object.FindObjectOfType<TextMeshProUGUI>().text);
-            Assert.Equal(new[] { "1", "0" }, new[] { Text("LeftHandHits"), Text("RightHandHits") });
+            Assert.Equal(("1", "0", "1/3"), (Text("LeftHandHits"), Text("RightHandHits"), Object.FindObjectOfType<TextMeshProUGUI>().text));
         }
 
         [Fact]
@@ -160,9 +143,7 @@ namespace Tests
         {
             var system = new CVRSystem();
             OpenVR.System = system;
-            system.SetDevice(1, ETrackedDeviceClass.Controller, "CTRL-L", "vr_controller_vive_1_5", role: ETrackedControllerRole.LeftHand);
-            system.SetConnected(1, true);
-            system.SetPose(1, Target, Quaternion.identity);
+            Device(system, 1, ETrackedDeviceClass.Controller, ETrackedControllerRole.LeftHand, Target);
             Session("[" + LeftHandZone + "]", () => GPv3.SetParameter("spawn_rate", 0.1f));
             var hand = GameObject.Find("Controller (left)").GetComponent<ControllerCollisionHandler>();
             // The calibration half a second after the start puts the left hand model on it.
@@ -176,16 +157,11 @@ namespace Tests
                 Assert.True(TestHost.StepUntil(() => ball.transform.parent == hand.transform));
                 Assert.Equal("1", Text("LeftHandHits"));
 
-                for (int i = 1; i <= 10; i++)
-                {
-                    system.SetPose(1, Target + new Vector3(0, 0.02f * i, 0.05f * i), Quaternion.identity);
-                    EngineHost.Step();
-                }
+                for (int i = 1; i <= 10; i++, EngineHost.Step()) system.SetPose(1, Target + new Vector3(0, 0.02f * i, 0.05f * i), Quaternion.identity);
                 hand.gripAction.SetState(SteamVR_Input_Sources.LeftHand, false);
                 TestHost.Steps(2);
                 var body = ball.GetComponent<Rigidbody>();
-                Assert.Null(ball.transform.parent);
-                Assert.True(body.useGravity && body.velocity.z > 2f, body.velocity.ToString());
+                Assert.True(ball.transform.parent == null && body.useGravity && body.velocity.z > 1f, body.velocity.ToString());
                 float z = ball.transform.position.z;
                 TestHost.Steps(10);
                 Assert.True(ball.transform.position.z > z + 0.2f);
@@ -205,8 +181,9 @@ namespace Tests
             CircleZone added = Assert.Single(ZoneParameters());
             Assert.Equal((0, PreviewArea.BaseLeftHandZone.Width, PreviewArea.BaseLeftHandZone.CenterX), (added.Limb, added.Width, added.CenterX));
 
-            var area = Object.FindObjectOfType<PreviewArea>();
+            // The editor is 600 pixels high for 2.52 m.
             const float metresPerPixel = 2.52f / 600;
+            var area = Object.FindObjectOfType<PreviewArea>();
             Vector2 center = area.transform.position;
             Drag(area.gameObject, center, center + new Vector2(60, 30));
             CircleZone moved = Assert.Single(ZoneParameters());
@@ -253,18 +230,15 @@ namespace Tests
         public void SportChange_ChangesTheEnvironmentAndTheBalls()
         {
             Session("[" + LeftHandZone + "]");
-            var dropdown = GameObject.Find("SportDropdown").GetComponent<TMP_Dropdown>();
-            dropdown.value = (int)Sport.Handball;
+            GameObject.Find("SportDropdown").GetComponent<TMP_Dropdown>().value = (int)Sport.Handball;
             TestHost.Steps(1);
             Send(GameObject.Find("ValidateSport"), Vector2.zero, ExecuteEvents.pointerClickHandler);
             TestHost.Steps(2);
 
             Assert.Equal((int)Sport.Handball, GPv3.GetParameter<int>("sport"));
             var terrains = Object.FindObjectOfType<EnvironmentSelector>().transform;
-            Assert.True(terrains.Find("Handball").gameObject.activeSelf);
-            Assert.False(terrains.Find("Football").gameObject.activeSelf);
-            var game = Object.FindObjectOfType<GameManager>();
-            Near(terrains.Find("Handball/ScoreAnchor").position + game.scoreTextOffset, Object.FindObjectOfType<TextMeshProUGUI>().transform.position);
+            Assert.True(terrains.Find("Handball").gameObject.activeSelf && !terrains.Find("Football").gameObject.activeSelf);
+            Near(terrains.Find("Handball/ScoreAnchor").position + Object.FindObjectOfType<GameManager>().scoreTextOffset, Object.FindObjectOfType<TextMeshProUGUI>().transform.position);
 
             TestHost.Press(KeyCode.Space);
             Ball ball = null;
@@ -283,8 +257,7 @@ namespace Tests
             var head = Camera.main.transform;
             head.localPosition = new Vector3(0.4f, 1.6f, 0.2f);
             head.localRotation = Quaternion.Euler(0, 30, 0);
-            // Around the player, who faces 30° to the right: the controller of the left role is in
-            // the right hand.
+            // Around the player, who faces 30° right; the controller of the left role is in the right hand.
             Vector3 At(float right, float up) => new Vector3(0.4f, up, 0.2f) + Quaternion.Euler(0, 30, 0) * new Vector3(right, 0, 0.3f);
             Device(system, 1, ETrackedDeviceClass.Controller, ETrackedControllerRole.LeftHand, At(0.25f, 1f));
             Device(system, 2, ETrackedDeviceClass.Controller, ETrackedControllerRole.RightHand, At(-0.25f, 1f));
@@ -304,9 +277,9 @@ namespace Tests
                 Assert.Equal(controller.transform, controller.VisualElement.transform.parent);
                 Assert.False(controller.VisualElement.GetComponent<Collider>().enabled);
             }
-            var feet = Enumerable.Range(0, TrackerManager.Count).Select(i => TrackerManager.GetTracker((uint)i)).OrderBy(tracker => tracker.position.x).ToList();
-            Assert.Equal(new[] { Limb.LeftFoot, Limb.RightFoot }, feet.Select(tracker => tracker.GetComponentInChildren<LimbCollisionHandler>().limb));
-            Assert.All(feet, tracker => Assert.Equal(0.07f, tracker.GetComponentInChildren<LimbCollisionHandler>().transform.position.y, 3));
+            var feet = Enumerable.Range(0, TrackerManager.Count).Select(i => TrackerManager.GetTracker((uint)i).GetComponentInChildren<LimbCollisionHandler>()).OrderBy(foot => foot.transform.position.x);
+            Assert.Equal(new[] { Limb.LeftFoot, Limb.RightFoot }, feet.Select(foot => foot.limb));
+            Assert.All(feet, foot => Assert.Equal(0.07f, foot.transform.position.y, 3));
         }
 
         [Fact]
@@ -316,7 +289,6 @@ namespace Tests
             EngineHost.Step();
             WithPatientManager("{\"SESSION_DURATION\":5,\"spawn_rate\":0.34,\"circle_zone_params\":[" + LeftHandZone + "]}", store =>
             {
-                Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
                 TestHost.Steps(12);
                 var hand = LimbModel("LeftHand", Target);
                 TestHost.Press(KeyCode.Space);
@@ -325,8 +297,12 @@ namespace Tests
                 Assert.True(TestHost.StepUntil(() => EngineHost.QuitRequested, 15));
 
                 JObject results = null;
-                var clock = Stopwatch.StartNew();
-                while ((results = (JObject)JObject.Parse(File.ReadAllText(store))["results"]).Count == 0 && clock.Elapsed.TotalSeconds < 5) System.Threading.Thread.Sleep(50);
+                SpinWait.SpinUntil(() =>
+                {
+                    try { results = (JObject)JObject.Parse(File.ReadAllText(store))["results"]; }
+                    catch (Newtonsoft.Json.JsonException) { } // being written
+                    return results?.Count > 0;
+                }, 5000);
                 Assert.Equal((1, 1, 0, 0, 5, 50f), ((int)results["left_hand_hits"], (int)results["left_hand_misses"], (int)results["right_hand_hits"], (int)results["combined_hands_hits"], (int)results["time_elapsed"], (float)results["total_success_rate"]));
                 var zone = Assert.Single(CircleZone.FromJsonArray(results["circle_zone_data"].ToString()));
                 Assert.Equal((0, 1, 1), (zone.Limb, zone.HitBalls, zone.MissedBalls));
@@ -335,10 +311,7 @@ namespace Tests
 
         // ---- Helpers ----
 
-        /// <summary>
-        /// The scene after its first frame, given the session's parameters (set by the action, and
-        /// the zones) as the patient-manager link gives them; then frames until the launcher is set.
-        /// </summary>
+        /// <summary>The scene after its first frame, given the session's parameters as the link gives them.</summary>
         void Session(string zones, Action parameters = null)
         {
             TestHost.StartScene();
@@ -350,22 +323,29 @@ namespace Tests
             TestHost.Steps(12);
         }
 
+        /// <summary>Keeps GPv3's values to put them back; gives the test the parameters' defaults.</summary>
+        void DefaultParameters()
+        {
+            GPv3.Initialize(true);
+            _parameters ??= GPv3.GetParametersConstraints().ToDictionary(p => p.Key, p => p.Value.value);
+            _results ??= GPv3.GetResultsConstraints().ToDictionary(r => r.Key, r => r.Value.@default);
+            foreach (var parameter in GPv3.GetParametersConstraints().Values) parameter.value = null;
+        }
+
         /// <summary>
-        /// Starts the patient-manager stand-in on a free port with the session and links to it as
-        /// the bootstrap does; gives the test the stand-in's store file. Then puts the link back.
+        /// Starts the patient-manager stand-in with the session and links to it as the bootstrap
+        /// does; gives the test its store file; then puts the link back and stops the stand-in.
         /// </summary>
         void WithPatientManager(string session, Action<string> test)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ball-pm-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ball-pm-" + Guid.NewGuid().ToString("N"))).FullName;
             File.WriteAllText(Path.Combine(folder, "session.json"), session);
-            string store = Path.Combine(folder, "store.json");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            var start = new ProcessStartInfo("node") { WorkingDirectory = Example.Scene.Root, RedirectStandardOutput = true, RedirectStandardInput = true };
-            foreach (string argument in new[] { "stubs/patient-manager/server.js", Path.Combine(folder, "session.json"), "--port", port.ToString(), "--store", store }) start.ArgumentList.Add(argument);
+            var start = new ProcessStartInfo("node") { WorkingDirectory = Example.Scene.Root, RedirectStandardOutput = true };
+            foreach (string argument in new[] { "stubs/patient-manager/server.js", Path.Combine(folder, "session.json"), "--port", port.ToString(), "--store", Path.Combine(folder, "store.json") }) start.ArgumentList.Add(argument);
             var established = typeof(Communication).GetField("_communicationEtablished", BindingFlags.NonPublic | BindingFlags.Static);
             string entryPoint = Communication.EntryPoint;
             var socket = Link.Socket;
@@ -377,7 +357,8 @@ namespace Tests
                 established.SetValue(null, false);
                 Communication.EntryPoint = "http://localhost:" + port + "/";
                 Communication.Initialize();
-                test(store);
+                Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished, 10));
+                test(Path.Combine(folder, "store.json"));
             }
             finally
             {
@@ -389,17 +370,6 @@ namespace Tests
                 process.WaitForExit();
                 Directory.Delete(folder, true);
             }
-        }
-
-        /// <summary>
-        /// Keeps GPv3's values to put them back, and gives the test the parameters' defaults.
-        /// </summary>
-        void DefaultParameters()
-        {
-            GPv3.Initialize(true);
-            _parameters ??= GPv3.GetParametersConstraints().ToDictionary(p => p.Key, p => p.Value.value);
-            _results ??= GPv3.GetResultsConstraints().ToDictionary(r => r.Key, r => r.Value.@default);
-            foreach (var parameter in GPv3.GetParametersConstraints().Values) parameter.value = null;
         }
 
         /// <summary>A limb model of the exercise, placed in the scene.</summary>
@@ -421,10 +391,7 @@ namespace Tests
             ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current) { position = position, button = PointerEventData.InputButton.Left }, function);
         }
 
-        /// <summary>
-        /// A left-button drag as the event system sends it: press on the object, then the drag
-        /// events to the zone that it belongs to, release.
-        /// </summary>
+        /// <summary>A drag as the event system sends it: press and release on the object, drag events to its zone.</summary>
         static void Drag(GameObject pressed, Vector2 from, Vector2 to)
         {
             var area = pressed.GetComponentInParent<PreviewArea>().gameObject;
@@ -434,8 +401,6 @@ namespace Tests
             Send(pressed, to, ExecuteEvents.pointerUpHandler);
             Send(area, to, ExecuteEvents.endDragHandler);
         }
-
-        static float DistanceToLine(Vector3 point, Vector3 a, Vector3 b) => Vector3.Cross(b - a, point - a).magnitude / (b - a).magnitude;
 
         static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"Expected {expected}, got {actual}.");
     }

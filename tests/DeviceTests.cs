@@ -400,7 +400,7 @@ namespace Tests
             var clock = Stopwatch.StartNew();
             while (!condition())
             {
-                    Assert.True(clock.Elapsed.TotalSeconds < 15, "Timed out waiting for " + what + ".");
+                Assert.True(clock.Elapsed.TotalSeconds < 15, "Timed out waiting for " + what + ".");
                 Thread.Sleep(5);
             }
         }
@@ -471,8 +471,6 @@ namespace Tests
             {
                 Quit();
                 _project.packageData = _shipped;
-                Input.SetAxis("Vertical", 0);
-                Input.SetAxis("Horizontal", 0);
             }
 
             /// <summary>The static state that a new process starts with and that the device classes keep for the whole run.</summary>

@@ -190,7 +190,7 @@ namespace Tests
         public void NoPatientManager_IsReported()
         {
             TestHost.StartScene();
-            WithLink(null, pm => Assert.True(TestHost.StepUntil(() => TestHost.Logged("No patient manager answers"), 10)));
+            WithLink(null, pm => Assert.True(TestHost.StepUntil(() => TestHost.Logged("No patient manager answers\n" + Communication.EntryPoint), 10)));
         }
 
         static void Expect(StandIn pm, Action send, string line)
@@ -202,13 +202,17 @@ namespace Tests
         /// <summary>
         /// Starts the stand-in (none when session is null: a port where nothing listens) and the
         /// link as the bootstrap does after the licence check; then closes the link and puts the
-        /// link's statics and GPv3 back as they were.
+        /// link's statics and GPv3's values back as they were.
         /// </summary>
         static void WithLink(string session, Action<StandIn> test)
         {
             string entryPoint = Communication.EntryPoint;
             var socket = Link.Socket;
             object established = s_Established.GetValue(null);
+            // GPv3's values outlive a reload (the loader keeps the parsed files), so they are kept
+            // here and put back.
+            var parameters = GPv3.GetParametersConstraints().ToDictionary(p => p.Key, p => p.Value.value);
+            var results = GPv3.GetResultsConstraints().ToDictionary(r => r.Key, r => r.Value.@default);
             s_Established.SetValue(null, false);
             using var pm = new StandIn(session);
             try
@@ -223,7 +227,8 @@ namespace Tests
                 Link.Socket = socket;
                 Communication.EntryPoint = entryPoint;
                 s_Established.SetValue(null, established);
-                GPv3.Initialize(true);
+                foreach (var (key, value) in parameters) GPv3.GetParameterConstraint(key).value = value;
+                foreach (var (key, value) in results) GPv3.GetResultConstraints(key).@default = value;
             }
         }
 
@@ -258,7 +263,7 @@ namespace Tests
                 if (!TestHost.StepUntil(() => Received("# listening " + Port), 10))
                 {
                     Dispose();
-                    Assert.Fail("The stand-in did not start: " + string.Join("\n", _lines));
+                    Assert.Fail("The stand-in did not start: " + this);
                 }
             }
 

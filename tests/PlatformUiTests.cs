@@ -190,7 +190,7 @@ namespace Tests
         public void SwitchBlock_FollowsAndWritesABoolParameter()
         {
             using var setup = Begin("visual_aid");
-            var block = Add<SwitchBlock>("VisualAid");
+            var block = Add<Solvira.Utility.UI.SwitchBlock>("VisualAid");
             block.parameterKey = "visual_aid";
             var label = Add<Text>("Label", block);
             var toggle = Add<Toggle>("Toggle", block);
@@ -257,7 +257,7 @@ namespace Tests
             var block = Add<MinMaxSliderBlock>("Trajectory");
             block.min_parameterKey = "trajectory_height";
             block.max_parameterKey = "trajectory_lateral_distribution";
-            block.minimalDistance = 0.2f;
+            block.minimalDistance = 20f;
             var min = AddSlider("SliderMin", block);
             AddSlider("SliderMax", block);
             var labelMin = Add<Text>("LabelMin", block);
@@ -265,12 +265,12 @@ namespace Tests
             EngineHost.Step();
 
             // Moving min above max pushes max up by the minimal distance.
-            min.value = 7f;
+            min.value = 14f;
             EngineHost.Step();
-            Assert.Equal(0.7f, GPv3.GetParameter<float>("trajectory_height"), 4);
-            Assert.Equal(0.9f, GPv3.GetParameter<float>("trajectory_lateral_distribution"), 4);
-            Assert.Equal("0.7", labelMin.text);
-            Assert.Equal("0.9", labelMax.text);
+            Assert.Equal(70f, GPv3.GetParameter<float>("trajectory_height"), 4);
+            Assert.Equal(90f, GPv3.GetParameter<float>("trajectory_lateral_distribution"), 4);
+            Assert.Equal("70 <size=16>%</size>", labelMin.text);
+            Assert.Equal("90 <size=16>%</size>", labelMax.text);
             Assert.True(labelMin.rectTransform.anchoredPosition.x < labelMax.rectTransform.anchoredPosition.x);
         }
 

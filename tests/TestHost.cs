@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using Solvira.PatientManager;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +39,10 @@ namespace Tests
             lock (Logs) Logs.Clear();
             Application.logMessageReceived += (message, stackTrace, type) => { lock (Logs) Logs.Add(message); };
             Example.Scene.SetDataPath();
+            // Parameters and results as the data files give them, whatever an earlier test wrote.
+            foreach (var cache in new[] { "_parametersFileData", "_resultsFileData" })
+                typeof(FileLoader).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            GPv3.Initialize(true);
             return Example.Scene.Build();
         }
 

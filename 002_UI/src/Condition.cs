@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Solvira;
-using Solvira.Device.Platform;
+using Solvira.Device.External;
 
 /// <summary>
 /// Base class for a Condition

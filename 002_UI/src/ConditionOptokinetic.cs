@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Solvira;
-using Solvira.Device.Platform;
+using Solvira.Device.External;
 
 
 public class ConditionOptokinetic : Condition

@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Solvira;
 using Solvira.PatientManager;
+using PatientManager = Solvira.PatientManager;
 using static OldVariables;
 
 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Solvira.PatientManager.Mesures.GP;
 
 /// <summary>
 /// Holds a posture resampler at 90 Hz and, once the patient manager initializes, clears the

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Valve.VR;
 using System.Linq;
 using Solvira;
+using PatientManager = Solvira.PatientManager;
 using UnityEngine;
 using UnityEngine.UI;
 

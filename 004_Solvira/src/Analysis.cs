@@ -256,14 +256,14 @@ public static class Analysis
         };
 
         // The first name that exists as a parameter wins, and its declared type decides how it is
-        // read.
+        // read; a height in metres is turned into millimetres.
         foreach(var name in names)
         {
             if(GPv3.ExistsAsParameter(name))
             {
                 var constraint = GPv3.GetParameterConstraint(name);
                 if(constraint.type == "int") return GPv3.TryGetParameter(name, 1650);
-                if(constraint.type == "float") return (int) GPv3.TryGetParameter(name, 1650f);
+                if(constraint.type == "float") return (int) (GPv3.TryGetParameter(name, 1650f) * (constraint.GetUnit() == Solvira.PatientManager.Settings.Units.m ? 1000 : 1));
             }
         }
 
