@@ -64,7 +64,7 @@ namespace Tests
             program.Quit();
             foreach (string line in new[] { "[API] StaticVR.Stop", "[API] MotionVR.Stop", "[API] MotionVRPlus.Stop", "[API] Stream.Stop" })
                 WaitFor(() => second.Received(line), line);
-            Assert.Equal(1, started.Count);
+            Assert.Single(started);
         }
 
         [Fact]

@@ -80,7 +80,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Settings_CommandLineOverridesTheFile()
+        public async System.Threading.Tasks.Task Settings_CommandLineOverridesTheFile()
         {
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Example.Scene.Root, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
             start.ArgumentList.Add(typeof(Example.Program).Assembly.Location);
@@ -93,7 +93,7 @@ namespace Tests
             Assert.True(process.WaitForExit(30000));
 
             Assert.True(output.Contains("[CommonSettings] Settings imported !\nfr"), output);
-            Assert.Contains("No valid licence", errors.Result);
+            Assert.Contains("No valid licence", await errors);
         }
 
         [Fact]
