@@ -258,8 +258,8 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A choice among options; value is the chosen index.</summary>
-    public partial class Dropdown : Selectable
+    /// <summary>A choice among options; value is the chosen index. Base of Dropdown and TMP_Dropdown.</summary>
+    public abstract partial class DropdownBase : Selectable
     {
         /// <summary>One option.</summary>
         [Serializable]
@@ -288,21 +288,9 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private Text m_CaptionText;
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-
-        /// <summary>The text that shows the chosen option.</summary>
-        public Text captionText
-        {
-            get => m_CaptionText;
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
 
         public List<OptionData> options
         {
@@ -318,21 +306,7 @@ namespace UnityEngine.UI
         public int value
         {
             get => m_Value;
-            set
-            {
-                if (value == m_Value || m_Options.Count == 0)
-                {
-                    return;
-                }
-                int newValue = Mathf.Clamp(value, 0, m_Options.Count - 1);
-                if (newValue == m_Value)
-                {
-                    return;
-                }
-                m_Value = newValue;
-                RefreshShownValue();
-                m_OnValueChanged.Invoke(m_Value);
-            }
+            set => Set(value, true);
         }
 
         public DropdownEvent onValueChanged
@@ -341,18 +315,82 @@ namespace UnityEngine.UI
             set => m_OnValueChanged = value;
         }
 
+        /// <summary>Sets the value without invoking onValueChanged.</summary>
+        public void SetValueWithoutNotify(int input) => Set(input, false);
+
+        /// <summary>Appends one option per string.</summary>
+        public void AddOptions(List<string> options)
+        {
+            foreach (string option in options)
+            {
+                m_Options.Add(new OptionData(option));
+            }
+            RefreshShownValue();
+        }
+
+        /// <summary>Removes every option; the value goes back to 0.</summary>
+        public void ClearOptions()
+        {
+            m_Options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+
         /// <summary>Writes the chosen option's text into the caption.</summary>
         public void RefreshShownValue()
         {
-            if (m_CaptionText != null)
+            SetCaption(m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "");
+        }
+
+        protected abstract void SetCaption(string text);
+
+        private void Set(int input, bool sendCallback)
+        {
+            if (input == m_Value || m_Options.Count == 0)
             {
-                m_CaptionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "";
+                return;
+            }
+            int newValue = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            if (newValue == m_Value)
+            {
+                return;
+            }
+            m_Value = newValue;
+            RefreshShownValue();
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(m_Value);
             }
         }
     }
 
-    /// <summary>An editable text field.</summary>
-    public partial class InputField : Selectable
+    /// <summary>A choice among options, shown in a Text.</summary>
+    public partial class Dropdown : DropdownBase
+    {
+        [SerializeField] private Text m_CaptionText;
+
+        /// <summary>The text that shows the chosen option.</summary>
+        public Text captionText
+        {
+            get => m_CaptionText;
+            set
+            {
+                m_CaptionText = value;
+                RefreshShownValue();
+            }
+        }
+
+        protected override void SetCaption(string text)
+        {
+            if (m_CaptionText != null)
+            {
+                m_CaptionText.text = text;
+            }
+        }
+    }
+
+    /// <summary>An editable text field. Base of InputField and TMP_InputField.</summary>
+    public abstract partial class InputFieldBase : Selectable
     {
         [Serializable]
         public partial class SubmitEvent : UnityEvent<string>
@@ -372,16 +410,7 @@ namespace UnityEngine.UI
         public string text
         {
             get => m_Text;
-            set
-            {
-                value ??= "";
-                if (m_Text == value)
-                {
-                    return;
-                }
-                m_Text = value;
-                m_OnValueChanged.Invoke(m_Text);
-            }
+            set => SetText(value, true);
         }
 
         /// <summary>Invoked with the text when editing ends (sent by the host or a test here).</summary>
@@ -396,7 +425,30 @@ namespace UnityEngine.UI
             get => m_OnValueChanged;
             set => m_OnValueChanged = value;
         }
+
+        /// <summary>Sets the text without invoking onValueChanged.</summary>
+        public void SetTextWithoutNotify(string input) => SetText(input, false);
+
+        private void SetText(string value, bool sendCallback)
+        {
+            value ??= "";
+            if (m_Text == value)
+            {
+                return;
+            }
+            m_Text = value;
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(m_Text);
+            }
+        }
     }
+
+    /// <summary>An editable text field.</summary>
+    public partial class InputField : InputFieldBase
+    {
+    }
+
 
     /// <summary>A view that scrolls its content rect inside the viewport rect.</summary>
     [RequireComponent(typeof(RectTransform))]
