@@ -3,10 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Solvira.Device.External;
 using Solvira.Device.External.Platform;
@@ -21,7 +18,7 @@ namespace Tests
 {
     /// <summary>
     /// Issue E's report: the posturography analysis of the force plate's centre of pressure, with
-    /// the plate run by the hardware-server stand-in (started here as DeviceTests starts it).
+    /// the plate run by the hardware-server stand-in (started as DeviceTests starts it).
     /// </summary>
     public class AnalysisTests
     {
@@ -32,7 +29,7 @@ namespace Tests
             PackageData data = Projects.GetProject().packageData;
             Usage plate = data.forceMesurementPlatform_usage;
             string dateFormat = CommonSettings.Singleton.localization.dateFormat, folder = Directory.GetCurrentDirectory();
-            using var server = new HardwareServer();
+            using var server = new DeviceTests.HardwareServerProcess();
             try
             {
                 // The analysis writes tmp.txt into the working folder.
@@ -111,45 +108,5 @@ namespace Tests
         static float Number(string text) => float.Parse(text.Split(' ')[0], CultureInfo.InvariantCulture);
 
         static bool Near(Vector2 a, Vector2 b) => (a - b).magnitude < 1e-4f;
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), ".."));
-
-        /// <summary>
-        /// The hardware-server stand-in as a child process at a free local port (as in DeviceTests):
-        /// it writes its address to hw_server.settings, where the program finds it.
-        /// </summary>
-        sealed class HardwareServer : IDisposable
-        {
-            readonly Process _process;
-
-            public HardwareServer()
-            {
-                string artifacts = Path.Combine(AppContext.BaseDirectory, "hardware-server");
-                Run(false, "build", Path.Combine(RepoRoot(), "stubs", "hardware-server", "HardwareServer.csproj"), "--artifacts-path", artifacts, "-nodeReuse:false", "-v:q").WaitForExit();
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                _process = Run(true, Path.Combine(artifacts, "bin", "HardwareServer", "debug", "HardwareServer.dll"), "--port", port.ToString());
-                var ready = new ManualResetEventSlim();
-                _process.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("[HardwareServer] Ready") == true) ready.Set(); };
-                _process.BeginOutputReadLine();
-                Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "The hardware-server stand-in starts.");
-            }
-
-            static Process Run(bool input, params string[] args)
-            {
-                var info = new ProcessStartInfo("dotnet", args) { RedirectStandardInput = input, RedirectStandardOutput = true, UseShellExecute = false };
-                return Process.Start(info);
-            }
-
-            public void Input(string line) => _process.StandardInput.WriteLine(line);
-
-            public void Dispose()
-            {
-                _process.Kill(true);
-                _process.WaitForExit();
-            }
-        }
     }
 }

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Solvira;
@@ -33,21 +29,9 @@ namespace Tests
         const string RightFootZone = "{\"Id\":1,\"Height\":0.5,\"Width\":1,\"CenterX\":0.27,\"CenterY\":0.25,\"Limb\":3}";
         static readonly Vector3 Target = new Vector3(-0.3f, 1.2f, 0.5f);
 
-        /// <summary>Reaches the link's socket, which Communication keeps to its subclasses.</summary>
-        class Link : Communication
-        {
-            public static SocketIOClient.SocketIO Socket { get => socketClient; set => socketClient = value; }
-        }
-
-        /// <summary>GPv3's values as found: they outlive a reload (the loader caches the files), so they are put back.</summary>
-        Dictionary<string, object> _parameters, _results;
-
         public void Dispose()
         {
             OpenVR.System = null;
-            if (_parameters == null) return;
-            foreach (var (key, value) in _parameters) GPv3.GetParameterConstraint(key).value = value;
-            foreach (var (key, value) in _results) GPv3.GetResultConstraints(key).@default = value;
         }
 
         [Fact]
@@ -316,60 +300,22 @@ namespace Tests
         {
             TestHost.StartScene();
             EngineHost.Step();
-            DefaultParameters();
             GPv3.SetParameter<object>("circle_zone_params", JToken.Parse(zones));
             parameters?.Invoke();
             Communication.OnInitialization.Invoke();
             TestHost.Steps(12);
         }
 
-        /// <summary>Keeps GPv3's values to put them back; gives the test the parameters' defaults.</summary>
-        void DefaultParameters()
-        {
-            GPv3.Initialize(true);
-            _parameters ??= GPv3.GetParametersConstraints().ToDictionary(p => p.Key, p => p.Value.value);
-            _results ??= GPv3.GetResultsConstraints().ToDictionary(r => r.Key, r => r.Value.@default);
-            foreach (var parameter in GPv3.GetParametersConstraints().Values) parameter.value = null;
-        }
-
         /// <summary>
-        /// Starts the patient-manager stand-in with the session and links to it as the bootstrap
-        /// does; gives the test its store file; then puts the link back and stops the stand-in.
+        /// Links to the patient-manager stand-in with the session; gives the test its store file.
         /// </summary>
-        void WithPatientManager(string session, Action<string> test)
+        static void WithPatientManager(string session, Action<string> test)
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ball-pm-" + Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(folder, "session.json"), session);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var start = new ProcessStartInfo("node") { WorkingDirectory = Example.Scene.Root, RedirectStandardOutput = true };
-            foreach (string argument in new[] { "stubs/patient-manager/server.js", Path.Combine(folder, "session.json"), "--port", port.ToString(), "--store", Path.Combine(folder, "store.json") }) start.ArgumentList.Add(argument);
-            var established = typeof(Communication).GetField("_communicationEtablished", BindingFlags.NonPublic | BindingFlags.Static);
-            string entryPoint = Communication.EntryPoint;
-            var socket = Link.Socket;
-            using var process = Process.Start(start);
-            process.BeginOutputReadLine();
-            try
+            PatientManagerLink.With(session, pm =>
             {
-                DefaultParameters();
-                established.SetValue(null, false);
-                Communication.EntryPoint = "http://localhost:" + port + "/";
-                Communication.Initialize();
                 Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished, 10));
-                test(Path.Combine(folder, "store.json"));
-            }
-            finally
-            {
-                if (Link.Socket != socket) Link.Socket?.Dispose();
-                Link.Socket = socket;
-                Communication.EntryPoint = entryPoint;
-                established.SetValue(null, false);
-                process.Kill();
-                process.WaitForExit();
-                Directory.Delete(folder, true);
-            }
+                test(Path.Combine(pm.Folder, "store.json"));
+            });
         }
 
         /// <summary>A limb model of the exercise, placed in the scene.</summary>

@@ -492,7 +492,7 @@ namespace Tests
         /// address, port and process ID to hw_server.settings, where the program finds it. Built
         /// once per test run, into the tests' output folder.
         /// </summary>
-        sealed class HardwareServerProcess : IDisposable
+        internal sealed class HardwareServerProcess : IDisposable
         {
             static readonly Lazy<string> s_Dll = new Lazy<string>(Build);
             readonly List<string> _output = new List<string>();

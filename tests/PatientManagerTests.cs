@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Solvira.PatientManager;
@@ -27,22 +22,12 @@ namespace Tests
         const string Session = "{\"SESSION_DURATION\":60,\"spawn_rate\":2,\"visual_aid\":false,\"ball_speed\":60,\"sport\":2,\"circle_zone_params\":" + Zones + "}";
 
         /// <summary>
-        /// Reaches the link's socket, which Communication keeps to itself and its subclasses.
-        /// </summary>
-        class Link : Communication
-        {
-            public static SocketIOClient.SocketIO Socket { get => socketClient; set => socketClient = value; }
-        }
-
-        /// <summary>
         /// Reaches ExerciseState's session state, to leave it as it was found.
         /// </summary>
         class State : ExerciseState
         {
             public static ApplicationState Value { get => _state; set => _state = value; }
         }
-
-        static readonly FieldInfo s_Established = typeof(Communication).GetField("_communicationEtablished", BindingFlags.NonPublic | BindingFlags.Static);
 
         [Fact]
         public void Initialize_SetsEachKeyWithItsDeclaredTypeAndEstablishes()
@@ -53,7 +38,7 @@ namespace Tests
             Communication.OnInitialization.AddListener(count);
             try
             {
-                WithLink(Session, pm =>
+                PatientManagerLink.With(Session, pm =>
                 {
                     Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
                     Assert.Equal(1, initialized);
@@ -77,7 +62,7 @@ namespace Tests
             Communication.OnParameterUpdate.AddListener(record);
             try
             {
-                WithLink(Session, pm =>
+                PatientManagerLink.With(Session, pm =>
                 {
                     Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
                     pm.Type("set spawn_rate 2.5");
@@ -107,7 +92,7 @@ namespace Tests
             foreach (var e in events) e.Value.AddListener(listeners[e.Key]);
             try
             {
-                WithLink(Session, pm =>
+                PatientManagerLink.With(Session, pm =>
                 {
                     Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
                     camera.localPosition = new Vector3(1f, 1.5f, -0.5f);
@@ -134,7 +119,7 @@ namespace Tests
             var state = State.Value;
             try
             {
-                WithLink(Session, pm =>
+                PatientManagerLink.With(Session, pm =>
                 {
                     Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
                     GPv3.SetResult("left_hand_hits", 3);
@@ -162,8 +147,7 @@ namespace Tests
                     GPv3.SetParameter("ball_speed", 70);
                     Application.Quit();
                     Assert.True(TestHost.StepUntil(() => EngineHost.QuitRequested));
-                    Link.Socket.Dispose();
-                    Link.Socket = null;
+                    PatientManagerLink.Close();
                     Assert.True(TestHost.StepUntil(() => pm.Events().TakeLast(2).SequenceEqual(new[] { "parameter@update", "result@update" })
                         && pm.Payload("parameter@update")[0]["ball_speed"].Value<int>() == 70), pm.ToString());
                     Assert.Equal(GPv3.GetResultKeys(), ((JObject)pm.Payload("result@update")[0]).Properties().Select(p => p.Name));
@@ -179,7 +163,7 @@ namespace Tests
         public void ObjectParameter_GoesBackOutAsItsJson()
         {
             TestHost.StartScene();
-            WithLink(Session, pm =>
+            PatientManagerLink.With(Session, pm =>
             {
                 Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
                 Expect(pm, () => Communication.UpdateParameters("circle_zone_params"), "parameter@update [{\"circle_zone_params\":" + Zones + "}]");
@@ -190,126 +174,13 @@ namespace Tests
         public void NoPatientManager_IsReported()
         {
             TestHost.StartScene();
-            WithLink(null, pm => Assert.True(TestHost.StepUntil(() => TestHost.Logged("No patient manager answers\n" + Communication.EntryPoint), 10)));
+            PatientManagerLink.With(null, pm => Assert.True(TestHost.StepUntil(() => TestHost.Logged("No patient manager answers\n" + Communication.EntryPoint), 10)));
         }
 
-        static void Expect(StandIn pm, Action send, string line)
+        static void Expect(PatientManagerStandIn pm, Action send, string line)
         {
             send();
             Assert.True(TestHost.StepUntil(() => pm.Received(line)), line);
-        }
-
-        /// <summary>
-        /// Starts the stand-in (none when session is null: a port where nothing listens) and the
-        /// link as the bootstrap does after the licence check; then closes the link and puts the
-        /// link's statics and GPv3's values back as they were.
-        /// </summary>
-        static void WithLink(string session, Action<StandIn> test)
-        {
-            string entryPoint = Communication.EntryPoint;
-            var socket = Link.Socket;
-            object established = s_Established.GetValue(null);
-            // GPv3's values outlive a reload (the loader keeps the parsed files), so they are kept
-            // here and put back.
-            var parameters = GPv3.GetParametersConstraints().ToDictionary(p => p.Key, p => p.Value.value);
-            var results = GPv3.GetResultsConstraints().ToDictionary(r => r.Key, r => r.Value.@default);
-            s_Established.SetValue(null, false);
-            using var pm = new StandIn(session);
-            try
-            {
-                Communication.EntryPoint = "http://localhost:" + pm.Port + "/";
-                Communication.Initialize();
-                test(pm);
-            }
-            finally
-            {
-                if (Link.Socket != socket) Link.Socket?.Dispose();
-                Link.Socket = socket;
-                Communication.EntryPoint = entryPoint;
-                s_Established.SetValue(null, established);
-                foreach (var (key, value) in parameters) GPv3.GetParameterConstraint(key).value = value;
-                foreach (var (key, value) in results) GPv3.GetResultConstraints(key).@default = value;
-            }
-        }
-
-        /// <summary>
-        /// The stand-in as a child process; keeps the lines it prints.
-        /// </summary>
-        sealed class StandIn : IDisposable
-        {
-            readonly List<string> _lines = new List<string>();
-            readonly string _folder = Path.Combine(Path.GetTempPath(), "pm-link-" + Guid.NewGuid().ToString("N"));
-            readonly Process _process;
-            public readonly int Port;
-
-            public StandIn(string session)
-            {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                if (session == null) return;
-
-                Directory.CreateDirectory(_folder);
-                File.WriteAllText(Path.Combine(_folder, "session.json"), session);
-                var start = new ProcessStartInfo("node") { WorkingDirectory = Example.Scene.Root, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-                foreach (string arg in new[] { "stubs/patient-manager/server.js", Path.Combine(_folder, "session.json"), "--store", Path.Combine(_folder, "store.json"), "--port", Port.ToString() })
-                    start.ArgumentList.Add(arg);
-                _process = Process.Start(start);
-                _process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
-                _process.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (_lines) _lines.Add("# stderr " + e.Data); };
-                _process.BeginOutputReadLine();
-                _process.BeginErrorReadLine();
-                if (!TestHost.StepUntil(() => Received("# listening " + Port), 10))
-                {
-                    Dispose();
-                    Assert.Fail("The stand-in did not start: " + this);
-                }
-            }
-
-            /// <summary>
-            /// The names of the events received, in order.
-            /// </summary>
-            public List<string> Events()
-            {
-                lock (_lines) return _lines.Where(l => !l.StartsWith("#")).Select(l => l.Split(' ')[0]).ToList();
-            }
-
-            public override string ToString()
-            {
-                lock (_lines) return string.Join("\n", _lines);
-            }
-
-            public bool Received(string line)
-            {
-                lock (_lines) return _lines.Contains(line);
-            }
-
-            /// <summary>
-            /// The payload of the last event of that name received, or null.
-            /// </summary>
-            public JArray Payload(string eventName)
-            {
-                string line;
-                lock (_lines) line = _lines.LastOrDefault(l => l.StartsWith(eventName + " "));
-                return line == null ? null : JArray.Parse(line.Substring(eventName.Length + 1));
-            }
-
-            public void Type(string command)
-            {
-                _process.StandardInput.WriteLine(command);
-                _process.StandardInput.Flush();
-            }
-
-            public void Dispose()
-            {
-                if (_process != null)
-                {
-                    try { _process.Kill(true); _process.WaitForExit(5000); } catch (InvalidOperationException) { }
-                    _process.Dispose();
-                }
-                if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
-            }
         }
     }
 }

@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Solvira.PatientManager;
 using Solvira.Tools;
@@ -34,47 +30,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// Closes the patient-manager link and clears the statics that remember it.
+        /// Clears the statics in which ScreenMode remembers that it ran.
         /// </summary>
-        class Link : Communication
+        static void ClearScreenMode()
         {
-            public static void Clear()
-            {
-                socketClient?.DisconnectAsync().Wait(5000);
-                socketClient?.Dispose();
-                socketClient = null;
-                foreach (var (type, name) in new[] { (typeof(Communication), "_communicationEtablished"), (typeof(ScreenMode), "s_checkDone"), (typeof(ScreenMode), "s_isScreenModeEnabled") })
-                    type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            }
+            foreach (string name in new[] { "s_checkDone", "s_isScreenModeEnabled" })
+                typeof(ScreenMode).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
-
-        /// <summary>
-        /// The example's scene, with the given parameters and results at their files' defaults
-        /// until disposed (a reload keeps values: the file loader hands back the same objects).
-        /// </summary>
-        sealed class Setup : IDisposable
-        {
-            public readonly GameObject rig = TestHost.StartScene();
-            readonly string[] keys;
-
-            public Setup(string[] keys)
-            {
-                GPv3.Initialize(true);
-                this.keys = keys;
-                Dispose();
-            }
-
-            public void Dispose()
-            {
-                foreach (string key in keys)
-                {
-                    if (GPv3.ExistsAsParameter(key)) GPv3.GetParameterConstraint(key).value = null;
-                    else GPv3.GetResultConstraints(key).value = null;
-                }
-            }
-        }
-
-        static Setup Begin(params string[] keys) => new Setup(keys);
 
         /// <summary>
         /// A UI object with a component of type T, under the parent if one is given.
@@ -106,7 +68,7 @@ namespace Tests
         [Fact]
         public void ExerciseState_ButtonsDriveTheSessionAndItTimesOut()
         {
-            using var setup = Begin("SESSION_DURATION");
+            var rig = TestHost.StartScene();
             Session.Clear();
             int quits = 0, timeouts = 0;
             UnityEngine.Events.UnityAction onQuit = () => quits++, onTimeout = () => timeouts++;
@@ -169,7 +131,7 @@ namespace Tests
         [Fact]
         public void SliderBlock_ShowsAndWritesAFloatParameter()
         {
-            using var setup = Begin("spawn_rate");
+            var rig = TestHost.StartScene();
             var block = Add<SliderBlock>("SpawnRate");
             block.parameterKey = "spawn_rate";
             var label = Add<Text>("Label", block);
@@ -189,7 +151,7 @@ namespace Tests
         [Fact]
         public void SwitchBlock_FollowsAndWritesABoolParameter()
         {
-            using var setup = Begin("visual_aid");
+            var rig = TestHost.StartScene();
             var block = Add<Solvira.Utility.UI.SwitchBlock>("VisualAid");
             block.parameterKey = "visual_aid";
             var label = Add<Text>("Label", block);
@@ -209,7 +171,7 @@ namespace Tests
         [Fact]
         public void DropdownAndChoiceBlocks_ShowTheOptionsAndWriteTheChosenOne()
         {
-            using var setup = Begin("sport");
+            var rig = TestHost.StartScene();
             var sport = GPv3.GetParameterConstraint("sport");
             var options = sport.options;
             try
@@ -253,7 +215,7 @@ namespace Tests
         [Fact]
         public void MinMaxSliderBlock_KeepsTheMinimalDistanceBetweenItsParameters()
         {
-            using var setup = Begin("trajectory_height", "trajectory_lateral_distribution");
+            var rig = TestHost.StartScene();
             var block = Add<MinMaxSliderBlock>("Trajectory");
             block.min_parameterKey = "trajectory_height";
             block.max_parameterKey = "trajectory_lateral_distribution";
@@ -277,7 +239,7 @@ namespace Tests
         [Fact]
         public void ResultButtonAndLocalization_ShowTranslatedTermsAndValues()
         {
-            using var setup = Begin("total_success_rate");
+            var rig = TestHost.StartScene();
             GPv3.TrySetResult("total_success_rate", 62.5f);
             var result = Add<ResultBlock>("SuccessRate");
             result.resultKey = "total_success_rate";
@@ -306,12 +268,12 @@ namespace Tests
         [Fact]
         public void Recenter_PutsTheCameraOnTheBasePose()
         {
-            using var setup = Begin("SCREEN_MODE");
+            var rig = TestHost.StartScene();
             var basePose = new GameObject("Base").transform;
             basePose.position = new Vector3(1f, 0f, 2f);
             basePose.eulerAngles = new Vector3(0f, 90f, 0f);
-            setup.rig.transform.SetParent(basePose, false);
-            if (!setup.rig.GetComponent<SteamVR_Recenter>()) setup.rig.AddComponent<SteamVR_Recenter>();
+            rig.transform.SetParent(basePose, false);
+            if (!rig.GetComponent<SteamVR_Recenter>()) rig.AddComponent<SteamVR_Recenter>();
             var camera = Camera.main.transform;
             EngineHost.Step();
 
@@ -342,7 +304,7 @@ namespace Tests
         [Fact]
         public void FpsPanel_KeyTogglesItAndTheLabelShowsTheRate()
         {
-            using var setup = Begin();
+            var rig = TestHost.StartScene();
             var fps = UnityEngine.Object.Instantiate(SolviraPackageResources.Instance.template_FPSPanel);
             var panel = fps.Label.transform.parent.gameObject;
             var key = Projects.GetProject().PackageData.FPSPanel_KeyCode;
@@ -364,11 +326,11 @@ namespace Tests
         [Fact]
         public void MirrorView_FollowsTheMainCameraOnTheSecondDisplay()
         {
-            using var setup = Begin();
+            var rig = TestHost.StartScene();
             var mirror = UnityEngine.Object.Instantiate(SolviraPackageResources.Instance.template_MirrorView);
             var main = Camera.main;
             main.nearClipPlane = 0.05f;
-            setup.rig.transform.position = new Vector3(1f, 0f, 2f);
+            rig.transform.position = new Vector3(1f, 0f, 2f);
             main.transform.localPosition = new Vector3(0f, 1.6f, 0f);
             main.transform.localEulerAngles = new Vector3(0f, 45f, 0f);
             EngineHost.Step();
@@ -384,43 +346,29 @@ namespace Tests
         [Fact]
         public void ScreenMode_MovesTheViewToTheSecondDisplayWhenThePatientManagerAsks()
         {
-            using var setup = Begin("SCREEN_MODE");
-            Link.Clear();
+            var rig = TestHost.StartScene();
+            ClearScreenMode();
             var displays = Display.displays;
-            string entryPoint = Communication.EntryPoint;
-            Directory.CreateDirectory(TestHost.DataHome);
-            string session = Path.Combine(TestHost.DataHome, "screen-mode.json");
-            File.WriteAllText(session, "{\"SCREEN_MODE\": true}");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
-            listener.Stop();
-            var start = new ProcessStartInfo("node") { WorkingDirectory = Path.Combine(Example.Scene.Root, "stubs", "patient-manager"), RedirectStandardOutput = true, RedirectStandardInput = true };
-            foreach (string arg in new[] { "server.js", session, "--port", port, "--store", session + ".store" }) start.ArgumentList.Add(arg);
-            using var server = Process.Start(start);
             try
             {
-                Assert.StartsWith("# listening", server.StandardOutput.ReadLine());
-                Display.displays = new[] { new Display(1920, 1080), new Display(1280, 1024) };
-                var tool = new GameObject("[Tool] ScreenMode").AddComponent<ScreenMode>();
-                Communication.EntryPoint = $"http://localhost:{port}/";
-                Communication.Initialize();
-                Assert.True(TestHost.StepUntil(() => tool.secCamera != null, 15));
+                PatientManagerLink.With("{\"SCREEN_MODE\": true}", pm =>
+                {
+                    Display.displays = new[] { new Display(1920, 1080), new Display(1280, 1024) };
+                    var tool = new GameObject("[Tool] ScreenMode").AddComponent<ScreenMode>();
+                    Assert.True(TestHost.StepUntil(() => tool.secCamera != null, 15));
 
-                var main = Camera.main;
-                Assert.True(Display.displays[1].active && Display.displays[1].refreshRate == 60);
-                Assert.Equal(new Vector3(0f, 1.7f, 0f), main.transform.localPosition);
-                Assert.Same(main.transform, tool.secCamera.transform.parent);
-                Assert.True(tool.secCamera.targetDisplay == 1 && tool.secCamera.stereoTargetEye == StereoTargetEyeMask.None);
-                Assert.True(QualitySettings.vSyncCount == 0 && Application.targetFrameRate == 90);
+                    var main = Camera.main;
+                    Assert.True(Display.displays[1].active && Display.displays[1].refreshRate == 60);
+                    Assert.Equal(new Vector3(0f, 1.7f, 0f), main.transform.localPosition);
+                    Assert.Same(main.transform, tool.secCamera.transform.parent);
+                    Assert.True(tool.secCamera.targetDisplay == 1 && tool.secCamera.stereoTargetEye == StereoTargetEyeMask.None);
+                    Assert.True(QualitySettings.vSyncCount == 0 && Application.targetFrameRate == 90);
+                });
             }
             finally
             {
-                Link.Clear();
-                server.Kill(true);
-                server.WaitForExit();
+                ClearScreenMode();
                 Display.displays = displays;
-                Communication.EntryPoint = entryPoint;
                 QualitySettings.vSyncCount = 1;
             }
         }

@@ -9,10 +9,36 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public partial class Canvas : Behaviour
     {
+        private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
+
+        /// <summary>
+        /// Setting ScreenSpaceOverlay on a root canvas lays its rect over the screen, in pixels from
+        /// the bottom left corner, so screen points and the canvas's world points coincide.
+        /// </summary>
+        public RenderMode renderMode
+        {
+            get => m_RenderMode;
+            set
+            {
+                m_RenderMode = value;
+                if (value == RenderMode.ScreenSpaceOverlay && transform is RectTransform rect && rect.parent == null)
+                {
+                    rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+                    rect.anchoredPosition = rect.sizeDelta / 2f;
+                }
+            }
+        }
+
         /// <summary>Brings every canvas's layout up to date: rects here are always current.</summary>
         public static void ForceUpdateCanvases()
         {
         }
+    }
+
+    /// <summary>Where a canvas is drawn.</summary>
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0
     }
 
     /// <summary>Legacy text shown in the 3D scene.</summary>
