@@ -120,6 +120,10 @@ namespace Tests
             GPv3.SetParameter("bomb_percent", 100f);
             Assert.True(TestHost.StepUntil(() => Text("Total") == "3"));
             Assert.Equal(("1", "0", "1/3"), (Text("LeftHandHits"), Text("RightHandHits"), Object.FindObjectOfType<TextMeshProUGUI>().text));
+
+            // The operator's Quit button ends the game.
+            Send(GameObject.Find("Quit"), Vector2.zero, ExecuteEvents.pointerClickHandler);
+            Assert.True(TestHost.StepUntil(() => EngineHost.QuitRequested));
         }
 
         [Fact]

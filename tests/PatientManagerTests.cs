@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Solvira;
 using Solvira.PatientManager;
 using Solvira.PatientManager.Settings;
 using Solvira.Tools;
@@ -65,9 +66,11 @@ namespace Tests
                 PatientManagerLink.With(Session, pm =>
                 {
                     Assert.True(TestHost.StepUntil(() => Communication.CommunicationEtablished));
+                    pm.Type("set unknown_key 1");
                     pm.Type("set spawn_rate 2.5");
                     Assert.True(TestHost.StepUntil(() => { lock (updated) return updated.Contains("spawn_rate"); }));
                     Assert.Equal(2.5f, GPv3.GetParameter<float>("spawn_rate"));
+                    Assert.False(TestHost.Logged("NullReferenceException"));
                 });
             }
             finally
@@ -77,7 +80,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Actions_RecenterTheRigAndRaiseTheirEvents()
+        public void Actions_RecenterTheRigAndReachTheExerciseState()
         {
             TestHost.StartScene();
             var camera = Camera.main.transform;
@@ -86,10 +89,15 @@ namespace Tests
             camera.localPosition = new Vector3(0.3f, 1.6f, 0.2f);
             TestHost.Steps(1);
 
+            // ExerciseState, added as the bootstrap adds it, and the exercise's GameState follow
+            // the actions; ExerciseState's own events tell what it did, in order.
+            new GameObject("[Tool] ExerciseState").AddComponent<ExerciseState>();
+            var game = PersistentSingleton<GameState>.Instance;
             var raised = new List<string>();
-            var events = new Dictionary<string, UnityEvent> { ["play"] = Communication.OnPlay, ["pause"] = Communication.OnPause, ["stop"] = Communication.OnStop, ["quit"] = Communication.OnQuit };
-            var listeners = events.ToDictionary(e => e.Key, e => (UnityAction)(() => { lock (raised) raised.Add(e.Key); }));
+            var events = new Dictionary<string, UnityEvent> { ["play"] = ExerciseState.onPlay, ["pause"] = ExerciseState.onPause, ["stop"] = ExerciseState.onStop, ["quit"] = ExerciseState.onQuit };
+            var listeners = events.ToDictionary(e => e.Key, e => (UnityAction)(() => raised.Add(e.Key)));
             foreach (var e in events) e.Value.AddListener(listeners[e.Key]);
+            var state = State.Value;
             try
             {
                 PatientManagerLink.With(Session, pm =>
@@ -101,14 +109,21 @@ namespace Tests
                     Assert.True(TestHost.StepUntil(() => new Vector2(camera.position.x, camera.position.z).magnitude < 1e-4f && Mathf.Abs(camera.forward.x) < 1e-4f));
                     Assert.True(camera.forward.z > 0.99f);
 
-                    foreach (string action in events.Keys) pm.Type(action);
-                    Assert.True(TestHost.StepUntil(() => { lock (raised) return raised.Count == 4; }));
+                    pm.Type("play");
+                    Assert.True(TestHost.StepUntil(() => !game.IsPaused()));
+                    pm.Type("pause");
+                    Assert.True(TestHost.StepUntil(() => game.IsPaused()));
+                    pm.Type("stop");
+                    pm.Type("quit");
+                    Assert.True(TestHost.StepUntil(() => raised.Count == 4 && EngineHost.QuitRequested));
                     Assert.Equal(events.Keys, raised);
+                    Assert.True(game.IsQuit());
                 });
             }
             finally
             {
                 foreach (var e in events) e.Value.RemoveListener(listeners[e.Key]);
+                State.Value = state;
             }
         }
 

@@ -77,6 +77,13 @@ namespace Tests
             LocalSettings.Singleton = null;
             Assert.True(FileLoader.ImportLocalSettings());
             Assert.Equal(TestHost.DataHome + "/data", LocalSettings.Singleton.paths.solviraData);
+
+            // The common settings' default is written where they are read.
+            string common = FileLoader.SolviraDataFolder + "/common.settings";
+            File.Delete(common);
+            CommonSettings.Singleton = null;
+            Assert.NotNull(CommonSettings.Singleton);
+            Assert.True(File.Exists(common));
         }
 
         [Fact]

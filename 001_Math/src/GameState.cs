@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Solvira;
+using Solvira.PatientManager;
 
 /// <summary>
 /// Starts paused; Unpause is the only thing that marks the session as started.
@@ -13,6 +14,8 @@ public class GameState : PersistentSingleton<GameState>
 	private bool paused = true;
 	private bool quit = false;
 	private bool start = false;
+	// Set by the patient manager's actions, on the socket's thread; Update acts on them.
+	private bool playRequested, pauseRequested, quitRequested;
 
 	private KeyCode PauseKey => KeyCode.Space;
 
@@ -23,6 +26,10 @@ public class GameState : PersistentSingleton<GameState>
 		paused = true;
 		quit = false;
 		start = false;
+		Communication.OnPlay.AddListener(() => playRequested = true);
+		Communication.OnPause.AddListener(() => pauseRequested = true);
+		Communication.OnStop.AddListener(() => quitRequested = true);
+		Communication.OnQuit.AddListener(() => quitRequested = true);
 	}
 
 	public void Update()
@@ -37,6 +44,11 @@ public class GameState : PersistentSingleton<GameState>
 				pauseButton.onClick.Invoke();
 			}
 		}
+
+		if (playRequested && paused) startButton.onClick.Invoke();
+		if (pauseRequested && !paused) pauseButton.onClick.Invoke();
+		if (quitRequested) Quit();
+		playRequested = pauseRequested = quitRequested = false;
 	}
 
 	public bool IsPaused()

@@ -42,12 +42,31 @@ public class ExerciseState : Singleton<ExerciseState>
     protected static float _elapsedDuration = 0;
     public static float ElapsedDuration => _elapsedDuration;
     /// <summary>
+    /// The patient manager's actions, set on the socket's thread; Update acts on them. The events
+    /// that this class raises itself find the state already set and are ignored.
+    /// </summary>
+    private bool _playRequested, _pauseRequested, _stopRequested, _quitRequested;
+
+    private void Awake()
+    {
+        Communication.OnPlay.AddListener(() => { if (State != ApplicationState.Playing) _playRequested = true; });
+        Communication.OnPause.AddListener(() => { if (State != ApplicationState.Paused) _pauseRequested = true; });
+        Communication.OnStop.AddListener(() => { if (State != ApplicationState.Stopped) _stopRequested = true; });
+        Communication.OnQuit.AddListener(() => { if (State != ApplicationState.Quitting) _quitRequested = true; });
+    }
+
+    /// <summary>
     /// A value of zero or less disables the time limit (see Update).
     /// </summary>
     protected virtual int SESSION_DURATION => GPv3.TryGetParameter("SESSION_DURATION", (int)GPv3.TryGetParameter("SESSION_DURATION", 0f));
 
     private void Update()
     {
+        if (_playRequested) { _playRequested = false; Play(); }
+        if (_pauseRequested) { _pauseRequested = false; Pause(); }
+        if (_stopRequested) { _stopRequested = false; Stop(); }
+        if (_quitRequested) { _quitRequested = false; Quit(); }
+
         if (_state == ApplicationState.Playing)
         {
             // Unscaled time keeps the session clock independent of Time.timeScale, and it only

@@ -384,7 +384,7 @@ namespace Solvira.PatientManager
             // The branches below compare exact runtime types, so a constraint of any other type
             // leaves the parameter unchanged. A JSON value that does not match the chosen type
             // throws from the Get call.
-            Type type = GPv3.GetParameterConstraint(key).GetType(); //we set parameter in function of its constraint type and not its type
+            Type type = GPv3.GetParameterConstraint(key)?.GetType(); //we set parameter in function of its constraint type and not its type
 
             if (type == null)
             {

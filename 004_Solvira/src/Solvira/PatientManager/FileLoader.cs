@@ -182,8 +182,8 @@ namespace Solvira.PatientManager
         }
 
         /// <summary>
-        /// Same order of sources, using --commonSettings. The file is read from SolviraDataFolder,
-        /// but the write-back and the default are saved to SolviraLocalFolder.
+        /// Same order of sources, using --commonSettings. The file, its write-back and the default
+        /// are in SolviraDataFolder.
         /// </summary>
         public static bool ImportCommonSettings(bool createDefault = false)
         {
@@ -218,14 +218,14 @@ namespace Solvira.PatientManager
                 CommonSettings.Singleton = localSettings;
                 if (result == ImportationResult.INCOMPLETE)
                 {
-                    FileLoader.ExportSerializable(CommonSettings.Singleton, SolviraLocalFolder + "/common.settings");
+                    FileLoader.ExportSerializable(CommonSettings.Singleton, SolviraDataFolder + "/common.settings");
                 }
                 return true;
             }
             if (createDefault)
             {
                 CommonSettings.Singleton = new CommonSettings();
-                FileLoader.ExportSerializable(CommonSettings.Singleton, SolviraLocalFolder + "/common.settings");
+                FileLoader.ExportSerializable(CommonSettings.Singleton, SolviraDataFolder + "/common.settings");
                 return true;
             }
             return false;
