@@ -109,6 +109,10 @@ namespace Tests
             TestHost.Press(KeyCode.Space);
             Assert.True(TestHost.StepUntil(() => Text("Total") == "1"));
             Assert.Equal(("1", "1/1"), (Text("LeftHandHits"), Object.FindObjectOfType<TextMeshProUGUI>().text));
+            // The score screen flashes towards the hit's colour.
+            TestHost.Steps(5);
+            var flash = GameObject.Find("ScoreScreen").GetComponent<Renderer>().materials[1].color;
+            Assert.True(flash.g > flash.r && flash.g > flash.b, flash.ToString());
 
             Object.Destroy(hand);
             hand = LimbModel("RightHand", Target);
@@ -217,8 +221,11 @@ namespace Tests
         [Fact]
         public void SportChange_ChangesTheEnvironmentAndTheBalls()
         {
+            Solvira.PatientManager.Settings.CommonSettings.Singleton.localization.language = "en";
             Session("[" + LeftHandZone + "]");
-            GameObject.Find("SportDropdown").GetComponent<TMP_Dropdown>().value = (int)Sport.Handball;
+            var dropdown = GameObject.Find("SportDropdown").GetComponent<TMP_Dropdown>();
+            Assert.Equal(new[] { "Football", "Handball", "Basketball", "Baseball", "American football", "Biking", "Fencing", "Cricket", "Table tennis", "Foot volleyball", "Beach volley", "Volleyball" }, dropdown.options.Select(option => option.text));
+            dropdown.value = (int)Sport.Handball;
             TestHost.Steps(1);
             Send(GameObject.Find("ValidateSport"), Vector2.zero, ExecuteEvents.pointerClickHandler);
             TestHost.Steps(2);

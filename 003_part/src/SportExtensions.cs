@@ -71,6 +71,27 @@ public static class SportExtensions
             case Sport.AmericanFootball:
                 term = "american_football";
                 break;
+            case Sport.Biking:
+                term = "biking";
+                break;
+            case Sport.Fencing:
+                term = "fencing";
+                break;
+            case Sport.Cricket:
+                term = "cricket";
+                break;
+            case Sport.TableTennis:
+                term = "table_tennis";
+                break;
+            case Sport.FootVolleyball:
+                term = "foot_volleyball";
+                break;
+            case Sport.BeachVolley:
+                term = "beach_volley";
+                break;
+            case Sport.Volleyball:
+                term = "volleyball";
+                break;
         }
 
         return term;

@@ -21,6 +21,8 @@
 //    engine's own component types, their public settable properties (e.g. a Text's "text").
 //    "$type" may also be a type's short name when it is unique.
 //
+// 3. A material:  {"$type": "UnityEngine.Material", "color": {"r": 1, "g": 0, "b": 0, "a": 1}}
+//
 // References to engine objects, in any field:
 //    null                                         no object
 //    {"$asset": "Other/Path"}                     another asset (a prefab given as the field's type:
@@ -204,9 +206,16 @@ namespace UnityEngine
                 return BuildPrefab(key, prefab);
             }
             Type type = ResolveType((string)json["$type"]);
+            if (type == typeof(Material))
+            {
+                Material material = new Material { name = OriginalName(key, name) };
+                s_Assets[key] = material;
+                Populate(material, json, Serializer(null));
+                return material;
+            }
             if (type is null || !typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                Debug.LogError("Resources: '" + key + "' names no ScriptableObject type ($type) and is no prefab ($prefab).");
+                Debug.LogError("Resources: '" + key + "' names no ScriptableObject or Material type ($type) and is no prefab ($prefab).");
                 return null;
             }
             ScriptableObject so = (ScriptableObject)FieldSerializer.New(type);
