@@ -30,8 +30,8 @@ namespace Tests
         static readonly FieldInfo s_Established = typeof(Communication).GetField("_communicationEtablished", BindingFlags.NonPublic | BindingFlags.Static);
 
         /// <summary>
-        /// Starts the stand-in (none when session is null: a port where nothing listens) and the
-        /// link; then closes the link and puts the link's statics back as they were.
+        /// Starts the stand-in and the link; then closes the link and puts the link's statics back
+        /// as they were.
         /// </summary>
         public static void With(string session, Action<PatientManagerStandIn> test)
         {
@@ -81,7 +81,6 @@ namespace Tests
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            if (session == null) return;
 
             Directory.CreateDirectory(Folder);
             File.WriteAllText(Path.Combine(Folder, "session.json"), session);

@@ -185,13 +185,6 @@ namespace Tests
             });
         }
 
-        [Fact]
-        public void NoPatientManager_IsReported()
-        {
-            TestHost.StartScene();
-            PatientManagerLink.With(null, pm => Assert.True(TestHost.StepUntil(() => TestHost.Logged("No patient manager answers\n" + Communication.EntryPoint), 10)));
-        }
-
         static void Expect(PatientManagerStandIn pm, Action send, string line)
         {
             send();

@@ -79,9 +79,9 @@ public class GameManager : MonoBehaviour
 	private GameObject launcherPivot;
 
 	/// <summary>
-	/// Where the balls leave from: the launcher, or its pivot when no launcher is set.
+	/// Where the balls leave from.
 	/// </summary>
-	public Transform Launcher => (launcher != null ? launcher : launcherPivot).transform;
+	public Transform Launcher => launcher.transform;
 
 	private Vector3 launcherObjective;
 	private bool launcherAtPosition = true;

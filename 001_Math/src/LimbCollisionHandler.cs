@@ -48,10 +48,7 @@ public class LimbCollisionHandler : MonoBehaviour
 
         Bounce(ball, ballRigidBody);
 
-        if (soundManager != null)
-        {
-            soundManager.PlayScoredSound(Mathf.Clamp(ballRigidBody.velocity.magnitude / maxVelocity, 0.3f, 1f));
-        }
+        soundManager.PlayScoredSound(Mathf.Clamp(ballRigidBody.velocity.magnitude / maxVelocity, 0.3f, 1f));
 
         ball.InvokeDestroy();
 

@@ -29,11 +29,7 @@ public abstract class LimbTrackerManager : MonoBehaviour
 
     private void Start()
     {
-        GameManager gameManager = FindObjectOfType<GameManager>();
-        if (gameManager != null)
-        {
-            gameManager.onCalibrate.AddListener(Calibrate);
-        }
+        FindObjectOfType<GameManager>().onCalibrate.AddListener(Calibrate);
     }
 
     private void Update()

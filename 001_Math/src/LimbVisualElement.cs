@@ -3,7 +3,7 @@ using Solvira;
 using UnityEngine;
 
 /// <summary>
-/// The look of a limb for each sport (a glove, a bat...): shows the current sport's element and
+/// The look of a limb for each sport (a glove, a bat...): gives the current sport's element, which
 /// tells a gripping hand where a caught ball sits.
 /// </summary>
 public class LimbVisualElement : MonoBehaviour
@@ -32,33 +32,15 @@ public class LimbVisualElement : MonoBehaviour
 
     public List<VisualElementBySport> elements = new List<VisualElementBySport>();
 
-    private VisualElementBySport _shown;
-
     /// <summary>
-    /// The element of the current sport, else the first one; null when there is none.
+    /// The element of the current sport; null when there is none.
     /// </summary>
     public VisualElementBySport CurrentVisualElementBySport
     {
         get
         {
             Sport sport = PersistentSingleton<Variables>.Instance.Sport;
-            VisualElementBySport element = elements.Find(e => e.sport == sport);
-            return element ?? (elements.Count > 0 ? elements[0] : null);
-        }
-    }
-
-    private void Update()
-    {
-        // Swaps the elements only when the sport changes, so the controller handler can still
-        // hide its element while its pose is lost.
-        VisualElementBySport current = CurrentVisualElementBySport;
-        if (current != _shown)
-        {
-            _shown = current;
-            foreach (VisualElementBySport element in elements)
-            {
-                element.elementTransform.gameObject.SetActive(element == current);
-            }
+            return elements.Find(e => e.sport == sport);
         }
     }
 }

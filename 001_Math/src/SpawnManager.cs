@@ -39,7 +39,7 @@ public class SpawnManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Spawns nothing while no zone exists or the sport has no prefab for the limb.
+    /// Spawns nothing while no zone exists.
     /// </summary>
     public void Spawn()
     {
@@ -53,11 +53,6 @@ public class SpawnManager : MonoBehaviour
         bool bomb = Random.Range(0f, 100f) < variables.BombPercent;
         Limb limb = bomb ? Limb.Bomb : generator.limb;
         GameObject prefab = limb.GetBallForSport(variables.Sport);
-        if (prefab == null)
-        {
-            Debug.LogWarning("[SpawnManager] No " + limb + " prefab for " + variables.Sport);
-            return;
-        }
 
         Vector3 target = generator.GenerateTargetPosition();
         Transform launcher = gameManager.Launcher;

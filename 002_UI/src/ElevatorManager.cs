@@ -2,6 +2,12 @@ using UnityEngine;
 
 public partial class ElevatorManager : MonoBehaviour 
 {
+	public Vector3 elevation;
+	public Vector3 elevationObjective;
+	public float elevationSpeed;
+	public GameObject cameraOrigin;
+	public GameObject elevatorCabine;
+
 	// Use this for initialization
 	void Start () 
 	{

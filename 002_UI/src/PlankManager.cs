@@ -3,6 +3,7 @@ using UnityEngine;
 public partial class PlankManager : MonoBehaviour 
 {
 	public Vector2 dimensions = new Vector2 (1f, 1f);
+	public GameObject plank;
 
 	void Update()
 	{

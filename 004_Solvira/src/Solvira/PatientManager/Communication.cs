@@ -86,15 +86,6 @@ namespace Solvira.PatientManager
                 SolviraPackageDebug.Log("Communication etablished", "Callback", "GPv3");
             };
 
-            // ConnectAsync keeps retrying while nothing answers; the first failed attempt is reported.
-            socketClient.OnReconnectAttempt += (sender, attempt) =>
-            {
-                if (attempt == 1)
-                {
-                    SolviraPackageDebug.LogWarning("No patient manager answers", EntryPoint);
-                }
-            };
-
             socketClient.OnAny((eventName, response) =>
             {
                 SolviraPackageDebug.Log("OnAny (" + eventName + ")", response.ToString(), "Callback", "GPv3");

@@ -3,7 +3,6 @@ using ServerEasy;
 using ServerEasy.Internal;
 using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -241,9 +240,9 @@ namespace Solvira.Device.External
                     return false;
 
                 var list = args.ToList();
-                // Each argument is sent as its text in the invariant culture, as the server reads
-                // it ("0.5", not "0,5"). A null argument throws and is reported as a failed send.
-                string[] ss = list.Select((x) => { return x is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : x.ToString(); }).ToArray();
+                // Each argument is sent as its ToString text. A null argument throws and is
+                // reported as a failed send.
+                string[] ss = list.Select((x) => { return x.ToString(); }).ToArray();
 
                 _serverSocket.Send(new MessageInfo(eventName, ss), CancellationToken.None);
                 return true;
