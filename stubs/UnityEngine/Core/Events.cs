@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: UnityEngine.Events (UnityEvent and UnityAction, arities 0 to 2).
-// Only run-time listeners exist here (no listeners set in the editor).
+// An event calls its persistent calls (set in the editor, serialized with the event: in an asset,
+// see Resources.cs), then its run-time listeners.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -11,10 +13,11 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>Base of the events: a list of run-time listeners, called in the order added.</summary>
+    /// <summary>Base of the events: the persistent calls, then a list of run-time listeners, called in the order added.</summary>
     [Serializable]
     public abstract partial class UnityEventBase
     {
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] private readonly List<Delegate> m_Listeners = new List<Delegate>();
 
         protected void Add(Delegate listener)
@@ -37,7 +40,65 @@ namespace UnityEngine.Events
         /// <summary>The listeners as they are when Invoke starts (changes during it apply to the next call).</summary>
         protected Delegate[] Snapshot() => m_Listeners.Count == 0 ? Array.Empty<Delegate>() : m_Listeners.ToArray();
 
+        /// <summary>Calls the persistent calls, in their order.</summary>
+        protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in m_PersistentCalls)
+            {
+                call.Invoke();
+            }
+        }
+
+        /// <summary>Removes the run-time listeners (the persistent calls stay).</summary>
         public void RemoveAllListeners() => m_Listeners.Clear();
+    }
+
+    /// <summary>
+    /// A call set in the editor: the method named m_MethodName of m_Target (the component or object
+    /// referenced), without parameter or with one float, int, bool, string or object parameter that
+    /// gets the constant argument of that type.
+    /// </summary>
+    [Serializable]
+    public partial class PersistentCall
+    {
+        [SerializeField] private Object m_Target;
+        [SerializeField] private string m_MethodName;
+        [SerializeField] private float m_FloatArgument;
+        [SerializeField] private int m_IntArgument;
+        [SerializeField] private bool m_BoolArgument;
+        [SerializeField] private string m_StringArgument = "";
+        [SerializeField] private Object m_ObjectArgument;
+
+        internal void Invoke()
+        {
+            if (m_Target == null)
+            {
+                return;
+            }
+            foreach (MethodInfo method in m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                ParameterInfo[] parameters = method.GetParameters();
+                if (method.Name != m_MethodName || parameters.Length > 1)
+                {
+                    continue;
+                }
+                object[] arguments = parameters.Length == 0 ? null : parameters[0].ParameterType switch
+                {
+                    Type t when t == typeof(float) => new object[] { m_FloatArgument },
+                    Type t when t == typeof(int) => new object[] { m_IntArgument },
+                    Type t when t == typeof(bool) => new object[] { m_BoolArgument },
+                    Type t when t == typeof(string) => new object[] { m_StringArgument },
+                    Type t when typeof(Object).IsAssignableFrom(t) => new object[] { m_ObjectArgument },
+                    _ => null
+                };
+                if (parameters.Length == 0 || arguments is not null)
+                {
+                    method.Invoke(m_Target, BindingFlags.DoNotWrapExceptions, null, arguments, null);
+                    return;
+                }
+            }
+            Debug.LogError("UnityEvent: " + m_Target.GetType().Name + " has no method " + m_MethodName + " that a persistent call can invoke.");
+        }
     }
 
     /// <summary>An event without argument.</summary>
@@ -50,7 +111,9 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (Delegate d in Snapshot())
+            Delegate[] listeners = Snapshot();
+            InvokePersistentCalls();
+            foreach (Delegate d in listeners)
             {
                 ((UnityAction)d)();
             }
@@ -67,7 +130,9 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (Delegate d in Snapshot())
+            Delegate[] listeners = Snapshot();
+            InvokePersistentCalls();
+            foreach (Delegate d in listeners)
             {
                 ((UnityAction<T0>)d)(arg0);
             }
@@ -84,7 +149,9 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            foreach (Delegate d in Snapshot())
+            Delegate[] listeners = Snapshot();
+            InvokePersistentCalls();
+            foreach (Delegate d in listeners)
             {
                 ((UnityAction<T0, T1>)d)(arg0, arg1);
             }

@@ -238,9 +238,6 @@ namespace UnityEngine
                     return value;
                 case Object o:
                     return map.TryGetValue(o, out Object copy) ? copy : o;
-                case UnityEventBase:
-                    // Run-time listeners are not serialized: the copy starts without any.
-                    return Activator.CreateInstance(value.GetType(), true);
             }
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || depth > MaxDepth)

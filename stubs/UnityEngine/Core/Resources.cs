@@ -20,6 +20,13 @@
 //    component; their keys are serialized fields, plus "enabled" for a Behaviour and, for the
 //    engine's own component types, their public settable properties (e.g. a Text's "text").
 //    "$type" may also be a type's short name when it is unique.
+//    An event member (e.g. a Button's "onClick", a Slider's "onValueChanged") carries the calls set in
+//    the editor, which the event makes before its run-time listeners (see PersistentCall in Events.cs):
+//      {"m_PersistentCalls": [{"m_Target": {"$ref": "Path", "$component": "TypeName"}, "m_MethodName": "Name",
+//                              "m_FloatArgument": 1}, ...]}
+//    The target's method of that name is called without argument, or with the constant of its one
+//    parameter's type: "m_FloatArgument", "m_IntArgument", "m_BoolArgument", "m_StringArgument" or
+//    "m_ObjectArgument" (left out: 0, false, "", null).
 //
 // References to engine objects, in any field:
 //    null                                         no object
