@@ -24,6 +24,7 @@ using Solvira.Tools;
 using Solvira.Utility.UI;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 using Valve.VR;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -194,17 +195,21 @@ namespace Tests
                 program.StepUntil(() => weight.label.text == Weight("80.0", "kg"), "the weight in kg");
                 CommonSettings.Singleton.localization.unitSystem = "imperial";
                 program.StepUntil(() => weight.label.text == Weight("176.4", "lbs"), "the weight in lbs");
+                weight.hideButton.onClick.Invoke();
+                program.StepUntil(() => weight.label.text == Localization.GetTranslation(weight.term_hidden) && weight.eyeIcon.sprite.name == "Hidden", "the hidden weight");
+                weight.hideButton.onClick.Invoke();
+                program.StepUntil(() => weight.label.text == Weight("176.4", "lbs") && weight.eyeIcon.sprite.name == "Visible", "the weight shown again");
                 var cop = Object.FindObjectOfType<UIDeviceCenterOfPressure>();
                 Near(new Vector2(0.75f, 0.75f), cop.cursor.anchorMin);
                 Near(new Vector2(400f / 600f, 0), new Vector2(cop.platformSpaceFitter.aspectRatio, 0));
 
                 // A tare with the patient on the plate: once the patient steps down, the weight is inconsistent.
-                weight.Tare();
+                weight.tareButton.onClick.Invoke();
                 program.StepUntil(() => StaticVR.GetWeight() == 0, "the tare");
                 server.Input("load 0");
                 program.StepUntil(() => popups.popup_tare_issue.activeSelf && popups.blocker.activeSelf, "the tare popup");
                 program.StepUntil(() => popups.popup_tare_issue_weight.text == Weight("-176.37", "lbs"), "the tare popup's weight");
-                popups.Tare();
+                popups.popup_tare_issue.GetComponentInChildren<Button>().onClick.Invoke();
                 program.StepUntil(() => !popups.popup_tare_issue.activeSelf && !popups.blocker.activeSelf, "the tare popup's end");
 
                 var factor = Object.FindObjectOfType<UIDeviceFactor>();
@@ -214,10 +219,23 @@ namespace Tests
                 Assert.Equal(Localization.GetTranslation("device_factor_left", new Dictionary<string, object> { { "factor", "25" } }), factors.label_left.text);
                 Near(new Vector2(0.5f + 0.75f * 0.5f, 0.5f), factors.bounds.Points[0]);
                 Assert.True(factor.Slider.interactable);
+                factor.Slider.value = 0.3f;
+                program.StepUntil(() => MotionVR.GetFactor() == 0.3f, "the factor slider");
+                var sliders = new[] { factors.slider_front, factors.slider_rear, factors.slider_left, factors.slider_right, factors.slider_top, factors.slider_bottom };
+                for (int i = 0; i < sliders.Length; i++)
+                {
+                    sliders[i].value = 0.6f;
+                    program.StepUntil(() => { var f = MotionVR.GetFactors(); return new[] { f.front, f.rear, f.left, f.right, f.top, f.bottom }.Count(v => v == 0.6f) == i + 1; }, "the slider " + sliders[i].name);
+                }
+                foreach (float end in new[] { 1f, 0f })
+                {
+                    factor.buttons[(int)end].onClick.Invoke();
+                    WaitFor(() => { EngineHost.Step(0.5f); var f = MotionVR.GetFactors(); return f.global == end && f.front == end && f.bottom == end; }, "the ramp to " + end);
+                }
 
                 MotionVR.SetEmergencyStop();
                 program.StepUntil(() => popups.popup_emergency.activeSelf && popups.blocker.activeSelf, "the emergency popup");
-                popups.CloseApplication();
+                popups.popup_emergency.GetComponentInChildren<Button>().onClick.Invoke();
                 program.Step();
                 Assert.True(EngineHost.QuitRequested);
                 WaitFor(() => server.Received("[API] MotionVR.ReleaseEmergencyStop"), "the release before quitting");
