@@ -316,6 +316,8 @@ namespace Tests
                 hardware.Input("load 42");
                 hardware.Input("StaticVR.Start");
                 WaitFor(() => { lock (plates) return plates.Any(p => p.started && p.weight == 42); }, "the streamed weight");
+                device.Send(new MessageInfo("Nobody.Knows", "x"), CancellationToken.None);
+                WaitFor(() => hardware.Received("Received unknown message: {\"eventName\":\"Nobody.Knows\",\"args\":[\"x\"]}"), "the unknown message");
                 device.StopStream(stream);
                 Thread.Sleep(100);
                 int count;

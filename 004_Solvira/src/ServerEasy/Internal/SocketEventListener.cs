@@ -123,7 +123,7 @@ namespace ServerEasy.Internal
                     }
                     else
                     {
-                        Console.WriteLine("Received unknown message: " + JsonConvert.SerializeObject(messageInfo));
+                        Console.WriteLine("Received unknown message: " + JsonConvert.SerializeObject(new { messageInfo.eventName, messageInfo.args }));
                     }
                 }
                 else
