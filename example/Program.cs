@@ -45,6 +45,8 @@ namespace Example
                 if (wait > 0) Thread.Sleep(wait);
                 clock.Restart();
             }
+            // The player ends its process when it quits, whatever threads are still running.
+            Environment.Exit(0);
         }
     }
 }
