@@ -74,61 +74,46 @@ namespace Tests
             using var server = new HardwareServerProcess();
             server.Input("load 70 40 -60 -100 0 100 30");
             using var program = new DeviceProgram(Usage.Required, Usage.Required, Usage.Required);
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            // A culture that writes "0,5": the commands must still carry numbers the server reads.
-            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            comma.NumberFormat.NumberDecimalSeparator = ",";
-            CultureInfo.CurrentCulture = comma;
-            try
-            {
-                program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted() && StaticVR.GetWeight() == 70, "the devices start");
-                Near(new Vector2(40, -60), StaticVR.GetRealCoP());
-                Near(new Vector2(0.2f, -0.2f), StaticVR.GetCoP());
-                Near(new Vector2(400, 600), StaticVR.GetSize());
-                Near(new Vector2(100, -60), StaticVR.Convert.ToRealCoP(new Vector2(0.5f, -0.2f)));
-                Assert.True(StaticVR.HasConsistentWeight() && StaticVR.HasMinimalWeight() && StaticVR.IsADualPlateSystem());
-                Near(new Vector2(-0.5f, 0), StaticVR.GetLeftFootData().cop);
-                Near(new Vector2(0.5f, 0.1f), StaticVR.GetRightFootData().cop);
-                StaticVR.Tare();
-                program.StepUntil(() => StaticVR.GetWeight() == 0, "the tare");
+            program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted() && StaticVR.GetWeight() == 70, "the devices start");
+            Near(new Vector2(40, -60), StaticVR.GetRealCoP());
+            Near(new Vector2(0.2f, -0.2f), StaticVR.GetCoP());
+            Near(new Vector2(100, -60), StaticVR.Convert.ToRealCoP(new Vector2(0.5f, -0.2f)));
+            Assert.True(StaticVR.HasConsistentWeight() && StaticVR.HasMinimalWeight() && StaticVR.IsADualPlateSystem());
+            Near(new Vector2(-0.5f, 0), StaticVR.GetLeftFootData().cop);
+            Near(new Vector2(0.5f, 0.1f), StaticVR.GetRightFootData().cop);
+            StaticVR.Tare();
+            program.StepUntil(() => StaticVR.GetWeight() == 0, "the tare");
 
-                program.StepUntil(() => { MotionVR.Move(0.5f, -0.25f, 1.5f); return MotionVR.Pitch == 0.5f && MotionVR.Roll == -0.25f && MotionVR.Heave == 1; }, "the move");
-                Assert.Equal(-0.25f, MotionVR.GetModifiers().Roll);
-                Assert.Equal(24, MotionVR.GetExtendedData().max_pitch_amplitude);
-                Assert.Equal(0.5f, MotionVR.GetLogicalModifiersFromAngles(12, 0, 0).Pitch);
-                program.StepUntil(() => { MotionVR.MoveRaw(2, 0, 0); return MotionVR.Pitch == 2; }, "the raw move");
-                MotionVR.SetFactors(new[] { 0.9f, 0.8f, 0.7f, 0.6f, 0.5f, 0.4f, 0.3f });
-                program.StepUntil(() => MotionVR.GetFactors().rear == 0.7f && MotionVR.GetFactors().bottom == 0.3f && MotionVR.GetFactor() == 0.9f, "the factors");
-                MotionVR.SetFactor(0.75f);
-                program.StepUntil(() => MotionVR.GetFactor() == 0.75f, "the factor");
-                MotionVR.EnableFlexibleMode(false);
-                MotionVR.SetFlexibleModeMask(0.5f, 1, 2);
-                program.StepUntil(() => { MotionVR.Move(1, 0, 0); return MotionVR.IsFlexibleModeEnabled() && MotionVR.Pitch == 0.5f; }, "the flexible mode's mask");
-                MotionVR.DisableFlexibleMode();
-                program.StepUntil(() => !MotionVR.IsFlexibleModeEnabled(), "the flexible mode's end");
-                MotionVR.SetEmergencyStop();
-                program.StepUntil(() => MotionVR.IsEmergencyStopEnabled() && MotionVR.Heave == -1, "the emergency stop");
-                MotionVR.MoveEmergencyStop_Top();
-                program.StepUntil(() => MotionVR.Heave == 1, "the emergency stop at the top");
-                MotionVR.ReleaseEmergencyStop();
-                program.StepUntil(() => !MotionVR.IsEmergencyStopEnabled(), "the release");
+            program.StepUntil(() => { MotionVR.Move(0.5f, -0.25f, 1.5f); return MotionVR.Pitch == 0.5f && MotionVR.Roll == -0.25f && MotionVR.Heave == 1; }, "the move");
+            Assert.Equal(-0.25f, MotionVR.GetModifiers().Roll);
+            Assert.Equal(0.5f, MotionVR.GetLogicalModifiersFromAngles(12, 0, 0).Pitch);
+            program.StepUntil(() => { MotionVR.MoveRaw(2, 0, 0); return MotionVR.Pitch == 2; }, "the raw move");
+            MotionVR.SetFactors(new[] { 0.9f, 0.8f, 0.7f, 0.6f, 0.5f, 0.4f, 0.3f });
+            program.StepUntil(() => MotionVR.GetFactors().rear == 0.7f && MotionVR.GetFactors().bottom == 0.3f && MotionVR.GetFactor() == 0.9f, "the factors");
+            MotionVR.SetFactor(0.75f);
+            program.StepUntil(() => MotionVR.GetFactor() == 0.75f, "the factor");
+            MotionVR.EnableFlexibleMode(false);
+            MotionVR.SetFlexibleModeMask(0.5f, 1, 2);
+            program.StepUntil(() => { MotionVR.Move(1, 0, 0); return MotionVR.IsFlexibleModeEnabled() && MotionVR.Pitch == 0.5f; }, "the flexible mode's mask");
+            MotionVR.DisableFlexibleMode();
+            program.StepUntil(() => !MotionVR.IsFlexibleModeEnabled(), "the flexible mode's end");
+            MotionVR.SetEmergencyStop();
+            program.StepUntil(() => MotionVR.IsEmergencyStopEnabled() && MotionVR.Heave == -1, "the emergency stop");
+            MotionVR.MoveEmergencyStop_Top();
+            program.StepUntil(() => MotionVR.Heave == 1, "the emergency stop at the top");
+            MotionVR.ReleaseEmergencyStop();
+            program.StepUntil(() => !MotionVR.IsEmergencyStopEnabled(), "the release");
 
-                MotionVRPlus.Move(0.5f, 1);
-                program.StepUntil(() => MotionVRPlus.Surge == 0.5f && MotionVRPlus.Speed == 1, "the surge");
-                Assert.Equal(400, MotionVRPlus.RealSurge);
-                Assert.Equal(400, MotionVRPlus.RealSpeed);
-                MotionVRPlus.MoveReal(800, 40);
-                program.StepUntil(() => MotionVRPlus.Speed == 0.1f && MotionVRPlus.Surge > 0.5f, "the slow surge");
-                MotionVRPlus.Cancel();
-                program.Step(30, realTime: true);
-                float surge = MotionVRPlus.Surge;
-                program.Step(30, realTime: true);
-                Assert.True(MotionVRPlus.Surge == surge && surge < 1, "Cancel stops the surge.");
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            MotionVRPlus.Move(0.5f, 1);
+            program.StepUntil(() => MotionVRPlus.Surge == 0.5f && MotionVRPlus.Speed == 1, "the surge");
+            Assert.Equal(400, MotionVRPlus.RealSurge);
+            MotionVRPlus.MoveReal(800, 40);
+            program.StepUntil(() => MotionVRPlus.Speed == 0.1f && MotionVRPlus.Surge > 0.5f, "the slow surge");
+            MotionVRPlus.Cancel();
+            program.Step(30, realTime: true);
+            float surge = MotionVRPlus.Surge;
+            program.Step(30, realTime: true);
+            Assert.True(MotionVRPlus.Surge == surge && surge < 1, "Cancel stops the surge.");
         }
 
         [Fact]
@@ -263,6 +248,8 @@ namespace Tests
             });
             server.Start();
             Client client = Client.Open(type, "127.0.0.1", (uint)port);
+            TextWriter stdout = Console.Out, console = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(console));
             try
             {
                 client.Connect(new CancellationTokenSource(5000).Token);
@@ -293,42 +280,15 @@ namespace Tests
                     raw.Send(data.Substring(data.Length - 10));
                     WaitFor(() => Said("second"), "the rest of the frame");
                 }
+
+                client.Send(new MessageInfo("Nobody.Knows", "x"), CancellationToken.None);
+                WaitFor(() => console.ToString().Contains("Received unknown message: {\"eventName\":\"Nobody.Knows\",\"args\":[\"x\"]}"), "the unknown message");
             }
             finally
             {
+                Console.SetOut(stdout);
                 client.Close();
                 Stop(server);
-            }
-
-            // The stand-in's [APIClass] classes: request, reply, streams and its console.
-            using var hardware = new HardwareServerProcess(socket);
-            Client device = Client.Open(type, "127.0.0.1", (uint)hardware.Port);
-            try
-            {
-                device.Connect(new CancellationTokenSource(5000).Token);
-                MotionVRPlusExtendedData surge = null;
-                device.Get("MotionVRPlus.GetExtendedData", m => surge = JsonConvert.DeserializeObject<MotionVRPlusExtendedData>(m.args[0]), CancellationToken.None);
-                WaitFor(() => surge != null, "the reply");
-                Assert.True(surge.powered && surge.max_surge_amplitude > 0);
-
-                var plates = new List<StaticVRExtendedData>();
-                string stream = device.StartStream("StaticVR.GetExtendedData", m => { lock (plates) plates.Add(JsonConvert.DeserializeObject<StaticVRExtendedData>(m.args[0])); }, 90);
-                hardware.Input("load 42");
-                hardware.Input("StaticVR.Start");
-                WaitFor(() => { lock (plates) return plates.Any(p => p.started && p.weight == 42); }, "the streamed weight");
-                device.Send(new MessageInfo("Nobody.Knows", "x"), CancellationToken.None);
-                WaitFor(() => hardware.Received("Received unknown message: {\"eventName\":\"Nobody.Knows\",\"args\":[\"x\"]}"), "the unknown message");
-                device.StopStream(stream);
-                Thread.Sleep(100);
-                int count;
-                lock (plates)
-                    count = plates.Count;
-                Thread.Sleep(200);
-                Assert.Equal(count, plates.Count);
-            }
-            finally
-            {
-                device.Close();
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Solvira;
 using Solvira.PatientManager;
 using Solvira.Tools;
 using Solvira.Utility.UI;
@@ -88,17 +89,24 @@ namespace Tests
                 var caption = Add<Text>("Label", timer);
                 var clock = Add<Text>("Value", timer);
                 EngineHost.Step();
+                // The ball game gets its session too: it follows ExerciseState's play and pause.
+                Communication.OnInitialization.Invoke();
                 Assert.Equal("START", ui.startButton.GetComponentInChildren<Text>().text);
                 Assert.Equal("Remaining time", caption.text);
 
                 Click(ui.startButton);
                 TestHost.Steps(45);
                 Assert.True(ExerciseState.IsPlaying && !ui.startButton.gameObject.activeSelf);
+                Assert.False(PersistentSingleton<GameState>.Instance.IsPaused());
                 Click(ui.pauseButton);
                 TestHost.Steps(45);
-                Assert.True(ExerciseState.IsPaused);
+                Assert.True(ExerciseState.IsPaused && PersistentSingleton<GameState>.Instance.IsPaused());
                 Assert.Equal(0.5f, ExerciseState.ElapsedDuration, 3);
                 Assert.Equal("2<size=16>s</size>", clock.text);
+
+                Click(ui.quitButton);
+                EngineHost.Step();
+                Assert.True(EngineHost.QuitRequested && quits == 1);
 
                 Click(ui.startButton);
                 EngineHost.Step();
@@ -106,10 +114,6 @@ namespace Tests
                 TestHost.Steps(45);
                 Assert.Equal(ExerciseState.ApplicationState.Stopped, ExerciseState.State);
                 Assert.Equal(0.511f, ExerciseState.ElapsedDuration, 3);
-
-                Click(ui.quitButton);
-                EngineHost.Step();
-                Assert.True(EngineHost.QuitRequested && quits == 1);
 
                 // Played again, the session reaches SESSION_DURATION: timeout, then quit.
                 Click(ui.startButton);

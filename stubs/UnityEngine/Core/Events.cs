@@ -55,19 +55,14 @@ namespace UnityEngine.Events
 
     /// <summary>
     /// A call set in the editor: the method named m_MethodName of m_Target (the component or object
-    /// referenced), without parameter or with one float, int, bool, string or object parameter that
-    /// gets the constant argument of that type.
+    /// referenced), without parameter or with one float parameter that gets the constant argument.
     /// </summary>
     [Serializable]
     public partial class PersistentCall
     {
-        [SerializeField] private Object m_Target;
-        [SerializeField] private string m_MethodName;
-        [SerializeField] private float m_FloatArgument;
-        [SerializeField] private int m_IntArgument;
-        [SerializeField] private bool m_BoolArgument;
-        [SerializeField] private string m_StringArgument = "";
-        [SerializeField] private Object m_ObjectArgument;
+        [SerializeField] private Object m_Target = null;
+        [SerializeField] private string m_MethodName = "";
+        [SerializeField] private float m_FloatArgument = 0f;
 
         internal void Invoke()
         {
@@ -78,22 +73,9 @@ namespace UnityEngine.Events
             foreach (MethodInfo method in m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 ParameterInfo[] parameters = method.GetParameters();
-                if (method.Name != m_MethodName || parameters.Length > 1)
+                if (method.Name == m_MethodName && (parameters.Length == 0 || parameters.Length == 1 && parameters[0].ParameterType == typeof(float)))
                 {
-                    continue;
-                }
-                object[] arguments = parameters.Length == 0 ? null : parameters[0].ParameterType switch
-                {
-                    Type t when t == typeof(float) => new object[] { m_FloatArgument },
-                    Type t when t == typeof(int) => new object[] { m_IntArgument },
-                    Type t when t == typeof(bool) => new object[] { m_BoolArgument },
-                    Type t when t == typeof(string) => new object[] { m_StringArgument },
-                    Type t when typeof(Object).IsAssignableFrom(t) => new object[] { m_ObjectArgument },
-                    _ => null
-                };
-                if (parameters.Length == 0 || arguments is not null)
-                {
-                    method.Invoke(m_Target, BindingFlags.DoNotWrapExceptions, null, arguments, null);
+                    method.Invoke(m_Target, BindingFlags.DoNotWrapExceptions, null, parameters.Length == 0 ? null : new object[] { m_FloatArgument }, null);
                     return;
                 }
             }

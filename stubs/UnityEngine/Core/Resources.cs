@@ -24,9 +24,8 @@
 //    the editor, which the event makes before its run-time listeners (see PersistentCall in Events.cs):
 //      {"m_PersistentCalls": [{"m_Target": {"$ref": "Path", "$component": "TypeName"}, "m_MethodName": "Name",
 //                              "m_FloatArgument": 1}, ...]}
-//    The target's method of that name is called without argument, or with the constant of its one
-//    parameter's type: "m_FloatArgument", "m_IntArgument", "m_BoolArgument", "m_StringArgument" or
-//    "m_ObjectArgument" (left out: 0, false, "", null).
+//    The target's method of that name is called without argument, or with "m_FloatArgument" (left
+//    out: 0) for its one float parameter.
 //
 // 3. A material:  {"$type": "UnityEngine.Material", "color": {"r": 1, "g": 0, "b": 0, "a": 1}}
 //
