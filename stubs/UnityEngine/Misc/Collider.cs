@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: Collider, SphereCollider, BoxCollider, CapsuleCollider, with their
-// world pose taken from the Transform and the sphere sweep that Physics.SphereCast uses.
+// Stand-in for the Unity engine: Collider, SphereCollider, BoxCollider, with their world pose taken
+// from the Transform and the sphere sweep that Physics.SphereCast uses.
 namespace UnityEngine
 {
     /// <summary>Base of the colliders that Physics queries test.</summary>
@@ -8,43 +8,11 @@ namespace UnityEngine
         [SerializeField]
         private bool m_Enabled = true;
 
-        [SerializeField]
-        private bool m_IsTrigger;
-
         public bool enabled
         {
             get => m_Enabled;
             set => m_Enabled = value;
         }
-
-        public bool isTrigger
-        {
-            get => m_IsTrigger;
-            set => m_IsTrigger = value;
-        }
-
-        /// <summary>The rigidbody on this object or the nearest parent that has one.</summary>
-        public Rigidbody attachedRigidbody
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    Rigidbody body = t.GetComponent<Rigidbody>();
-                    if (body != null)
-                    {
-                        return body;
-                    }
-                }
-                return null;
-            }
-        }
-
-        /// <summary>World-space axis-aligned box around the collider.</summary>
-        public abstract Bounds bounds { get; }
-
-        /// <summary>Closest point of the collider (surface or inside) to a world point.</summary>
-        public abstract Vector3 ClosestPoint(Vector3 position);
 
         /// <summary>
         /// Distance along <paramref name="dir"/> (unit) at which a sphere starting at
@@ -52,9 +20,6 @@ namespace UnityEngine
         /// or never touches.
         /// </summary>
         internal abstract bool SweepSphere(Vector3 origin, Vector3 dir, float radius, out float distance);
-
-        /// <summary>Outward surface normal for a sphere whose centre touches the collider at <paramref name="center"/>.</summary>
-        internal abstract Vector3 ContactNormal(Vector3 center);
 
         /// <summary>Absolute world scale of the object.</summary>
         internal Vector3 AbsScale
@@ -126,42 +91,19 @@ namespace UnityEngine
             }
             return !float.IsPositiveInfinity(distance);
         }
-
-        /// <summary>Closest point of segment a-b to p.</summary>
-        internal static Vector3 ClosestOnSegment(Vector3 p, Vector3 a, Vector3 b)
-        {
-            Vector3 ab = b - a;
-            float lengthSq = Vector3.Dot(ab, ab);
-            if (lengthSq < 1e-12f)
-            {
-                return a;
-            }
-            return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / lengthSq);
-        }
     }
 
-    /// <summary>A sphere collider: centre in local space, radius scaled by the largest axis of the world scale.</summary>
+    /// <summary>A sphere collider centred on its object, radius scaled by the largest axis of the world scale.</summary>
     public partial class SphereCollider : Collider
     {
         [SerializeField]
-        private Vector3 m_Center;
-
-        [SerializeField]
         private float m_Radius = 0.5f;
-
-        public Vector3 center
-        {
-            get => m_Center;
-            set => m_Center = value;
-        }
 
         public float radius
         {
             get => m_Radius;
             set => m_Radius = value;
         }
-
-        internal Vector3 WorldCenter => transform.TransformPoint(m_Center);
 
         internal float WorldRadius
         {
@@ -172,45 +114,17 @@ namespace UnityEngine
             }
         }
 
-        public override Bounds bounds
-        {
-            get
-            {
-                float r = WorldRadius;
-                return new Bounds(WorldCenter, new Vector3(2f * r, 2f * r, 2f * r));
-            }
-        }
-
-        public override Vector3 ClosestPoint(Vector3 position)
-        {
-            Vector3 c = WorldCenter;
-            Vector3 offset = position - c;
-            float r = WorldRadius;
-            return offset.magnitude <= r ? position : c + offset.normalized * r;
-        }
-
         internal override bool SweepSphere(Vector3 origin, Vector3 dir, float radius, out float distance)
         {
-            return RaySphere(origin, dir, WorldCenter, WorldRadius + radius, out distance);
+            return RaySphere(origin, dir, transform.position, WorldRadius + radius, out distance);
         }
-
-        internal override Vector3 ContactNormal(Vector3 center) => (center - WorldCenter).normalized;
     }
 
-    /// <summary>A box collider: centre and size in local space, oriented and scaled by the Transform.</summary>
+    /// <summary>A box collider centred on its object: size in local space, oriented and scaled by the Transform.</summary>
     public partial class BoxCollider : Collider
     {
         [SerializeField]
-        private Vector3 m_Center;
-
-        [SerializeField]
         private Vector3 m_Size = Vector3.one;
-
-        public Vector3 center
-        {
-            get => m_Center;
-            set => m_Center = value;
-        }
 
         public Vector3 size
         {
@@ -229,33 +143,12 @@ namespace UnityEngine
         }
 
         /// <summary>A world point in the box's frame (origin at its centre, unscaled axes).</summary>
-        private Vector3 ToBox(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.TransformPoint(m_Center));
-
-        private Vector3 FromBox(Vector3 local) => transform.TransformPoint(m_Center) + transform.rotation * local;
+        private Vector3 ToBox(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.position);
 
         private static Vector3 Clamp(Vector3 p, Vector3 e)
         {
             return new Vector3(Mathf.Clamp(p.x, -e.x, e.x), Mathf.Clamp(p.y, -e.y, e.y), Mathf.Clamp(p.z, -e.z, e.z));
         }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 e = WorldExtents;
-                Quaternion q = transform.rotation;
-                Vector3 x = q * new Vector3(e.x, 0f, 0f);
-                Vector3 y = q * new Vector3(0f, e.y, 0f);
-                Vector3 z = q * new Vector3(0f, 0f, e.z);
-                Vector3 half = new Vector3(
-                    Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x),
-                    Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y),
-                    Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z));
-                return new Bounds(transform.TransformPoint(m_Center), half * 2f);
-            }
-        }
-
-        public override Vector3 ClosestPoint(Vector3 position) => FromBox(Clamp(ToBox(position), WorldExtents));
 
         internal override bool SweepSphere(Vector3 origin, Vector3 dir, float radius, out float distance)
         {
@@ -325,123 +218,6 @@ namespace UnityEngine
             }
             distance = tMin;
             return tMin <= tMax;
-        }
-
-        internal override Vector3 ContactNormal(Vector3 center)
-        {
-            Vector3 local = ToBox(center);
-            Vector3 e = WorldExtents;
-            Vector3 outside = local - Clamp(local, e);
-            if (outside.sqrMagnitude > 1e-10f)
-            {
-                return (transform.rotation * outside).normalized;
-            }
-            // On the surface (a ray hit): the face whose plane is nearest.
-            int face = 0;
-            float best = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                float gap = e[i] - Mathf.Abs(local[i]);
-                if (gap < best)
-                {
-                    best = gap;
-                    face = i;
-                }
-            }
-            Vector3 n = Vector3.zero;
-            n[face] = local[face] < 0f ? -1f : 1f;
-            return transform.rotation * n;
-        }
-    }
-
-    /// <summary>A capsule collider: centre, radius, height and axis (0 = X, 1 = Y, 2 = Z) in local space.</summary>
-    public partial class CapsuleCollider : Collider
-    {
-        [SerializeField]
-        private Vector3 m_Center;
-
-        [SerializeField]
-        private float m_Radius = 0.5f;
-
-        [SerializeField]
-        private float m_Height = 2f;
-
-        [SerializeField]
-        private int m_Direction = 1;
-
-        public Vector3 center
-        {
-            get => m_Center;
-            set => m_Center = value;
-        }
-
-        public float radius
-        {
-            get => m_Radius;
-            set => m_Radius = value;
-        }
-
-        public float height
-        {
-            get => m_Height;
-            set => m_Height = value;
-        }
-
-        public int direction
-        {
-            get => m_Direction;
-            set => m_Direction = value;
-        }
-
-        /// <summary>World end points of the axis segment, and the world radius.</summary>
-        private void WorldShape(out Vector3 a, out Vector3 b, out float r)
-        {
-            Vector3 s = AbsScale;
-            int axis = Mathf.Clamp(m_Direction, 0, 2);
-            r = Mathf.Abs(m_Radius) * Mathf.Max(s[(axis + 1) % 3], s[(axis + 2) % 3]);
-            float half = Mathf.Max(0f, Mathf.Abs(m_Height) * s[axis] * 0.5f - r);
-            Vector3 local = Vector3.zero;
-            local[axis] = 1f;
-            Vector3 up = transform.rotation * local;
-            Vector3 c = transform.TransformPoint(m_Center);
-            a = c - up * half;
-            b = c + up * half;
-        }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                WorldShape(out Vector3 a, out Vector3 b, out float r);
-                Vector3 min = new Vector3(Mathf.Min(a.x, b.x) - r, Mathf.Min(a.y, b.y) - r, Mathf.Min(a.z, b.z) - r);
-                Vector3 max = new Vector3(Mathf.Max(a.x, b.x) + r, Mathf.Max(a.y, b.y) + r, Mathf.Max(a.z, b.z) + r);
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
-
-        public override Vector3 ClosestPoint(Vector3 position)
-        {
-            WorldShape(out Vector3 a, out Vector3 b, out float r);
-            Vector3 q = ClosestOnSegment(position, a, b);
-            Vector3 offset = position - q;
-            return offset.magnitude <= r ? position : q + offset.normalized * r;
-        }
-
-        internal override bool SweepSphere(Vector3 origin, Vector3 dir, float radius, out float distance)
-        {
-            WorldShape(out Vector3 a, out Vector3 b, out float r);
-            distance = 0f;
-            if ((origin - ClosestOnSegment(origin, a, b)).magnitude <= r + radius)
-            {
-                return false;
-            }
-            return RayCapsule(origin, dir, a, b, r + radius, out distance);
-        }
-
-        internal override Vector3 ContactNormal(Vector3 center)
-        {
-            WorldShape(out Vector3 a, out Vector3 b, out float r);
-            return (center - ClosestOnSegment(center, a, b)).normalized;
         }
     }
 }
