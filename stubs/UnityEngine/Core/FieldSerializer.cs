@@ -304,7 +304,7 @@ namespace UnityEngine
         // ---- JSON (Newtonsoft.Json under the serializer's rules) ----
 
         /// <summary>A serializer that follows the field rules; engine object references go through <paramref name="objectConverter"/>.</summary>
-        internal static JsonSerializer CreateSerializer(JsonConverter objectConverter, bool indented = false)
+        internal static JsonSerializer CreateSerializer(JsonConverter objectConverter)
         {
             JsonSerializerSettings settings = new JsonSerializerSettings
             {
@@ -312,7 +312,6 @@ namespace UnityEngine
                 MissingMemberHandling = MissingMemberHandling.Ignore,
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
                 TypeNameHandling = TypeNameHandling.None,
-                Formatting = indented ? Formatting.Indented : Formatting.None,
                 FloatParseHandling = FloatParseHandling.Double
             };
             settings.Converters.Add(objectConverter);

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.JsonUtility, on Newtonsoft.Json under the engine's
 // field rules (FieldSerializer.cs): public or [SerializeField] instance fields, [Serializable] nested
-// classes, arrays and lists; no properties, no dictionaries. Engine objects are written as {"instanceID":n}.
+// classes, arrays and lists; no properties, no dictionaries. Engine objects are read from {"instanceID":n}.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -9,38 +9,12 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    /// <summary>JSON from and to the serialized fields of an object.</summary>
+    /// <summary>Objects from JSON, by their serialized fields.</summary>
     public static partial class JsonUtility
     {
         private static JsonSerializer s_Serializer;
-        private static JsonSerializer s_Indented;
 
-        private static JsonSerializer Serializer(bool indented = false)
-        {
-            if (indented)
-            {
-                return s_Indented ??= FieldSerializer.CreateSerializer(new InstanceIdConverter(), true);
-            }
-            return s_Serializer ??= FieldSerializer.CreateSerializer(new InstanceIdConverter());
-        }
-
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj is null)
-            {
-                return "";
-            }
-            JsonSerializer serializer = Serializer(prettyPrint);
-            JObject json = new JObject();
-            foreach (FieldInfo f in FieldSerializer.Fields(obj.GetType()))
-            {
-                object value = f.GetValue(obj);
-                json[f.Name] = value is null ? JValue.CreateNull() : JToken.FromObject(value, serializer);
-            }
-            return json.ToString(prettyPrint ? Formatting.Indented : Formatting.None);
-        }
+        private static JsonSerializer Serializer() => s_Serializer ??= FieldSerializer.CreateSerializer(new InstanceIdConverter());
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
 
@@ -58,19 +32,6 @@ namespace UnityEngine
             result = Overwrite(json, result);
             FieldSerializer.FillNulls(result);
             return result;
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json))
-            {
-                return;
-            }
-            if (objectToOverwrite is null)
-            {
-                throw new ArgumentNullException(nameof(objectToOverwrite));
-            }
-            Overwrite(json, objectToOverwrite);
         }
 
         /// <summary>Sets the fields named in the JSON object; the others keep their values. Returns the object (a boxed copy for structs).</summary>

@@ -20,25 +20,13 @@ namespace UnityEngine.UI
         public Color disabledColor;
         public float colorMultiplier;
         public float fadeDuration;
-
-        /// <summary>The colours a new selectable starts with.</summary>
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1f, 1f, 1f, 1f),
-            highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f
-        };
     }
 
     /// <summary>Base of the elements the user interacts with.</summary>
     public partial class Selectable : UIBehaviour
     {
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] private ColorBlock m_Colors;
         [SerializeField] private Graphic m_TargetGraphic;
 
         public bool interactable
@@ -57,10 +45,7 @@ namespace UnityEngine.UI
         public Graphic targetGraphic
         {
             get => m_TargetGraphic;
-            set => m_TargetGraphic = value;
         }
-
-        public virtual bool IsInteractable() => m_Interactable;
 
         protected override void Awake()
         {
@@ -92,7 +77,7 @@ namespace UnityEngine.UI
         /// <summary>A left click on an active, interactable button invokes onClick.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable())
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !interactable)
             {
                 return;
             }
@@ -139,7 +124,7 @@ namespace UnityEngine.UI
         /// <summary>A left click on an active, interactable toggle flips isOn.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable())
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !interactable)
             {
                 return;
             }
@@ -279,7 +264,6 @@ namespace UnityEngine.UI
             public string text
             {
                 get => m_Text;
-                set => m_Text = value;
             }
         }
 
@@ -295,11 +279,7 @@ namespace UnityEngine.UI
         public List<OptionData> options
         {
             get => m_Options;
-            set
-            {
-                m_Options = value;
-                RefreshShownValue();
-            }
+            set => m_Options = value;
         }
 
         /// <summary>Index of the chosen option, clamped to the options; a change invokes onValueChanged.</summary>
@@ -325,7 +305,6 @@ namespace UnityEngine.UI
             {
                 m_Options.Add(new OptionData(option));
             }
-            RefreshShownValue();
         }
 
         /// <summary>Removes every option; the value goes back to 0.</summary>
@@ -333,16 +312,7 @@ namespace UnityEngine.UI
         {
             m_Options.Clear();
             m_Value = 0;
-            RefreshShownValue();
         }
-
-        /// <summary>Writes the chosen option's text into the caption.</summary>
-        public void RefreshShownValue()
-        {
-            SetCaption(m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "");
-        }
-
-        protected abstract void SetCaption(string text);
 
         private void Set(int input, bool sendCallback)
         {
@@ -356,7 +326,6 @@ namespace UnityEngine.UI
                 return;
             }
             m_Value = newValue;
-            RefreshShownValue();
             if (sendCallback)
             {
                 m_OnValueChanged.Invoke(m_Value);
@@ -364,110 +333,34 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A choice among options, shown in a Text.</summary>
+    /// <summary>A choice among options.</summary>
     public partial class Dropdown : DropdownBase
     {
-        [SerializeField] private Text m_CaptionText;
-
-        /// <summary>The text that shows the chosen option.</summary>
-        public Text captionText
-        {
-            get => m_CaptionText;
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
-        protected override void SetCaption(string text)
-        {
-            if (m_CaptionText != null)
-            {
-                m_CaptionText.text = text;
-            }
-        }
-    }
-
-    /// <summary>An editable text field. Base of InputField and TMP_InputField.</summary>
-    public abstract partial class InputFieldBase : Selectable
-    {
-        [Serializable]
-        public partial class SubmitEvent : UnityEvent<string>
-        {
-        }
-
-        [Serializable]
-        public partial class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
-        [SerializeField] private string m_Text = "";
-        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-
-        /// <summary>The content (null reads back as empty); a change invokes onValueChanged.</summary>
-        public string text
-        {
-            get => m_Text;
-            set => SetText(value, true);
-        }
-
-        /// <summary>Invoked with the text when editing ends (sent by the host or a test here).</summary>
-        public SubmitEvent onEndEdit
-        {
-            get => m_OnEndEdit;
-            set => m_OnEndEdit = value;
-        }
-
-        public OnChangeEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
-
-        /// <summary>Sets the text without invoking onValueChanged.</summary>
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        private void SetText(string value, bool sendCallback)
-        {
-            value ??= "";
-            if (m_Text == value)
-            {
-                return;
-            }
-            m_Text = value;
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Text);
-            }
-        }
     }
 
     /// <summary>An editable text field.</summary>
-    public partial class InputField : InputFieldBase
+    public partial class InputField : Selectable
     {
+        [SerializeField] private string m_Text = "";
+
+        /// <summary>The content (null reads back as empty).</summary>
+        public string text
+        {
+            get => m_Text;
+            set => m_Text = value ?? "";
+        }
     }
 
-
-    /// <summary>A view that scrolls its content rect inside the viewport rect.</summary>
+    /// <summary>A view that scrolls its content rect inside its own rect.</summary>
     [RequireComponent(typeof(RectTransform))]
     public partial class ScrollRect : UIBehaviour
     {
         [SerializeField] private RectTransform m_Content;
-        [SerializeField] private RectTransform m_Viewport;
 
         public RectTransform content
         {
             get => m_Content;
             set => m_Content = value;
-        }
-
-        /// <summary>The visible area; the ScrollRect's own rect when none is set.</summary>
-        public RectTransform viewport
-        {
-            get => m_Viewport;
-            set => m_Viewport = value;
         }
 
         /// <summary>
@@ -480,7 +373,7 @@ namespace UnityEngine.UI
             set => SetNormalizedPosition(value, 1);
         }
 
-        private RectTransform ViewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
+        private RectTransform ViewRect => transform as RectTransform;
 
         /// <summary>The view rect and the content's bounds, both in the view's local space.</summary>
         private void GetBounds(out Vector2 viewMin, out Vector2 viewSize, out Vector2 contentMin, out Vector2 contentSize)

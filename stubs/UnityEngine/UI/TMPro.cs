@@ -1,5 +1,5 @@
-// Stand-in for TextMesh Pro (TMPro): the text, dropdown and input field components the program
-// uses, as state with their events (nothing is drawn).
+// Stand-in for TextMesh Pro (TMPro): the text and dropdown components the program uses, as state
+// with their events (nothing is drawn).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -34,33 +34,8 @@ namespace TMPro
     {
     }
 
-    /// <summary>A choice among options, shown in a TextMesh Pro text.</summary>
+    /// <summary>A choice among options, in TextMesh Pro.</summary>
     public partial class TMP_Dropdown : DropdownBase
-    {
-        [SerializeField] private TMP_Text m_CaptionText;
-
-        /// <summary>The text that shows the chosen option.</summary>
-        public TMP_Text captionText
-        {
-            get => m_CaptionText;
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
-        protected override void SetCaption(string text)
-        {
-            if (m_CaptionText != null)
-            {
-                m_CaptionText.text = text;
-            }
-        }
-    }
-
-    /// <summary>An editable text field.</summary>
-    public partial class TMP_InputField : InputFieldBase
     {
     }
 }
