@@ -35,19 +35,12 @@ namespace UnityEngine
             set => s_DataPath = value?.Replace('\\', '/');
         }
 
-        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
-
         public static int targetFrameRate { get; set; } = -1;
 
         /// <summary>Asks the player to quit: OnApplicationQuit at the end of the frame, then the loop ends.</summary>
         public static void Quit()
         {
             s_QuitPending = true;
-        }
-
-        public static void Quit(int exitCode)
-        {
-            Quit();
         }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)

@@ -14,7 +14,6 @@ namespace UnityEngine
     public sealed partial class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Routine;
         /// <summary>Nested enumerators being run; the top one is resumed.</summary>
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal object m_Wait;
@@ -57,10 +56,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Waits the given unscaled time (Time.realtimeSinceStartup).</summary>
+    /// <summary>Waits the given time (Time.realtimeSinceStartupAsDouble).</summary>
     public partial class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        private float m_WaitUntil = -1f;
+        private double m_WaitUntil = -1.0;
 
         public WaitForSecondsRealtime(float time)
         {
@@ -73,14 +72,14 @@ namespace UnityEngine
         {
             get
             {
-                if (m_WaitUntil < 0f)
+                if (m_WaitUntil < 0.0)
                 {
-                    m_WaitUntil = Time.realtimeSinceStartup + waitTime;
+                    m_WaitUntil = Time.realtimeSinceStartupAsDouble + waitTime;
                 }
-                bool wait = Time.realtimeSinceStartup < m_WaitUntil;
+                bool wait = Time.realtimeSinceStartupAsDouble < m_WaitUntil;
                 if (!wait)
                 {
-                    m_WaitUntil = -1f;
+                    m_WaitUntil = -1.0;
                 }
                 return wait;
             }
@@ -90,7 +89,7 @@ namespace UnityEngine
     /// <summary>An asynchronous operation (scene loads); done at once here.</summary>
     public partial class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; } = true;
+        public bool isDone { get; } = true;
     }
 
     /// <summary>Runs the coroutines of the scene's behaviours.</summary>
@@ -106,7 +105,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine c = new Coroutine { m_Owner = owner, m_Routine = routine };
+            Coroutine c = new Coroutine { m_Owner = owner };
             c.m_Stack.Push(routine);
             s_Running.Add(c);
             Advance(c);
@@ -116,17 +115,6 @@ namespace UnityEngine
         internal static void Stop(Coroutine c)
         {
             c.m_Done = true;
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_Running)
-            {
-                if (ReferenceEquals(c.m_Owner, owner) && ReferenceEquals(c.m_Routine, routine))
-                {
-                    c.m_Done = true;
-                }
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)

@@ -2,7 +2,6 @@
 // start the program and run the player loop (see stubs/UnityEngine/Core/EngineScene.cs for a frame).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -13,7 +12,7 @@ namespace UnityEngine
     /// What the engine's player does: calls the start-up methods, runs frames, resets between tests.
     /// A frame: posts of the main-thread SynchronizationContext; Start of new behaviours; FixedUpdate
     /// (per Time.fixedDeltaTime step); Update; coroutines; LateUpdate; WaitForEndOfFrame coroutines;
-    /// pending Destroy calls; Input's down/up edges cleared; OnApplicationQuit after Application.Quit().
+    /// pending Destroy calls; Input's down edges cleared; OnApplicationQuit after Application.Quit().
     /// </summary>
     public static class EngineHost
     {
@@ -25,11 +24,11 @@ namespace UnityEngine
         /// <summary>True once Application.Quit() was called and OnApplicationQuit delivered.</summary>
         public static bool QuitRequested => EngineScene.QuitDelivered;
 
-        /// <summary>Calls the static methods marked [RuntimeInitializeOnLoadMethod], by load type, then the scene-loaded event.</summary>
+        /// <summary>Calls the static methods marked [RuntimeInitializeOnLoadMethod] (they run after the scene loads).</summary>
         public static void RunStartupMethods(params Assembly[] assemblies)
         {
             EngineSynchronizationContext.Install();
-            List<(RuntimeInitializeLoadType type, MethodInfo method)> methods = new List<(RuntimeInitializeLoadType, MethodInfo)>();
+            List<MethodInfo> methods = new List<MethodInfo>();
             foreach (Assembly assembly in assemblies)
             {
                 Type[] types;
@@ -45,77 +44,31 @@ namespace UnityEngine
                 {
                     foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        RuntimeInitializeOnLoadMethodAttribute attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-                        if (attribute is not null && method.GetParameters().Length == 0 && !method.ContainsGenericParameters)
+                        if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)) && method.GetParameters().Length == 0 && !method.ContainsGenericParameters)
                         {
-                            methods.Add((attribute.loadType, method));
+                            methods.Add(method);
                         }
                     }
                 }
             }
-            RuntimeInitializeLoadType[] order =
+            foreach (MethodInfo method in methods)
             {
-                RuntimeInitializeLoadType.SubsystemRegistration,
-                RuntimeInitializeLoadType.AfterAssembliesLoaded,
-                RuntimeInitializeLoadType.BeforeSplashScreen,
-                RuntimeInitializeLoadType.BeforeSceneLoad,
-                RuntimeInitializeLoadType.AfterSceneLoad
-            };
-            foreach (RuntimeInitializeLoadType loadType in order)
-            {
-                if (loadType == RuntimeInitializeLoadType.AfterSceneLoad)
+                try
                 {
-                    SceneManagement.SceneManager.RaiseSceneLoaded();
+                    method.Invoke(null, null);
                 }
-                foreach ((RuntimeInitializeLoadType type, MethodInfo method) in methods)
+                catch (TargetInvocationException e)
                 {
-                    if (type != loadType)
-                    {
-                        continue;
-                    }
-                    try
-                    {
-                        method.Invoke(null, null);
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        Debug.LogException(e.InnerException ?? e);
-                    }
+                    Debug.LogException(e.InnerException ?? e);
                 }
             }
         }
 
-        /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds (scaled by Time.timeScale).</summary>
+        /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds.</summary>
         public static void Step(float deltaTime = 1f / 90f)
         {
             EngineSynchronizationContext.Install();
             EngineScene.Frame(deltaTime);
-        }
-
-        /// <summary>Runs frames until Application.Quit() (or <paramref name="maxFrames"/>); realTime waits for the wall clock between frames.</summary>
-        public static void Run(bool realTime = true, int maxFrames = -1, float deltaTime = 1f / 90f)
-        {
-            EngineSynchronizationContext.Install();
-            Stopwatch clock = Stopwatch.StartNew();
-            double next = 0.0;
-            for (int frame = 0; (maxFrames < 0 || frame < maxFrames) && !QuitRequested; frame++)
-            {
-                EngineScene.Frame(deltaTime);
-                if (realTime)
-                {
-                    next += deltaTime;
-                    double wait = next - clock.Elapsed.TotalSeconds;
-                    if (wait > 0)
-                    {
-                        Thread.Sleep(TimeSpan.FromSeconds(wait));
-                    }
-                    else if (wait < -1.0)
-                    {
-                        // Far behind (a pause in a debugger): do not try to catch up.
-                        next = clock.Elapsed.TotalSeconds;
-                    }
-                }
-            }
         }
 
         /// <summary>Destroys every object at once and clears Time, Input, the quit state and the Resources cache.</summary>
@@ -129,7 +82,6 @@ namespace UnityEngine
             Input.Reset();
             Application.Reset();
             Resources.ClearCache();
-            SceneManagement.SceneManager.Reset();
         }
     }
 

@@ -49,23 +49,6 @@ namespace UnityEngine
             s_Objects.Add(go);
         }
 
-        internal static int RootIndex(Transform t)
-        {
-            int index = 0;
-            foreach (GameObject go in s_Objects)
-            {
-                if (ReferenceEquals(go.m_Transform, t))
-                {
-                    return index;
-                }
-                if (!go.m_Destroyed && go.m_Transform.m_Parent is null)
-                {
-                    index++;
-                }
-            }
-            return 0;
-        }
-
         /// <summary>Objects (components or GameObjects) of the type in the scene, in creation order.</summary>
         internal static IEnumerable<Object> EnumerateObjects(Type type, bool includeInactive)
         {
@@ -207,12 +190,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                if (go.GetComponent(require.m_Type0) is null)
                 {
-                    if (required is not null && go.GetComponent(required) is null)
-                    {
-                        AddComponent(go, required);
-                    }
+                    AddComponent(go, require.m_Type0);
                 }
             }
             Component c = (Component)Activator.CreateInstance(type, true);
@@ -369,21 +349,6 @@ namespace UnityEngine
                 if (child.m_GameObject.m_ActiveSelf)
                 {
                     ActivationChanged(child.m_GameObject, active);
-                }
-            }
-        }
-
-        internal static void EnabledChanged(Behaviour behaviour)
-        {
-            if (behaviour is MonoBehaviour b && b.m_State is not null && !b.m_Destroyed && b.m_GameObject.activeInHierarchy)
-            {
-                if (b.m_Enabled)
-                {
-                    Wake(b);
-                }
-                else
-                {
-                    Disable(b);
                 }
             }
         }

@@ -1,12 +1,4 @@
 // Stand-in for the Unity engine: namespaces the scripts import without using any of their types.
-namespace UnityEngine.Diagnostics
-{
-    /// <summary>Keeps the namespace present.</summary>
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace UnityEngine.SocialPlatforms
 {
     /// <summary>Keeps the namespace present.</summary>
@@ -15,7 +7,7 @@ namespace UnityEngine.SocialPlatforms
     }
 }
 
-namespace UnityEngine.UIElements
+namespace UnityEngine.Serialization
 {
     /// <summary>Keeps the namespace present.</summary>
     internal static class NamespaceMarker

@@ -13,7 +13,6 @@ namespace UnityEngine
         [NonSerialized] internal string m_Name;
         [NonSerialized] internal int m_InstanceId = NextInstanceId();
         [NonSerialized] internal bool m_Destroyed;
-        [NonSerialized] internal bool m_DontDestroyOnLoad;
 
         /// <summary>The name of the object (for a component: the name of its GameObject).</summary>
         public string name
@@ -95,48 +94,23 @@ namespace UnityEngine
             EngineScene.DestroyNow(obj);
         }
 
+        /// <summary>Nothing to do: no scene is ever unloaded here.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
-            if (target is Component c)
-            {
-                target = c.gameObject;
-            }
-            if (target is GameObject go)
-            {
-                go.transform.root.gameObject.m_DontDestroyOnLoad = true;
-            }
         }
 
         // ---- Instantiate ----
-
-        public static Object Instantiate(Object original) => Instantiation.Clone(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => Instantiation.Clone(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Instantiation.Clone(original, parent, instantiateInWorldSpace, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Instantiation.Clone(original, null, true, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Instantiation.Clone(original, parent, true, position, rotation);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiation.Clone(original, null, false, null, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiation.Clone(original, parent, false, null, null);
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiation.Clone(original, parent, worldPositionStays, null, null);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiation.Clone(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiation.Clone(original, parent, true, position, rotation);
 
         // ---- Find ----
 
         /// <summary>First component of the type on an active object of the scene.</summary>
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
 
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
@@ -155,18 +129,6 @@ namespace UnityEngine
             foreach (Object o in EngineScene.EnumerateObjects(typeof(T), includeInactive))
             {
                 result.Add((T)o);
-            }
-            return result.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            List<Object> result = new List<Object>();
-            foreach (Object o in EngineScene.EnumerateObjects(type, includeInactive))
-            {
-                result.Add(o);
             }
             return result.ToArray();
         }

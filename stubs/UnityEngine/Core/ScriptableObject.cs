@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>A data object that is not attached to a GameObject (assets loaded by Resources, CreateInstance).</summary>
+    /// <summary>A data object that is not attached to a GameObject (assets loaded by Resources).</summary>
     public partial class ScriptableObject : Object
     {
         /// <summary>Live instances (for FindObjectOfType and Reset).</summary>
@@ -13,17 +13,6 @@ namespace UnityEngine
         public ScriptableObject()
         {
             s_Live.Add(this);
-        }
-
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-            FieldSerializer.FillNulls(so);
-            so.CallMessage("Awake");
-            so.CallMessage("OnEnable");
-            return so;
         }
 
         /// <summary>Calls a parameterless message method (Awake, OnEnable) if the type declares one.</summary>

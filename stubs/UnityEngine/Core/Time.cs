@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.Time. The clock is the host's: each EngineHost.Step
-// advances it by its delta time (realtimeSinceStartup counts the unscaled frame times, so runs are
-// repeatable; EngineHost.Run in real-time mode paces those frames with the wall clock).
+// advances it by its delta time (realtimeSinceStartupAsDouble counts the frame times too, so runs
+// are repeatable; the host paces the frames with the wall clock).
 namespace UnityEngine
 {
     /// <summary>Frame time as the player loop advances it.</summary>
@@ -14,40 +14,27 @@ namespace UnityEngine
         private static bool s_InFixedStep;
         private static int s_FixedStepsThisFrame;
         private static int s_FrameCount;
-        private static float s_TimeScale = 1f;
         private static float s_FixedDeltaTime = 0.02f;
 
-        /// <summary>Scaled time at the start of this frame (the fixed step's time inside FixedUpdate).</summary>
+        /// <summary>Time at the start of this frame (the fixed step's time inside FixedUpdate).</summary>
         public static float time => s_InFixedStep ? s_FixedTime : s_Time;
 
-        /// <summary>Scaled duration of the last frame (fixedDeltaTime inside FixedUpdate).</summary>
+        /// <summary>Duration of the last frame (fixedDeltaTime inside FixedUpdate).</summary>
         public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime;
 
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-
-        public static float realtimeSinceStartup => (float)s_Realtime;
 
         public static double realtimeSinceStartupAsDouble => s_Realtime;
 
         public static int frameCount => s_FrameCount;
 
-        public static float timeScale
-        {
-            get => s_TimeScale;
-            set => s_TimeScale = value < 0f ? 0f : value;
-        }
-
-        public static float fixedDeltaTime
-        {
-            get => s_FixedDeltaTime;
-            set => s_FixedDeltaTime = value <= 0f ? 0.0001f : value;
-        }
+        public static float fixedDeltaTime => s_FixedDeltaTime;
 
         internal static void BeginFrame(float unscaledDelta)
         {
             s_FrameCount++;
             s_UnscaledDeltaTime = unscaledDelta;
-            s_DeltaTime = unscaledDelta * s_TimeScale;
+            s_DeltaTime = unscaledDelta;
             s_Time += s_DeltaTime;
             s_Realtime += unscaledDelta;
             s_FixedStepsThisFrame = 0;
@@ -86,8 +73,6 @@ namespace UnityEngine
             s_FixedTime = 0f;
             s_InFixedStep = false;
             s_FrameCount = 0;
-            s_TimeScale = 1f;
-            s_FixedDeltaTime = 0.02f;
         }
     }
 }

@@ -27,38 +27,24 @@ namespace UnityEngine
         {
         }
 
-        public bool hasChanged { get; set; }
-
         // ---- Local pose ----
 
         public virtual Vector3 localPosition
         {
             get => m_LocalPosition;
-            set
-            {
-                m_LocalPosition = value;
-                hasChanged = true;
-            }
+            set => m_LocalPosition = value;
         }
 
         public virtual Quaternion localRotation
         {
             get => m_LocalRotation;
-            set
-            {
-                m_LocalRotation = value;
-                hasChanged = true;
-            }
+            set => m_LocalRotation = value;
         }
 
         public virtual Vector3 localScale
         {
             get => m_LocalScale;
-            set
-            {
-                m_LocalScale = value;
-                hasChanged = true;
-            }
+            set => m_LocalScale = value;
         }
 
         public Vector3 localEulerAngles
@@ -90,17 +76,9 @@ namespace UnityEngine
         /// <summary>World scale as the product of the local scales (without skew, as the engine approximates it).</summary>
         public Vector3 lossyScale => m_Parent is null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale);
 
-        public Vector3 right
-        {
-            get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-        }
+        public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 up
-        {
-            get => rotation * Vector3.up;
-            set => rotation = Quaternion.FromToRotation(Vector3.up, value);
-        }
+        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 forward
         {
@@ -126,8 +104,6 @@ namespace UnityEngine
 
         /// <summary>Local direction to world space (rotation only).</summary>
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         private static Vector3 InverseScale(Vector3 s) =>
             new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z);
@@ -168,10 +144,6 @@ namespace UnityEngine
             }
         }
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -185,11 +157,7 @@ namespace UnityEngine
 
         // ---- Hierarchy ----
 
-        public Transform parent
-        {
-            get => m_Parent;
-            set => SetParent(value, true);
-        }
+        public Transform parent => m_Parent;
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -220,7 +188,6 @@ namespace UnityEngine
                 Vector3 parentScale = parent is null ? Vector3.one : parent.lossyScale;
                 localScale = Vector3.Scale(worldScale, InverseScale(parentScale));
             }
-            hasChanged = true;
             bool isActive = m_GameObject.activeInHierarchy;
             if (wasActive != isActive)
             {
@@ -272,8 +239,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        public int GetSiblingIndex() => m_Parent is null ? EngineScene.RootIndex(this) : m_Parent.m_Children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
         {

@@ -139,7 +139,6 @@ namespace UnityEngine
                 Vector2 reference = GetAnchorReference();
                 m_AnchoredPosition = new Vector2(value.x - reference.x, value.y - reference.y);
                 m_LocalPosition = value;
-                hasChanged = true;
             }
         }
 
@@ -197,7 +196,6 @@ namespace UnityEngine
             // Refreshes the stored local position; the children follow by themselves since theirs
             // are read from this rect.
             _ = localPosition;
-            hasChanged = true;
         }
     }
 
