@@ -33,16 +33,7 @@ namespace UnityEngine
 
         public AnimationCurve() { }
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])_keys.Clone();
-            set => _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
-        }
-
-        [Newtonsoft.Json.JsonIgnore]
-        public int length => _keys.Length;
+        public AnimationCurve(params Keyframe[] keys) { _keys = (keys ?? new Keyframe[0]).OrderBy(k => k.time).ToArray(); }
 
         /// <summary>
         /// Value at <paramref name="time"/>: between two keys, the cubic Hermite with the left key's

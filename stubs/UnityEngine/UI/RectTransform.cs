@@ -15,13 +15,6 @@ namespace UnityEngine
     /// <summary>Position, size, anchors and pivot of a rectangle, relative to the parent's rectangle.</summary>
     public partial class RectTransform : Transform
     {
-        /// <summary>An axis of the rectangle.</summary>
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
         [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         [SerializeField] private Vector2 m_AnchoredPosition = Vector2.zero;
@@ -140,15 +133,6 @@ namespace UnityEngine
                 m_AnchoredPosition = new Vector2(value.x - reference.x, value.y - reference.y);
                 m_LocalPosition = value;
             }
-        }
-
-        /// <summary>Sets the size along one axis, keeping the anchors: sizeDelta takes what the anchors do not span.</summary>
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 delta = m_SizeDelta;
-            delta[i] = size - GetParentSize()[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-            sizeDelta = delta;
         }
 
         /// <summary>Corners in local space: lower left, upper left, upper right, lower right.</summary>
