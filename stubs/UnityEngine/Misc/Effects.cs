@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: ParticleSystem, Animator, AudioSource and AudioClip as plain state
 // (no particles, animation or sound).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -72,40 +71,27 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Drives animations from parameters; the parameter values are kept.</summary>
+    /// <summary>Drives animations from parameters (nothing is animated).</summary>
     public partial class Animator : Behaviour
     {
-        [NonSerialized]
-        private Dictionary<string, float> m_Floats;
-
-        private Dictionary<string, float> Floats => m_Floats ??= new Dictionary<string, float>();
-
-        public void SetFloat(string name, float value) => Floats[name] = value;
-
-        public float GetFloat(string name) => Floats.TryGetValue(name, out float value) ? value : 0f;
+        public void SetFloat(string name, float value)
+        {
+        }
     }
 
     /// <summary>A sound (placeholder: no samples).</summary>
     public partial class AudioClip : Object
     {
-        public float length { get; set; }
     }
 
     /// <summary>Plays clips: the playing state is kept, nothing is heard.</summary>
     public partial class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
 
         [NonSerialized]
         private bool m_Playing;
-
-        /// <summary>The last clip given to PlayOneShot, and its volume scale.</summary>
-        public AudioClip lastOneShotClip { get; private set; }
-
-        public float lastOneShotVolumeScale { get; private set; }
 
         public bool isPlaying => m_Playing;
 
@@ -121,8 +107,6 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            lastOneShotClip = clip;
-            lastOneShotVolumeScale = volumeScale;
         }
     }
 }

@@ -64,32 +64,11 @@ namespace UnityEngine
 
     public partial class Texture2D : Texture
     {
-        /// <summary>Stand-in constructor (blank placeholder).</summary>
-        public Texture2D()
-        {
-        }
-
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     /// <summary>A texture a camera renders into.</summary>
     public partial class RenderTexture : Texture
     {
-        /// <summary>Stand-in constructor (blank placeholder).</summary>
-        public RenderTexture()
-        {
-        }
-
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
         /// <summary>Frees the image memory (nothing to free here); the size may then change.</summary>
         public void Release()
         {
@@ -127,19 +106,10 @@ namespace UnityEngine
     public partial class Renderer : Component
     {
         [SerializeField]
-        private bool m_Enabled = true;
-
-        [SerializeField]
         private Material[] m_Materials = new Material[0];
 
         [NonSerialized]
         private bool[] m_Owned;
-
-        public bool enabled
-        {
-            get => m_Enabled;
-            set => m_Enabled = value;
-        }
 
         public Material sharedMaterial
         {
@@ -173,7 +143,6 @@ namespace UnityEngine
                 }
                 return (Material[])m_Materials.Clone();
             }
-            set => sharedMaterials = value;
         }
 
         /// <summary>Copies material i for this renderer the first time it is asked.</summary>
