@@ -117,8 +117,7 @@ namespace UnityEngine
     /// <summary>How the cursor image is drawn.</summary>
     public enum CursorMode
     {
-        Auto = 0,
-        ForceSoftware = 1
+        Auto = 0
     }
 
     /// <summary>The mouse cursor (nothing is drawn).</summary>

@@ -8,29 +8,20 @@ namespace UnityEngine
     public enum StereoTargetEyeMask
     {
         None = 0,
-        Left = 1,
-        Right = 2,
         Both = 3
     }
 
     /// <summary>What a camera clears its image with.</summary>
     public enum CameraClearFlags
     {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        Skybox = 1
     }
 
     /// <summary>Extra textures a camera renders.</summary>
     [Flags]
     public enum DepthTextureMode
     {
-        None = 0,
-        Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4
+        None = 0
     }
 
     /// <summary>A perspective camera; it looks along its Transform's forward axis.</summary>

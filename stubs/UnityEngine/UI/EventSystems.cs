@@ -35,7 +35,7 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
-    /// <summary>Holds the selected object; the most recently enabled one is current.</summary>
+    /// <summary>Holds the selected object; the first enabled one is current.</summary>
     public partial class EventSystem : UIBehaviour
     {
         private static readonly List<EventSystem> s_EventSystems = new List<EventSystem>();
@@ -50,11 +50,6 @@ namespace UnityEngine.EventSystems
                 // Objects destroyed without OnDisable (a whole-scene reset) compare equal to null.
                 s_EventSystems.RemoveAll(e => e == null);
                 return s_EventSystems.Count > 0 ? s_EventSystems[0] : null;
-            }
-            set
-            {
-                s_EventSystems.Remove(value);
-                s_EventSystems.Insert(0, value);
             }
         }
 
@@ -100,9 +95,7 @@ namespace UnityEngine.EventSystems
         /// <summary>The mouse button of the event.</summary>
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
+            Left = 0
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)

@@ -84,23 +84,15 @@ namespace UnityEngine.UI
     {
     }
 
-    /// <summary>Shows a sprite, possibly partly filled.</summary>
+    /// <summary>Shows a sprite.</summary>
     public partial class Image : MaskableGraphic
     {
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite
         {
             get => m_Sprite;
             set => m_Sprite = value;
-        }
-
-        /// <summary>Shown share of the image, 0 to 1.</summary>
-        public float fillAmount
-        {
-            get => m_FillAmount;
-            set => m_FillAmount = Mathf.Clamp01(value);
         }
     }
 

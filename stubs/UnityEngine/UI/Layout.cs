@@ -8,24 +8,12 @@ namespace UnityEngine
     [System.Serializable]
     public partial class RectOffset
     {
-        public int left;
-        public int right;
-        public int top;
-        public int bottom;
     }
 
     /// <summary>Where content sits in its area.</summary>
     public enum TextAnchor
     {
-        UpperLeft = 0,
-        UpperCenter = 1,
-        UpperRight = 2,
-        MiddleLeft = 3,
-        MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
+        UpperLeft = 0
     }
 }
 
@@ -105,25 +93,19 @@ namespace UnityEngine.UI
         /// <summary>Corner of the first cell.</summary>
         public enum Corner
         {
-            UpperLeft = 0,
-            UpperRight = 1,
-            LowerLeft = 2,
-            LowerRight = 3
+            UpperLeft = 0
         }
 
         /// <summary>Axis filled first.</summary>
         public enum Axis
         {
-            Horizontal = 0,
-            Vertical = 1
+            Horizontal = 0
         }
 
         /// <summary>Limit on the number of cells along the first axis.</summary>
         public enum Constraint
         {
-            Flexible = 0,
-            FixedColumnCount = 1,
-            FixedRowCount = 2
+            Flexible = 0
         }
 
         [SerializeField] private Vector2 m_CellSize = new Vector2(100f, 100f);
@@ -171,7 +153,6 @@ namespace UnityEngine.UI
         public enum FitMode
         {
             Unconstrained = 0,
-            MinSize = 1,
             PreferredSize = 2
         }
 
