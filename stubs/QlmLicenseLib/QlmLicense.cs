@@ -5,13 +5,13 @@ namespace QlmLicenseLib
 {
     public class QlmLicense
     {
-        public int ProductID { get; private set; }
-        public string ProductName { get; private set; }
+        private int m_ProductID;
+        private string m_ProductName;
 
         public void DefineProduct(int productID, string productName, int majorVersion, int minorVersion, string publicKey, string persistenceKey)
         {
-            ProductID = productID;
-            ProductName = productName;
+            m_ProductID = productID;
+            m_ProductName = productName;
         }
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace QlmLicenseLib
         /// </summary>
         public bool ValidateLicenseAtStartup(string licenseFile, bool oldLicenseSystem, out string errorMessage)
         {
-            errorMessage = $"No valid licence key for {ProductName} ({ProductID}).";
+            errorMessage = $"No valid licence key for {m_ProductName} ({m_ProductID}).";
             return false;
         }
     }

@@ -12,8 +12,7 @@ namespace Valve.VR
         Invalid = 0,
         HMD = 1,
         Controller = 2,
-        GenericTracker = 3,
-        TrackingReference = 4
+        GenericTracker = 3
     }
 
     public enum ETrackedDeviceProperty
@@ -41,7 +40,6 @@ namespace Valve.VR
 
     public enum ETrackingUniverseOrigin
     {
-        TrackingUniverseSeated = 0,
         TrackingUniverseStanding = 1
     }
 

@@ -9,9 +9,6 @@ namespace Valve.VR
     {
         public SteamVR_Input_Sources inputSource;
 
-        /// <summary>Tracking-space origin; when null the pose is applied in the parent's space.</summary>
-        public Transform origin;
-
         /// <summary>The device index of the controller for the input source, or -1 when there is none.</summary>
         public int GetDeviceIndex()
         {
@@ -51,16 +48,8 @@ namespace Valve.VR
                 return;
             }
             SteamVR_Utils.RigidTransform pose = new SteamVR_Utils.RigidTransform(devicePose.mDeviceToAbsoluteTracking);
-            if (origin != null)
-            {
-                transform.position = origin.TransformPoint(pose.pos);
-                transform.rotation = origin.rotation * pose.rot;
-            }
-            else
-            {
-                transform.localPosition = pose.pos;
-                transform.localRotation = pose.rot;
-            }
+            transform.localPosition = pose.pos;
+            transform.localRotation = pose.rot;
         }
     }
 }

@@ -34,8 +34,6 @@ namespace Valve.VR
 
             public void Listen(UnityAction<T0, T1> action) => m_Listeners.Add(action);
 
-            public void Remove(UnityAction<T0, T1> action) => m_Listeners.Remove(action);
-
             public void Send(T0 arg0, T1 arg1)
             {
                 foreach (UnityAction<T0, T1> listener in m_Listeners.ToArray())

@@ -1,6 +1,7 @@
 // Stand-in for the SteamVR plug-in's input system: SteamVR_Input_Sources, SteamVR_Input and the
 // actions (Boolean, Single, Vibration). There is no controller here: the host or a test sets the
-// action states (stand-in setters); down/up edges are computed per frame.
+// button states (a stand-in setter); down/up edges are computed per frame. Analog inputs read 0 and
+// vibrations do nothing.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -67,8 +68,6 @@ namespace Valve.VR
     {
         [SerializeField]
         internal string actionPath;
-
-        public string fullPath => actionPath;
     }
 
     /// <summary>A button.</summary>
@@ -122,68 +121,19 @@ namespace Valve.VR
         public void SetState(SteamVR_Input_Sources inputSource, bool state) => SteamVR_Input.State<BooleanState>(actionPath, inputSource).set = state;
     }
 
-    /// <summary>A one-axis analog input (0..1 for a trigger or grip).</summary>
+    /// <summary>A one-axis analog input (0..1 for a trigger or grip); no controller is here, so it reads 0.</summary>
     [Serializable]
     public partial class SteamVR_Action_Single : SteamVR_Action
     {
-        internal sealed class SingleState
-        {
-            public float value;
-        }
-
-        /// <summary>The value; with Any, the one of largest magnitude among the sources.</summary>
-        public float GetAxis(SteamVR_Input_Sources inputSource)
-        {
-            if (inputSource != SteamVR_Input_Sources.Any)
-            {
-                return SteamVR_Input.State<SingleState>(actionPath, inputSource).value;
-            }
-            float best = 0f;
-            foreach (SteamVR_Input_Sources source in new List<SteamVR_Input_Sources>(SteamVR_Input.SourcesOf(actionPath)))
-            {
-                float value = SteamVR_Input.State<SingleState>(actionPath, source).value;
-                if (Mathf.Abs(value) > Mathf.Abs(best))
-                {
-                    best = value;
-                }
-            }
-            return best;
-        }
-
-        /// <summary>Stand-in: the host or a test sets the value.</summary>
-        public void SetAxis(SteamVR_Input_Sources inputSource, float value) => SteamVR_Input.State<SingleState>(actionPath, inputSource).value = value;
+        public float GetAxis(SteamVR_Input_Sources inputSource) => 0f;
     }
 
-    /// <summary>A haptic output: pulses are recorded, nothing vibrates.</summary>
+    /// <summary>A haptic output: nothing vibrates.</summary>
     [Serializable]
     public partial class SteamVR_Action_Vibration : SteamVR_Action
     {
-        /// <summary>One requested pulse.</summary>
-        public struct Pulse
-        {
-            public float secondsFromNow;
-            public float durationSeconds;
-            public float frequency;
-            public float amplitude;
-        }
-
-        internal sealed class VibrationState
-        {
-            public readonly List<Pulse> pulses = new List<Pulse>();
-        }
-
         public void Execute(float secondsFromNow, float durationSeconds, float frequency, float amplitude, SteamVR_Input_Sources inputSource)
         {
-            SteamVR_Input.State<VibrationState>(actionPath, inputSource).pulses.Add(new Pulse
-            {
-                secondsFromNow = secondsFromNow,
-                durationSeconds = durationSeconds,
-                frequency = frequency,
-                amplitude = amplitude
-            });
         }
-
-        /// <summary>Stand-in: the pulses executed on a source so far.</summary>
-        public IReadOnlyList<Pulse> GetExecutedPulses(SteamVR_Input_Sources inputSource) => SteamVR_Input.State<VibrationState>(actionPath, inputSource).pulses;
     }
 }

@@ -18,11 +18,6 @@ namespace Valve.VR
 
         public EIndex index = EIndex.None;
 
-        /// <summary>Tracking-space origin; when null the pose is applied in the parent's space.</summary>
-        public Transform origin;
-
-        public bool isValid { get; private set; }
-
         private void OnEnable()
         {
             SteamVR_Events.NewPoses.Listen(OnNewPoses);
@@ -31,7 +26,6 @@ namespace Valve.VR
         private void OnDisable()
         {
             SteamVR_Events.NewPoses.Remove(OnNewPoses);
-            isValid = false;
         }
 
         private void OnNewPoses(TrackedDevicePose_t[] poses)
@@ -41,23 +35,13 @@ namespace Valve.VR
                 return;
             }
             int i = (int)index;
-            isValid = false;
             if (poses.Length <= i || !poses[i].bDeviceIsConnected || !poses[i].bPoseIsValid)
             {
                 return;
             }
-            isValid = true;
             SteamVR_Utils.RigidTransform pose = new SteamVR_Utils.RigidTransform(poses[i].mDeviceToAbsoluteTracking);
-            if (origin != null)
-            {
-                transform.position = origin.TransformPoint(pose.pos);
-                transform.rotation = origin.rotation * pose.rot;
-            }
-            else
-            {
-                transform.localPosition = pose.pos;
-                transform.localRotation = pose.rot;
-            }
+            transform.localPosition = pose.pos;
+            transform.localRotation = pose.rot;
         }
 
         /// <summary>Follows another device index (ignored if out of range).</summary>
