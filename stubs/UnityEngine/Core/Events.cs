@@ -127,8 +127,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
 
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-
         public void Invoke(T0 arg0, T1 arg1)
         {
             Delegate[] listeners = Snapshot();
