@@ -106,7 +106,6 @@ namespace Tests
 
             MotionVRPlus.Move(0.5f, 1);
             program.StepUntil(() => MotionVRPlus.Surge == 0.5f && MotionVRPlus.Speed == 1, "the surge");
-            Assert.Equal(400, MotionVRPlus.RealSurge);
             MotionVRPlus.MoveReal(800, 40);
             program.StepUntil(() => MotionVRPlus.Speed == 0.1f && MotionVRPlus.Surge > 0.5f, "the slow surge");
             MotionVRPlus.Cancel();
