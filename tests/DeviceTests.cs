@@ -209,6 +209,8 @@ namespace Tests
                 for (int i = 0; i < sliders.Length; i++)
                 {
                     sliders[i].value = 0.6f;
+                    // The handler changes the cached factors in place: the server's own frames come later.
+                    program.Step(10, realTime: true);
                     program.StepUntil(() => { var f = MotionVR.GetFactors(); return new[] { f.front, f.rear, f.left, f.right, f.top, f.bottom }.Count(v => v == 0.6f) == i + 1; }, "the slider " + sliders[i].name);
                 }
                 foreach (float end in new[] { 1f, 0f })

@@ -66,10 +66,6 @@ namespace UnityEngine.Events
 
         internal void Invoke()
         {
-            if (m_Target == null)
-            {
-                return;
-            }
             foreach (MethodInfo method in m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 ParameterInfo[] parameters = method.GetParameters();
