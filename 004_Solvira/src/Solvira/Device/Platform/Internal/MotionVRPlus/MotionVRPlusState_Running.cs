@@ -51,8 +51,8 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                     _result.ContinueWith(async res => {
                         if (await res)
                         {
-                            _result = null;
                             _lastSentSurge = surge;
+                            _result = null;
                         }
                         else
                             SolviraPackageDebug.LogError("Communication Error", "Can't send position", classes_name: classes_name);

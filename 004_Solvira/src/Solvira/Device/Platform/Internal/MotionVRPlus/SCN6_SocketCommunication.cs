@@ -128,8 +128,10 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             {
                 returnString += (returnString.Length > 0 ? "\n" : "") + "Can't close server.";
             }
-            // Throws if no socket was ever connected, because _socket is then null.
-            await Task.Run(() => { _socket.Close(); });
+            // No socket is left when none was ever connected or a send error dropped it. It is
+            // cleared after closing, so the next Initialize connects again.
+            await Task.Run(() => { _socket?.Close(); });
+            _socket = null;
             return returnString;
         }
 
@@ -163,11 +165,12 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                 {
                     return _lastDataReturn;
                 }
-                // Once cancelled, this returns false without releasing the semaphore, so later
-                // non-forced sends wait forever.
+                // Once cancelled, this returns false and passes the semaphore on to the next
+                // waiting send.
                 await _sendSemaphore.WaitAsync();
                 if (_cancelAllPendingTasks)
                 {
+                    _sendSemaphore.Release();
                     return false;
                 }
             }
@@ -211,7 +214,18 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                 default:
                     throw new KeyNotFoundException();
             }
-            var result = await SendDataAndVerify(txt);
+            bool result;
+            try
+            {
+                result = await SendDataAndVerify(txt);
+            }
+            finally
+            {
+                if (!force)
+                {
+                    _sendSemaphore.Release();
+                }
+            }
             if (!result)
             {
                 if (verbose) 
@@ -220,10 +234,6 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                 }
                 // Any failed exchange marks the link failed; only Initialize clears the flag.
                 _failureHappened = true;
-            }
-            if (!force)
-            {
-                _sendSemaphore.Release();
             }
             
             _lastDataReturn = result;
@@ -408,14 +418,14 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
         }
 
         /// <summary>
-        /// On a send error the socket is dropped and state set to Disconnected, but no failure is
-        /// flagged; the following receive on the null socket throws from its worker instead.
+        /// On a send error the socket is dropped and state set to Disconnected; nothing is sent
+        /// without a socket, and SendDataAndVerify then fails the exchange.
         /// </summary>
         void SendData(string msg)
         {
             try
             {
-                _socket.Send(System.Text.Encoding.ASCII.GetBytes(msg + "."));
+                _socket?.Send(System.Text.Encoding.ASCII.GetBytes(msg + "."));
             }
             catch (ObjectDisposedException)
             {
@@ -465,11 +475,10 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             // text.
             var str = Encoding.ASCII.GetString(buffer);
             var split = str.Split('.');
-            // The last piece after the final dot is trailing padding, yet it is queued as a
-            // message like the others.
+            // The last piece after the final dot is trailing padding, so it is not queued.
             if (str.Count(c => c == '.') > 1)
             {
-                foreach (var msg in split.Skip(1))
+                foreach (var msg in split.Skip(1).Take(split.Length - 2))
                 {
                     _pendingReceivedMessages.Enqueue(msg);
                 }
@@ -499,8 +508,8 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             SendData(data);
 
             // DONE is awaited only after OK, so a missing OK stops the exchange without reading
-            // further.
-            var error = !await WaitMessage("OK");
+            // further. Without a socket, after a send error or before connecting, nothing is read.
+            var error = _socket == null || !await WaitMessage("OK");
             if (!error)
                 error = !await WaitMessage("DONE");
 
