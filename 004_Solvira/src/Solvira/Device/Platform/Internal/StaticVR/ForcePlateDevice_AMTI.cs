@@ -85,7 +85,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         private volatile bool   CollectingData;
         /// <summary>
         /// Running dataset count written by the reading thread; wrapped modulo
-        /// DATA_BUFFER_MAX_DATASET_COUNT at the start of each poll.
+        /// DATA_BUFFER_MAX_DATASET_COUNT at the start of a poll once it is a packet past the end,
+        /// so it never drops back below one packet while data flows.
         /// </summary>
         private int             _dataBuffer_datasetIndex;
         /// <summary>
@@ -923,8 +924,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR
                 await Task.Delay(100);
 
             // countdown only reaches -1 when every poll failed. A success on the last poll leaves
-            // it at 0, and that case is also reported as a timeout.
-            if (countdown <= 0)
+            // it at 0.
+            if (countdown < 0)
             {
                 Debug.LogError("Initialization timed out!");
                 return false;
@@ -1024,8 +1025,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR
 
                 // float.Parse throws on text it cannot parse, including trailing NULs, and that
                 // falls through to the defaults below.
-                _platformLength = 25.4f * float.Parse(Encoding.Default.GetString(lengthCaracters));
-                _platformWidth = 25.4f * float.Parse(Encoding.Default.GetString(widthCaracters));
+                _platformLength = 25.4f * float.Parse(Encoding.Default.GetString(lengthCaracters), System.Globalization.CultureInfo.InvariantCulture);
+                _platformWidth = 25.4f * float.Parse(Encoding.Default.GetString(widthCaracters), System.Globalization.CultureInfo.InvariantCulture);
             }
             // - Default
             catch (Exception)
@@ -1054,10 +1055,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         /// <summary>
         /// Stop data flow
         /// </summary>
-        internal async void StopDataFlow()
+        internal async Task StopDataFlow()
         {
-            // async void: the caller cannot await this, so _dataFlow stays true for about 250 ms
-            // after the stop is sent.
+            // _dataFlow stays true for about 250 ms after the stop is sent; CloseDLL awaits this,
+            // the running state's Exit does not.
             fmBroadcastStop();
             await Task.Delay(250);
             _dataFlow = false;
@@ -1069,9 +1070,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         /// </summary>
         internal async Task CloseDLL()
         {
-            // StopDataFlow is not awaited; the 200 ms wait below is shorter than its own 250 ms
-            // delay.
-            if (_dataFlow) StopDataFlow();
+            // StopDataFlow is awaited, so the reading thread has stopped polling before the DLL
+            // shuts down.
+            if (_dataFlow) await StopDataFlow();
 
             await Task.Delay(200);
             // Shutdown is skipped when the DLL reports it has already shut down, so a second close
@@ -1138,9 +1139,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             // -- Flexible mode smoothed cop processing
             if (_flexibleModeCoPAverage == null)
                 _flexibleModeCoPAverage = new TimeScaledAverage<Vector2>(500);
-            // Every call adds a sample, including empty ones with zero force, so their NaN CoP
-            // also enters the average.
-            _flexibleModeCoPAverage.AddValue(_smoothedData.CoP);
+            // Every call adds a sample; below the minimal weight, as for an empty one with zero
+            // force, GetRealCoP gives zero instead of a NaN CoP.
+            _flexibleModeCoPAverage.AddValue(GetRealCoP());
             _flexibleModeRealCoP = _flexibleModeCoPAverage.GetLinearSmoothAvg(PersistentSingleton<StaticVR_Manager>.Instance.flexibleModeSmoothnessDuration);
         }
 
@@ -1173,7 +1174,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR
                     float[] rawData     = new float[count];
 
                     // Cycle BufferSize (circular buffer)
-                    _dataBuffer_datasetIndex      %= DATA_BUFFER_MAX_DATASET_COUNT; 
+                    if (_dataBuffer_datasetIndex >= DATA_BUFFER_MAX_DATASET_COUNT + _devicePacketDatasetCount)
+                        _dataBuffer_datasetIndex      %= DATA_BUFFER_MAX_DATASET_COUNT; 
 
                     // Taken after wrapping, so the dataset count for this poll can be worked out
                     // even if the index wraps during the drain.
@@ -1244,9 +1246,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR
 
         public override bool QuitAllowed(bool silentMode = false)
         {
-            // Blocks quitting while the state machine runs and the manager exists. _stateMachine
-            // must be non-null here.
-            if (_stateMachine.IsRunning() && StaticVR_Manager.IsFound())
+            // Blocks quitting while the state machine runs and the manager exists. Without a state
+            // machine yet, quitting is allowed.
+            if (_stateMachine != null && _stateMachine.IsRunning() && StaticVR_Manager.IsFound())
             {
                 SolviraPackageDebug.Log("Blocked closure", "AMTI Plate must be closed properly", StaticVR_Manager.Verbose, "StaticVR");
                 return false;

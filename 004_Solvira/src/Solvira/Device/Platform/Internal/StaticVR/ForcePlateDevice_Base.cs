@@ -47,9 +47,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             private float GetCoPAxis(float leftDelta, float leftWeight, float rightDelta, float rightWeight, float size, float totalSpace)
             {
                 // A total weight under 2 counts as nobody on the plates, and that axis reads
-                // centre.
+                // centre, 0.5 in this 0..1 space.
                 if (leftWeight + rightWeight < 2)
-                    return 0;
+                    return 0.5f;
 
                 // Handle first half of image space
                 float value1 = leftDelta * size / totalSpace;

@@ -558,7 +558,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         public override bool QuitAllowed(bool silentMode = false)
         {
             // Stop closure if platforms are ON
-            if (_stateMachine.IsRunning() && StaticVR_Manager.IsFound())
+            if (_stateMachine != null && _stateMachine.IsRunning() && StaticVR_Manager.IsFound())
             {
                 SolviraPackageDebug.Log("Blocked closure", "Serial ports must be released", StaticVR_Manager.Verbose, new string[] { "StaticVR" });
                 return false;

@@ -300,7 +300,11 @@ namespace Solvira.Device.Platform.Internal.StaticVR
                 // call.
                 int readingBufferCount = _serialPort.Read(this.buffer, 0, Mathf.Min(_serialPort.BytesToRead, this.buffer.Length));
                 this._receivedBytes.AddRange(this.buffer.ToList().GetRange(0, readingBufferCount));
-                
+            }
+            // Frames left from an earlier read are parsed too, one per call, even when no new
+            // bytes arrived.
+            if (_receivedBytes.Count >= 17)
+            {
 
 
                 // Find the start of the message

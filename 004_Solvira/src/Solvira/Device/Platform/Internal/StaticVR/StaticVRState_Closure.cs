@@ -40,8 +40,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         public override void Exit()
         {
             SolviraPackageDebug.Log("Exit State_Closure", "", StaticVR_Manager.Verbose, new string[] { "StaticVR" });
-            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates).CloseLeftPlatform();
-            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates).CloseRightPlatform();
+            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates)?.CloseLeftPlatform();
+            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates)?.CloseRightPlatform();
             base.Exit();
         }
 
