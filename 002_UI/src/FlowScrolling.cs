@@ -66,9 +66,9 @@ public class FlowScrolling : MonoBehaviour {
     private void LateUpdate() {
         if (Flow.isScrolling) {
             foreach (Transform c in Spawner) {
-                // Translate works in each chunk's local space, so the mirrored spawner scale sets
-                // the direction.
-                c.Translate(new Vector3(0, 0, Flow.scrollingSpeed * Time.deltaTime));
+                // Moves each chunk in the spawner's space, so the mirrored spawner scale sets the
+                // direction.
+                c.localPosition += new Vector3(0, 0, Flow.scrollingSpeed * Time.deltaTime);
             }
         }
     }

@@ -69,6 +69,7 @@ public class GameObjectFader : MonoBehaviour
     private void ComputeMaterials()
     {
         materials.Clear();
+        originalMaterials.Clear();
 
         for(int i = 0; i < customMaterials.Count; ++i) {
             if(customMaterials[i] == null) {
@@ -105,8 +106,6 @@ public class GameObjectFader : MonoBehaviour
         for (int i = 0; i < materials.Count; ++i)
         {
             Material m = new Material(materials[i]);
-            // originalMaterials is never cleared, so after AddCustomFadeElement its indices stop
-            // matching materials and SetFade reads older copies.
             originalMaterials.Add(m);
         }
     }

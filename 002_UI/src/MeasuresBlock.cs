@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -184,7 +185,9 @@ public class MeasuresBlock : MonoBehaviour
     {
         try
         {
-            return float.Parse(str);
+            // The callers turn dots into commas, so a comma is the decimal separator whatever the
+            // culture.
+            return float.Parse(str, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," });
         }
         catch (Exception)
         {

@@ -234,8 +234,8 @@ public class OldVariables : MonoBehaviour
     List<float> GetFloatListParameter(string name)
     {
 
-        // Throws if the parameter is missing, because the null default has no ToString.
-        string array = TryGetParameter<object>(name).ToString();
+        // A missing or unreadable parameter gives an empty list.
+        string array = TryGetParameter<object>(name, "[]").ToString();
         List<float> value = JsonUtility.FromJson<ArrayObject>("{\"array\":" + array + "}").array.ToList();
 
         return value;
