@@ -11,7 +11,7 @@ public class ConditionContainerUI : MonoBehaviour
     private Color validColor = new Color(0.2904855f, 0.8018868f, 0.2458615f, 1);
 
     [SerializeField]
-    private Color invalidColor = new Color(0.2904855f, 0.8018868f, 0.2458615f, 1);
+    private Color invalidColor = new Color(0.8018868f, 0.2458615f, 0.2458615f, 1);
 
     [SerializeField]
     private Color basicColor = new Color(0.1098039f, 0.6431373f, 0.8705883f, 1);

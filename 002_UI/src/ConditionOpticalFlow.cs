@@ -102,8 +102,8 @@ public class ConditionOpticalFlow : Condition
         if (containerUI != null)
             containerUI.SetValid();
 
-        // Not null-guarded like the other environment uses, so an environment must be assigned.
-        environment.fader.Hide();
+        if (environment != null)
+            environment.fader.Hide();
 
         base.EndCondition();    
     }

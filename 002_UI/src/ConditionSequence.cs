@@ -100,7 +100,11 @@ public class ConditionSequence : MonoBehaviour
         }
 
         Condition CurrentCondition = conditions[sequenceIndex];
-        CurrentCondition.StartCondition(Time.time, OnSequenceFinish);
+        // An empty slot is skipped, as in StartSequence, PauseSequence and ResumeSequence.
+        if (CurrentCondition == null)
+            StartIndexSequence(sequenceIndex + 1);
+        else
+            CurrentCondition.StartCondition(Time.time, OnSequenceFinish);
     }
 
     float transition_duration = 2;

@@ -20,7 +20,7 @@ public class GraphController : MonoBehaviour
     public List<Vector2> pntsTotal = new List<Vector2>();
     public List<float> timeStamp = new List<float>();
 
-    private float tempWeight;
+    private float tempWeight = float.NaN;
     private float maxW;
     private int frameCounter;
     private int j;
@@ -228,8 +228,8 @@ public class GraphController : MonoBehaviour
                         maxW = Math.Max(maxW, input2);
                         uiTotal.Points = WindowSmooth(pntsTotal.Select(pt => new Vector2(pt.x/ ScriptManager.sessionController.durationSave, pt.y / maxW)).ToArray(), 6);
 
-                        // uiComp is only set here, so the repetition test depends on at least one
-                        // total point having been recorded.
+                        // uiComp is only set here; tempWeight starts as NaN, so the first running
+                        // frame records a total point even at zero weight.
                         uiComp = pntsTotal.ToArray();
 
                         // Keeps the reference line at the starting average on the same scale as

@@ -66,6 +66,8 @@ public class ParametersSequence : MonoBehaviour
             return;
         for (int i = 0; i < conditionSequence.conditions.Length; i++)
         {
+            if (conditionSequence.conditions[i] == null)
+                continue;
             // get the condition as optokinetic or opticalflow
             Condition.IConditionElement damn = (Condition.IConditionElement)conditionSequence.conditions[i].GetConditionResume();
             if (damn.type == "optokinetic")

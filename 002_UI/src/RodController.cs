@@ -76,8 +76,8 @@ public class RodController : MonoBehaviour
         // the patient cannot answer with a wrong head position.
         rod_pivot.gameObject.SetActiveIfNeeded((PatientManager.Communication.CommunicationEtablished && !Variables.RFT.HideRod && !isHeadTiltIncorrect) | isHeadTiltChoiceIncorrect);
         rod_pivot.localEulerAngles = -Vector3.forward * _angle;
-        rod_vertical_bar.SetActiveIfNeeded(Variables.RodType == RodType.Bar && Variables.ExerciseOrientation == Orientation.Vertical);
-        rod_horizontal_bar.SetActiveIfNeeded(Variables.RodType == RodType.Bar && Variables.ExerciseOrientation == Orientation.Horizontal);
+        rod_vertical_bar.SetActiveIfNeeded(Variables.RodType == RodType.Rod && Variables.ExerciseOrientation == Orientation.Vertical);
+        rod_horizontal_bar.SetActiveIfNeeded(Variables.RodType == RodType.Rod && Variables.ExerciseOrientation == Orientation.Horizontal);
         rod_vertical_image.gameObject.SetActiveIfNeeded(Variables.RodType == RodType.Image && Variables.ExerciseOrientation == Orientation.Vertical);
         rod_horizontal_image.gameObject.SetActiveIfNeeded(Variables.RodType == RodType.Image && Variables.ExerciseOrientation == Orientation.Horizontal);
         // The sprite is reassigned only when the index changes, not every frame.

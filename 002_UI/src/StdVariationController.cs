@@ -119,6 +119,7 @@ public class StdVariationController : MonoBehaviour
 
                 // Sums squared deviations of the right-side samples from the right average, then
                 // divides by frameCounter to get a population standard deviation.
+                x = 0;
                 for (int i = 0; i < ScriptManager.weightController.allRightWeights.Count; i++)
                 {
                     x += MathF.Pow(ScriptManager.weightController.allRightWeights[i] - rightPerAvg, 2);
@@ -148,6 +149,7 @@ public class StdVariationController : MonoBehaviour
                 // 200 samples keep 190.
                 stdCalc95 = stdCalc95.GetRange(0, (int)(stdCalc95.Count * 0.95));
 
+                a = 0;
                 for (int i = 0; i < stdCalc95.Count; i++)
                 {
                     a += MathF.Pow(stdCalc95[i] - stdCalc95.Average(), 2);
@@ -162,8 +164,9 @@ public class StdVariationController : MonoBehaviour
                 stdField95.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, newStd95Size);
 
                 // Relative difference between the left and right peak shares, as a percentage of
-                // the larger one; peaks of 60 % and 40 % give (60-40)/60·100 ≈ 33.3.
-                deficit = ((ScriptManager.weightController.maxLeftWeight * 100 / ScriptManager.weightController.maxWeight)
+                // the larger one; peaks of 60 % and 40 % give (60-40)/60·100 ≈ 33.3. With no weight
+                // read at all it is 0 and both peak shares are 50 %, as in WeightController.
+                deficit = ScriptManager.weightController.maxWeight == 0 ? 0 : ((ScriptManager.weightController.maxLeftWeight * 100 / ScriptManager.weightController.maxWeight)
                     - (ScriptManager.weightController.maxRightWeight * 100 / ScriptManager.weightController.maxWeight))
                     / Mathf.Max(ScriptManager.weightController.maxLeftWeight * 100 / ScriptManager.weightController.maxWeight
                     , ScriptManager.weightController.maxRightWeight * 100 / ScriptManager.weightController.maxWeight)
@@ -188,12 +191,12 @@ public class StdVariationController : MonoBehaviour
 
                 ScriptManager.weightController.maxRightPercentage.text = ((ScriptManager.circularDiagramController.max * 100).ToString("F1") + "%");
 
-                ScriptManager.weightController.leftPercentageText.text = ((ScriptManager.weightController.maxLeftWeight * 100 / ScriptManager.weightController.maxWeight).ToString("F1") + "%");
+                ScriptManager.weightController.leftPercentageText.text = ((ScriptManager.weightController.maxWeight == 0 ? 50 : ScriptManager.weightController.maxLeftWeight * 100 / ScriptManager.weightController.maxWeight).ToString("F1") + "%");
 
-                ScriptManager.weightController.rightPercentageText.text = ((ScriptManager.weightController.maxRightWeight * 100 / ScriptManager.weightController.maxWeight).ToString("F1") + "%");
+                ScriptManager.weightController.rightPercentageText.text = ((ScriptManager.weightController.maxWeight == 0 ? 50 : ScriptManager.weightController.maxRightWeight * 100 / ScriptManager.weightController.maxWeight).ToString("F1") + "%");
 
-                leftPerMax = ScriptManager.weightController.maxLeftWeight * 100 / ScriptManager.weightController.maxWeight;
-                rightPerMax = ScriptManager.weightController.maxRightWeight * 100 / ScriptManager.weightController.maxWeight;
+                leftPerMax = ScriptManager.weightController.maxWeight == 0 ? 50 : ScriptManager.weightController.maxLeftWeight * 100 / ScriptManager.weightController.maxWeight;
+                rightPerMax = ScriptManager.weightController.maxWeight == 0 ? 50 : ScriptManager.weightController.maxRightWeight * 100 / ScriptManager.weightController.maxWeight;
 
                 ScriptManager.weightController.weightText.text = ScriptManager.weightController.maxWeight.ToString("F1") + " Kg";
                 ScriptManager.weightController.leftText.text = ScriptManager.weightController.maxLeftWeight.ToString("F1") + " Kg";
@@ -263,11 +266,11 @@ public class StdVariationController : MonoBehaviour
 
     /// <summary>
     /// Shares of the total, so the result does not depend on the units; with left 30, right 20 and
-    /// total 50 it gives (0.6-0.4)/0.6·100 ≈ 33.3.
+    /// total 50 it gives (0.6-0.4)/0.6·100 ≈ 33.3. A zero total gives 0.
     /// </summary>
     float ComputeDeficit(float left, float right, float total)
     {
-        return ((left / total) - (right / total)) /
+        return total == 0 ? 0 : ((left / total) - (right / total)) /
                    Mathf.Max(left / total, right / total) * 100f;
     }
         
@@ -277,6 +280,13 @@ public class StdVariationController : MonoBehaviour
         ScriptManager.weightController.allLeftWeightsKg.Clear();
         ScriptManager.weightController.allRightWeightsKg.Clear();
         ScriptManager.weightController.allTotalWeightsKg.Clear();
+        ScriptManager.weightController.allRightWeights.Clear();
+        frameCounter = 0;
+        ScriptManager.weightController.leftWeightAdd = 0;
+        ScriptManager.weightController.rightWeightAdd = 0;
+        ScriptManager.weightController.totalLeftW = 0;
+        ScriptManager.weightController.totalRightW = 0;
+        ScriptManager.weightController.totalMixedW = 0;
         leftPerAvg = 0;
         rightPerAvg = 0;
         totalWAvg = 0;
@@ -284,6 +294,9 @@ public class StdVariationController : MonoBehaviour
         rightWAvg = 0;
         ScriptManager.weightController.maxLeftWeight = 0;
         ScriptManager.weightController.maxRightWeight = 0;
+        ScriptManager.weightController.maxWeight = 0;
+        ScriptManager.circularDiagramController.min = 1;
+        ScriptManager.circularDiagramController.max = 0;
         leftPerMax = 0;
         rightPerMax = 0;
         deficit = 0;
