@@ -102,6 +102,19 @@ namespace Tests
         }
 
         [Fact]
+        public void APassedBall_DestroysItsTrajectorysMeshAndMaterial()
+        {
+            Session("[" + LeftHandZone + "]", () => { GPv3.SetParameter("spawn_rate", 0.1f); GPv3.SetParameter("visual_aid", true); });
+            TestHost.Press(KeyCode.Space);
+            TestHost.Steps(2);
+            var tube = GameObject.Find("Trajectory");
+            var (mesh, material) = (tube.GetComponent<MeshFilter>().sharedMesh, tube.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.True(TestHost.StepUntil(() => Object.FindObjectOfType<Ball>() == null));
+            TestHost.Steps(1);
+            Assert.True(mesh == null && material == null);
+        }
+
+        [Fact]
         public void LimbCollider_ScoresItsOwnBalls_PassingBallsAndHitBombsAreMisses()
         {
             Session("[" + LeftHandZone + "]", () => GPv3.SetParameter("spawn_rate", 0.5f));
@@ -157,6 +170,16 @@ namespace Tests
                 float z = ball.transform.position.z;
                 TestHost.Steps(10);
                 Assert.True(ball.transform.position.z > z + 0.2f);
+
+                // A ball held until it fades out is gone: the next release throws no destroyed ball.
+                system.SetPose(1, Target, Quaternion.identity);
+                Ball held = null;
+                Assert.True(TestHost.StepUntil(() => (held = Object.FindObjectOfType<Ball>()) != null && held != ball && held.transform.position.z < Target.z + 1.5f, 15));
+                hand.gripAction.SetState(SteamVR_Input_Sources.LeftHand, true);
+                Assert.True(TestHost.StepUntil(() => held == null));
+                hand.gripAction.SetState(SteamVR_Input_Sources.LeftHand, false);
+                TestHost.Steps(2);
+                Assert.False(held.ReleasedFromGrip);
             }
             finally
             {

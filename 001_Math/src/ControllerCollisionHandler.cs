@@ -85,6 +85,7 @@ public class ControllerCollisionHandler : LimbCollisionHandler
             if(gameObject.GetComponentsInChildren<Ball>().Length == 1) {
                 _gripped = false;
             }
+            OnGripRelease.RemoveListener(ball.GripReleased);
         });
 
         ballRigidBody.velocity = Vector3.zero;
@@ -182,8 +183,9 @@ public class ControllerCollisionHandler : LimbCollisionHandler
                         _gripping = false;
                         _gripped = false;
                         _closed = false;
-                        // Releasing the grip throws every ball registered through Grab.
+                        // Releasing the grip throws every ball registered through Grab, then forgets them.
                         OnGripRelease.Invoke();
+                        OnGripRelease.RemoveAllListeners();
                     }
 
                     stateValue -= delta * animationSpeed;

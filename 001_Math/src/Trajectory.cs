@@ -251,6 +251,8 @@ public class Trajectory
     public void Destroy()
     {
         MonoBehaviour.Destroy(instantiatedMeshObject);
+        MonoBehaviour.Destroy(mesh);
+        MonoBehaviour.Destroy(meshRenderer.material);
     }
 
     public void SetActive(bool active)
