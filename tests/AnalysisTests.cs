@@ -80,6 +80,68 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void Analysis_BeforeAndAtTheFirstSample()
+        {
+            // Nothing registered yet: nothing to analyse.
+            Assert.Equal(0, Run(true).duration);
+
+            // One sample: no time span, so no spectrum, and an ellipse of no size.
+            AnalysisResult result = Run(false, Sample(DateTime.UtcNow.Ticks, 40, -60));
+            Assert.Null(result.fft_results);
+            Assert.Equal(0, result.ellipse_surface);
+        }
+
+        [Fact]
+        public void FullAnalysis_FindsTheSwayFrequency()
+        {
+            // Seven minutes (more than the FFT's 16384 points at 90 Hz), a sample every 0.1 s, the load
+            // swaying 10 mm about 100 mm at 0.5 Hz.
+            long start = DateTime.UtcNow.Ticks;
+            AnalysisResult result = Run(false, Enumerable.Range(0, 4200).Select(i => Sample(start + i * 1_000_000L, 100 + 10 * MathF.Sin(MathF.PI * i / 10), 0)).ToArray());
+            Assert.Equal(0.5, result.cop_frequency, 0.01);
+        }
+
+        [Fact]
+        public void Ellipse_LeavesOutTheSampleFarthestFromTheCentre()
+        {
+            // Ten samples about (100, 100) mm; the one at (-30, -10) from the centre lies outside
+            // the others' ±9 × ±5.5 mm in both directions, so the 90 % ellipse leaves it out.
+            var offsets = new[] { (-30f, -10f), (3f, -1f), (9f, 0f), (9f, 0f), (9f, 0f), (0f, 5.5f), (0f, 5.5f), (0f, 0f), (0f, 0f), (0f, 0f) };
+            AnalysisResult result = Run(true, offsets.Select((o, i) => Sample(i * 111_111L, 100 + o.Item1, 100 + o.Item2)).ToArray());
+            Assert.Equal(Math.PI * 9 * 5.5, result.ellipse_surface, 0.01);
+        }
+
+        /// <summary>Runs the analysis on these samples alone, in a working folder of its own (it writes tmp.txt).</summary>
+        static AnalysisResult Run(bool fast, params AnalysisDataset[] samples)
+        {
+            TestHost.StartScene();
+            string folder = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(TestHost.DataHome, "analysis")).FullName);
+            Analysis._datasets.Clear();
+            Analysis._datasets.AddRange(samples);
+            Analysis.analysisResult = new AnalysisResult();
+            try
+            {
+                // Its awaits go on on the main thread, as the engine's frames run them.
+                var analysis = Analysis.RunAnalysis(fast);
+                Assert.True(TestHost.StepUntil(() => analysis.IsCompleted, 30), "The analysis ends.");
+                return analysis.GetAwaiter().GetResult();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+                Analysis._datasets.Clear();
+                Analysis.analysisResult = new AnalysisResult();
+            }
+        }
+
+        /// <summary>A sample of the plate's centre of pressure at (x, y) mm.</summary>
+        static AnalysisDataset Sample(long ticks, float x, float y) => new AnalysisDataset
+        {
+            utc_time_ticks = ticks, cop_magnitude = new Vector2(x, y).magnitude, cop_x = x / 200, cop_y = y / 300, cop_real_x = x, cop_real_y = y
+        };
+
         /// <summary>The report with a view of its fields: texts, line renderers, axis containers and templates.</summary>
         static UI_AnalysisReport Report()
         {

@@ -57,7 +57,7 @@ public class AnalysisDataset
     {
         return new AnalysisDataset()
         {
-            utc_time_ticks = Mathf.RoundToInt(Mathf.Lerp(analysisDataset1.utc_time_ticks, analysisDataset2.utc_time_ticks, dt)),
+            utc_time_ticks = analysisDataset1.utc_time_ticks + (long) Math.Round((analysisDataset2.utc_time_ticks - analysisDataset1.utc_time_ticks) * (double) Mathf.Clamp01(dt)),
             cop_magnitude = Mathf.Lerp(analysisDataset1.cop_magnitude, analysisDataset2.cop_magnitude, dt),
             cop_x = Mathf.Lerp(analysisDataset1.cop_x, analysisDataset2.cop_x, dt),
             cop_y = Mathf.Lerp(analysisDataset1.cop_y, analysisDataset2.cop_y, dt),
@@ -118,7 +118,7 @@ public static class Analysis
 
     static async Task<FFTResult[]> GenerateFFT(int sampling = 90, float minFreq = 0.1f, float maxFreq = 8f, int? maxPoints = 512)
     {
-        FFTResult[] results = await ComputeFFT(Resample_Frequency(_datasets.ToArray(), sampling, (float x, float y) => new AnalysisDataset(){ utc_time_ticks = (long) x, cop_magnitude = y }, v => v.utc_time_ticks, v => v.cop_magnitude).Select(v => v.cop_magnitude).ToArray(), sampling);
+        FFTResult[] results = await ComputeFFT(Resample_Frequency(_datasets.ToArray(), sampling, (float x, float y) => new AnalysisDataset(){ utc_time_ticks = _datasets[0].utc_time_ticks + (long) (x * 10000000), cop_magnitude = y }, v => (v.utc_time_ticks - _datasets[0].utc_time_ticks) / 10000000f, v => v.cop_magnitude).Select(v => v.cop_magnitude).ToArray(), sampling);
 
         if(maxPoints != null) {
             results = results.ToList().FindAll(x => x.frequency >= minFreq && x.frequency <= maxFreq).ToArray();
@@ -207,10 +207,10 @@ public static class Analysis
     private static async Task<FFTResult[]> ComputeFFT(float[] samples, int sampling = 90)
     {
         int length = samples.Length;
-        // AForge's FFT only accepts power-of-two lengths, so the signal is cut to the largest
-        // power of two not above its length and the tail samples are dropped. For example, 4095
-        // samples are cut to 2048.
-        int powerOfTwoLength = (int) Math.Pow(2, Math.Floor(Math.Log(length)/Math.Log(2)));
+        // AForge's FFT only accepts power-of-two lengths up to 16384, so the signal is cut to the
+        // largest such power of two not above its length and the tail samples are dropped. For
+        // example, 4095 samples are cut to 2048.
+        int powerOfTwoLength = (int) Math.Pow(2, Math.Min(14, Math.Floor(Math.Log(length)/Math.Log(2))));
 
         if(powerOfTwoLength != length)
         {
@@ -309,8 +309,8 @@ public static class Analysis
         List<Vector2> sorted = new List<Vector2>(samples);
         sorted.Sort((x, y) => take_relative_amplitude(x).CompareTo(take_relative_amplitude(y)));
         // Keeps the coeff fraction of samples with the smallest scaled amplitude, for example 900
-        // of 1000 at 0.9. The floor gives 0 for a single sample, and Max then has nothing to read.
-        sorted = sorted.GetRange(0, Mathf.FloorToInt(sorted.Count * coeff));
+        // of 1000 at 0.9. At least one sample is kept, so that Max has something to read.
+        sorted = sorted.GetRange(0, Mathf.Max(1, Mathf.FloorToInt(sorted.Count * coeff)));
 
         float take_d_a(Vector2 sample)
         {
@@ -346,6 +346,8 @@ public static class Analysis
             if(Application.isPlaying)
                 File.WriteAllText("./tmp.txt", JsonConvert.SerializeObject(_datasets));
         }
+        // Nothing is registered yet, so there is nothing to analyse.
+        else return analysisResult;
 
         // Callers can poll these flags. computed stays false until every field is written.
         resultsComputing = true;
@@ -378,7 +380,8 @@ public static class Analysis
 
         analysisResult.cop_angularSpeed = Mathf.Asin(analysisResult.cop_speed / PatientHeight()) * 57.29578f;
 
-        if(!fast) { 
+        // A recording without a time span has no spectrum.
+        if(!fast && analysisResult.duration > 0) { 
             // FFT
 
             analysisResult.fft_results = await GenerateFFT(analysisResult.sampling, 0, 0, null);
@@ -388,8 +391,9 @@ public static class Analysis
             for(int i=1; i<analysisResult.fft_results.Length; i++)
             {
                 // Using >= means a tie picks the later, higher-frequency bin. The search covers
-                // every bin, including 0 Hz, before the 0.1–8 Hz filter below.
-                if(analysisResult.fft_results[i].amplitude >= analysisResult.fft_results[maxIndex].amplitude)
+                // every bin but 0 Hz (the mean of the always positive magnitude), before the
+                // 0.1–8 Hz filter below.
+                if(maxIndex == 0 || analysisResult.fft_results[i].amplitude >= analysisResult.fft_results[maxIndex].amplitude)
                 {
                     maxIndex = i;
                 }
