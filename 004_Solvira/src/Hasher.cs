@@ -26,18 +26,51 @@ public class Hasher
     {
         if (_isLocked) { throw new LockException("The hasher is already hashing something, create another hasher, if you want to hash two things simultaneously."); }
         _isLocked = true;
-
-        // The total size is measured before hashing starts, so Progress has a denominator while
-        // the work runs.
-        var attributes = File.GetAttributes(path);
-        bool isDirectory = attributes.HasFlag(FileAttributes.Directory);
-        _totalHashSize = isDirectory ?
-                GetDirectorySize(new DirectoryInfo(path)) :
-                new FileInfo(path).Length;
-
-        HashFile hashFile = null;
-        await Task.Run(() =>
+        try
         {
+            // The total size is measured before hashing starts, so Progress has a denominator
+            // while the work runs.
+            var attributes = File.GetAttributes(path);
+            bool isDirectory = attributes.HasFlag(FileAttributes.Directory);
+            _hashedSize = 0;
+            _totalHashSize = isDirectory ?
+                    GetDirectorySize(new DirectoryInfo(path)) :
+                    new FileInfo(path).Length;
+
+            HashFile hashFile = null;
+            await Task.Run(() =>
+            {
+                if (isDirectory)
+                {
+                    hashFile = DoHashDirectory(new DirectoryInfo(path));
+                }
+                else
+                {
+                    hashFile = DoHashFile(new FileInfo(path));
+                }
+            });
+
+            return hashFile;
+        }
+        finally
+        {
+            _isLocked = false;
+        }
+    }
+    public HashFile HashSynchronous(string path)
+    {
+        if (_isLocked) { throw new LockException("The hasher is already hashing something, create another hasher, if you want to hash two things simultaneously."); }
+        _isLocked = true;
+        try
+        {
+            var attributes = File.GetAttributes(path);
+            bool isDirectory = attributes.HasFlag(FileAttributes.Directory);
+            _hashedSize = 0;
+            _totalHashSize = isDirectory ?
+                    GetDirectorySize(new DirectoryInfo(path)) :
+                    new FileInfo(path).Length;
+
+            HashFile hashFile = null;
             if (isDirectory)
             {
                 hashFile = DoHashDirectory(new DirectoryInfo(path));
@@ -46,34 +79,13 @@ public class Hasher
             {
                 hashFile = DoHashFile(new FileInfo(path));
             }
-        });
 
-        _isLocked = false;
-        return hashFile;
-    }
-    public HashFile HashSynchronous(string path)
-    {
-        if (_isLocked) { throw new LockException("The hasher is already hashing something, create another hasher, if you want to hash two things simultaneously."); }
-        _isLocked = true;
-
-        var attributes = File.GetAttributes(path);
-        bool isDirectory = attributes.HasFlag(FileAttributes.Directory);
-        _totalHashSize = isDirectory ?
-                GetDirectorySize(new DirectoryInfo(path)) :
-                new FileInfo(path).Length;
-
-        HashFile hashFile = null;
-        if (isDirectory)
-        {
-            hashFile = DoHashDirectory(new DirectoryInfo(path));
+            return hashFile;
         }
-        else
+        finally
         {
-            hashFile = DoHashFile(new FileInfo(path));
+            _isLocked = false;
         }
-
-        _isLocked = false;
-        return hashFile;
     }
 
     #region Extraction
@@ -152,7 +164,8 @@ public class Hasher
                 else
                 {
                     HashFile hashFile = new HashFile(name, hash);
-                    arborecenceStack.Peek().AddChildWithoutUpdatingHash(hashFile);
+                    if (indentation > 0)    //  a file at depth 0 is the root itself, with no parent
+                        arborecenceStack.Peek().AddChildWithoutUpdatingHash(hashFile);
                     if (rootNode is null)   //  same here
                         rootNode = hashFile;
                 }
