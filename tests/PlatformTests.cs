@@ -118,11 +118,60 @@ namespace Tests
             Assert.Equal("unknown_term", GPv3.GetTranslation("unknown_term"));
 
             string changed = null;
-            GPv3.OnParameterValueChanged += key => changed = key;
+            int changes = 0;
+            GPv3.OnParameterValueChanged += key => { changed = key; changes++; };
             GPv3.TrySetParameter("ball_speed", 60);
             Assert.Equal(60, GPv3.GetParameter<int>("ball_speed"));
             Assert.Equal("ball_speed", changed);
+            Assert.Equal(1, changes);
             Assert.Equal(0, GPv3.GetResult<int>("left_hand_hits"));
+
+            // One change event per written result.
+            int resultChanges = 0;
+            Action<string> count = key => resultChanges++;
+            GPv3.OnResultValueChanged += count;
+            GPv3.SetResult("left_hand_hits", 2);
+            GPv3.OnResultValueChanged -= count;
+            Assert.Equal(1, resultChanges);
+        }
+
+        [Fact]
+        public void GPv3_ReadsResultsWithAValueAndTranslationsWithAUrl()
+        {
+            TestHost.StartScene();
+            string data = Path.Combine(TestHost.DataHome, "own", "SolviraData");
+            Directory.CreateDirectory(data + "/translations");
+            File.Copy(Path.Combine(Example.Scene.Root, "SolviraData/params.json"), data + "/params.json", true);
+            File.WriteAllText(data + "/results.json", Encryption.Encrypt("{\"left_hand_hits\":{\"type\":\"int\",\"default\":0,\"value\":0,\"displayName\":\"left_hand_hits\"}}"));
+            File.WriteAllText(data + "/translations/en.js", Encryption.Encrypt("var translations = {\n\t\"help\": \"See https://example.org/help\",\n\t\"next\": \"Next\",\n};"));
+            Application.dataPath = Path.Combine(TestHost.DataHome, "own", "Game_Data");
+            try
+            {
+                GPv3.Initialize(true);
+                GPv3.SetResult("left_hand_hits", 3);
+                Assert.Equal(3, GPv3.GetResult<int>("left_hand_hits"));
+                Assert.Equal(3, GPv3.GetResultTuples()["left_hand_hits"]);
+                Assert.Equal("See https://example.org/help", GPv3.GetTranslation("help"));
+                Assert.Equal("Next", GPv3.GetTranslation("next"));
+            }
+            finally
+            {
+                Example.Scene.SetDataPath();
+                GPv3.Initialize(true);
+            }
+        }
+
+        [Fact]
+        public void Changelogs_ExportAsJsonAndKeepTheStoredTexts()
+        {
+            var build = new BuildData();
+            build.SetChangelogs("1.1.0", "en", "Ball \"speed\" fixed\nSee C:\\Solvira");
+            build.GetChangelogs("1.1.0", "de");
+
+            var json = Newtonsoft.Json.Linq.JObject.Parse(build.changelogs.ConvertToJSON());
+            Assert.Equal("Ball \"speed\" fixed\n\nSee C:\\Solvira", (string)json["1.1.0"]["changes"]["translations"]["en"]);
+            Assert.Equal("", (string)json["1.1.0"]["changes"]["translations"]["de"]);
+            Assert.Equal("Ball \"speed\" fixed\nSee C:\\Solvira", build.GetChangelogs("1.1.0", "en"));
         }
 
         [Fact]

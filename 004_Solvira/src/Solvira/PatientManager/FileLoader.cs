@@ -265,8 +265,8 @@ namespace Solvira.PatientManager
             return result;
         }
         /// <summary>
-        /// Line comments are removed before block comments. A "//" inside a string value, such as
-        /// in a URL, is therefore also cut out up to the end of its line.
+        /// Line comments are removed before block comments. A "//" or "/*" inside a quoted value,
+        /// such as in a URL, is no comment and is kept.
         /// </summary>
         internal static string removeComments(string message)
         {
@@ -282,6 +282,9 @@ namespace Solvira.PatientManager
             while (true)
             {
                 int index = result.IndexOf(from);
+                // An odd number of quotes before the match puts it inside a quoted value.
+                while (index != -1 && result.Substring(0, index).Count(c => c == '"') % 2 == 1)
+                    index = result.IndexOf(from, index + 1);
                 if (index == -1)
                     return result;
                 int indexend = result.Substring(index).IndexOf(to) + to.Length;

@@ -234,12 +234,6 @@ namespace Solvira.PatientManager
             }
 
             SetParameterAsObject(key, value);
-            if (OnParameterValueChanged != null)
-            {
-                // This call is unconditional. It runs even when SetParameterAsObject saw no
-                // change.
-                OnParameterValueChanged(key);
-            }
         }
 
         public static void TrySetResult<T>(string key, T value)
@@ -273,10 +267,6 @@ namespace Solvira.PatientManager
             }
 
             SetResultAsObject(key, value);
-            if (OnResultValueChanged != null)
-            {
-                OnResultValueChanged(key);
-            }
         }
 
         /// <summary>
@@ -541,7 +531,7 @@ namespace Solvira.PatientManager
         public static Dictionary<string, object> GetResultTuples()
         {
             Initialize();
-            IEnumerable<KeyValuePair<string, object>> results = s_result.ToList().Select(x => new KeyValuePair<string, object>(x.Key, x.Value.@default));
+            IEnumerable<KeyValuePair<string, object>> results = s_result.ToList().Select(x => new KeyValuePair<string, object>(x.Key, x.Value.value));
             Dictionary<string, object> dict = new Dictionary<string, object>();
             foreach (KeyValuePair<string, object> r in results)
             {
@@ -744,10 +734,10 @@ namespace Solvira.PatientManager
             {
                 throw new InvalidParameterException("The key " + resultKey + " doesn't exist.");
             }
-            // Writes @default, and compares by reference as in SetParameterAsObject.
-            if (s_result[resultKey].@default != value)
+            // Compares by reference as in SetParameterAsObject.
+            if (s_result[resultKey].value != value)
             {
-                s_result[resultKey].@default = value;
+                s_result[resultKey].value = value;
                 if (OnResultValueChanged != null)
                 {
                     OnResultValueChanged(resultKey);

@@ -47,8 +47,6 @@ namespace Solvira.PatientManager
         /// <returns></returns>
         public Type GetType()
         {
-            // Unlike parameters there is no "string" case, so a string result logs an error and
-            // maps to object.
             switch(type)
             {
                 case "int":
@@ -57,6 +55,8 @@ namespace Solvira.PatientManager
                     return typeof(float);
                 case "bool":
                     return typeof(bool);
+                case "string":
+                    return typeof(string);
                 case "object":
                     return typeof(object);
             }

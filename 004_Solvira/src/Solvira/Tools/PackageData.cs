@@ -208,8 +208,8 @@ namespace Solvira.Tools
 
                 internal string ConvertToJSON()
                 {
-                    // Only newlines are escaped in the values.
-                    return "{\"translations\":{" + string.Join(",", translations.ToList().Select(x => "\"" + x.Key + "\":\"" + x.Value.Replace("\n", "\\n") + "\"").ToList())+"}}";
+                    // The values are written as escaped JSON strings.
+                    return "{\"translations\":{" + string.Join(",", translations.ToList().Select(x => "\"" + x.Key + "\":" + Newtonsoft.Json.JsonConvert.ToString(x.Value)).ToList())+"}}";
                 }
             }
 
@@ -230,14 +230,13 @@ namespace Solvira.Tools
 
             internal ChangeLog ConvertToGPv3(string ID)
             {
-                // The list of elements is new, but it holds the same Element objects as this
-                // changelog.
-                ChangeLog output = new ChangeLog() { changes = new ChangeLog.Changes() { translations = new StringDictionary() { elements = new List<StringDictionary.Element>(this.changes.translations.elements) } }, ID = ID };
+                // Copies of the elements, so the stored texts are left as they are.
+                ChangeLog output = new ChangeLog() { changes = new ChangeLog.Changes() { translations = new StringDictionary() { elements = this.changes.translations.elements.Select(x => new StringDictionary.Element() { key = x.key, value = x.value }).ToList() } }, ID = ID };
                 foreach(BuildData.StringDictionary.Element element in output.changes.translations.elements)
                 {
                     // Collapses double newlines first, then doubles every newline, so "a\n\nb" and
-                    // "a\nb" both become "a\n\nb".
-                    element.value = element.value.Replace("\n\n", "\n").Replace("\n", "\n\n");
+                    // "a\nb" both become "a\n\nb". A text never set (null) is exported empty.
+                    element.value = (element.value ?? "").Replace("\n\n", "\n").Replace("\n", "\n\n");
                 }
                 return output;
             }
