@@ -150,6 +150,17 @@ namespace Tests
             EngineHost.Step();
             Assert.Equal(1.5f, GPv3.GetParameter<float>("spawn_rate"), 4);
             Assert.Equal("1.5 <size=16>/s</size>", value.text);
+
+            // A step of 0 is no step: the slider scales by the decimals of min and max instead.
+            GPv3.GetParameterConstraint("patient_height").step = 0f;
+            var height = Add<SliderBlock>("PatientHeight");
+            height.parameterKey = "patient_height";
+            var heightSlider = AddSlider("Slider", height);
+            EngineHost.Step();
+            Assert.Equal(22f, heightSlider.maxValue, 4);
+            heightSlider.value = 18f;
+            EngineHost.Step();
+            Assert.Equal(1.8f, GPv3.GetParameter<float>("patient_height"), 4);
         }
 
         [Fact]
@@ -217,6 +228,26 @@ namespace Tests
         }
 
         [Fact]
+        public void DropdownBlock_MatchesTheParameterToTheOptionValues()
+        {
+            var rig = TestHost.StartScene();
+            GPv3.GetParameterConstraint("sport").options = new Dictionary<string, string> { { "football", "0" }, { "basketball", "2" }, { "baseball", "3" } };
+            var block = Add<DropdownBlock>("SportDropdown");
+            block.parameterKey = "sport";
+            Add<Text>("Label", block);
+            var shown = Add<Text>("Value", block);
+            var dropdown = Add<Dropdown>("Dropdown", block);
+            GPv3.TrySetParameter("sport", 2);
+            EngineHost.Step();
+            Assert.Equal(1, dropdown.value);
+
+            dropdown.value = 2;
+            EngineHost.Step();
+            Assert.Equal(3, GPv3.GetParameter<int>("sport"));
+            Assert.Equal("Baseball", shown.text);
+        }
+
+        [Fact]
         public void MinMaxSliderBlock_KeepsTheMinimalDistanceBetweenItsParameters()
         {
             var rig = TestHost.StartScene();
@@ -238,6 +269,21 @@ namespace Tests
             Assert.Equal("70 <size=16>%</size>", labelMin.text);
             Assert.Equal("90 <size=16>%</size>", labelMax.text);
             Assert.True(labelMin.rectTransform.anchoredPosition.x < labelMax.rectTransform.anchoredPosition.x);
+
+            // The shared range reaches the larger maximum (45 and 100), and a step of 0 is no step.
+            GPv3.GetParameterConstraint("trajectory_lateral_angle").step = 0f;
+            GPv3.GetParameterConstraint("bomb_percent").step = 0f;
+            var spread = Add<MinMaxSliderBlock>("Spread");
+            spread.min_parameterKey = "trajectory_lateral_angle";
+            spread.max_parameterKey = "bomb_percent";
+            AddSlider("SliderMin", spread);
+            var spreadMax = AddSlider("SliderMax", spread);
+            Add<Text>("LabelMin", spread);
+            Add<Text>("LabelMax", spread);
+            EngineHost.Step();
+            spreadMax.value = 80.5f;
+            EngineHost.Step();
+            Assert.Equal(80.5f, GPv3.GetParameter<float>("bomb_percent"), 4);
         }
 
         [Fact]
@@ -267,6 +313,35 @@ namespace Tests
 
             Click(button);
             Assert.Equal(1, clicks);
+        }
+
+        [Fact]
+        public void UnblockingInput_EveryCallerOfAFrameSeesTheKeyDown()
+        {
+            var rig = TestHost.StartScene();
+            var input = new Solvira.Utility.Inputs.UnblockingInput();
+            Input.SetKey(KeyCode.Space, true);
+            Input.SetKey(KeyCode.JoystickButton7, true);
+            EngineHost.Step();
+            Assert.True(input.GetKeyDown(KeyCode.Space));
+            System.Threading.Thread.Sleep(1);
+            Assert.True(input.GetKeyDown(KeyCode.Space));
+            // Key codes above the number of KeyCode members are polled too.
+            Assert.True(input.GetKeyDown(KeyCode.JoystickButton7));
+        }
+
+        [Fact]
+        public void OptimizedLayoutGroup_ChildDestroyedWithoutCountDetection()
+        {
+            var rig = TestHost.StartScene();
+            var list = Add<RectTransform>("List");
+            Add<Text>("Row1", list);
+            var last = Add<Text>("Row2", list);
+            list.gameObject.AddComponent<OptimizedVerticalLayoutGroup>().childCountChanged = false;
+            TestHost.Steps(3);
+            UnityEngine.Object.Destroy(last.gameObject);
+            TestHost.Steps(3);
+            Assert.False(TestHost.Logged("ArgumentOutOfRange"));
         }
 
         [Fact]

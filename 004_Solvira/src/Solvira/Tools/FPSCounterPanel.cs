@@ -76,7 +76,7 @@ namespace Solvira.Tools
         {
             // While the label is hidden the timer is held at 1, so the first frame after it
             // reappears refreshes at once.
-            _timeSinceLastRefresh = Label.gameObject.activeSelf ? _timeSinceLastRefresh + Time.deltaTime : 1f;
+            _timeSinceLastRefresh = Label.gameObject.activeSelf ? _timeSinceLastRefresh + Time.unscaledDeltaTime : 1f;
             bool output = Label.gameObject.activeSelf && _timeSinceLastRefresh > 0.5f;
             // Resets the timer to zero only when a refresh happens.
             _timeSinceLastRefresh *= output ? 0f : 1f;

@@ -52,7 +52,7 @@ namespace Solvira.Tools
 		}
 
 		protected UnityEngine.Camera _mainCamera;
-		protected UnityEngine.Camera MainCamera => _mainCamera ?? (_mainCamera = UnityEngine.Camera.main);
+		protected UnityEngine.Camera MainCamera => _mainCamera ? _mainCamera : (_mainCamera = UnityEngine.Camera.main);
 
 		protected UnityEngine.Transform _cameraRig;
 		protected UnityEngine.Transform CameraRig => _cameraRig ?? (_cameraRig = this.transform);

@@ -60,7 +60,7 @@ namespace UnityEngine.UI
 			{
 				for (int i = 0; i < childIDAndActivations.Count; ++i)
 				{
-					if (childIDAndActivations[i].Key != transform.GetChild(i).gameObject.GetInstanceID() || childIDAndActivations[i].Value != transform.GetChild(i).gameObject.activeSelf)
+					if (i >= transform.childCount || childIDAndActivations[i].Key != transform.GetChild(i).gameObject.GetInstanceID() || childIDAndActivations[i].Value != transform.GetChild(i).gameObject.activeSelf)
 						return true;
 				}
 			}
@@ -70,7 +70,7 @@ namespace UnityEngine.UI
 				{
 					for (int i = 0; i < childIDAndActivations.Count; ++i)
 					{
-						if (childIDAndActivations[i].Key != transform.GetChild(i).gameObject.GetInstanceID())
+						if (i >= transform.childCount || childIDAndActivations[i].Key != transform.GetChild(i).gameObject.GetInstanceID())
 							return true;
 					}
 				}
@@ -79,7 +79,7 @@ namespace UnityEngine.UI
 				{
 					for (int i = 0; i < childIDAndActivations.Count; ++i)
 					{
-						if (childIDAndActivations[i].Value != transform.GetChild(i).gameObject.activeSelf)
+						if (i >= transform.childCount || childIDAndActivations[i].Value != transform.GetChild(i).gameObject.activeSelf)
 							return true;
 					}
 				}

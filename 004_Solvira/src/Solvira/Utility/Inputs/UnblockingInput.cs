@@ -12,33 +12,31 @@ namespace Solvira.Utility.Inputs
     {
         List<KeyCode> s_pressed = new List<KeyCode>();
         List<KeyCode> s_pressedPrevious = new List<KeyCode>();
-        static int s_keycodeCount;
+        static Array s_keycodes;
 
-        private long lastUpdateTime = 0;
+        private long lastUpdateTime = -1;
 
         public UnblockingInput()
         {
             // Static, so every instance shares it; the value is the same for all.
-            s_keycodeCount = Enum.GetValues(typeof(KeyCode)).Length;
+            s_keycodes = Enum.GetValues(typeof(KeyCode));
 
             Update();
         }
 
         private void Update()
         {
-            // Rescans only when the tick count changed, so several queries within one tick share
-            // one snapshot and GetKeyDown does not flip to false between them.
-            if (lastUpdateTime != DateTime.Now.Ticks)
+            // Rescans only when the frame changed, so several queries within one frame share one
+            // snapshot and GetKeyDown does not flip to false between them.
+            if (lastUpdateTime != Time.frameCount)
             {
                 // Copied before the scan so the previous snapshot is unaffected by the changes
                 // below.
                 s_pressedPrevious = new List<KeyCode>(s_pressed);
 
-                // Casts each index 0..count-1 to KeyCode, so enum members whose numeric value is
-                // not in that range are never scanned.
-                for (int e = 0; e < s_keycodeCount; e++)
+                // Scans the KeyCode members by value: their numbers are sparse, up to 509.
+                foreach (KeyCode i in s_keycodes)
                 {
-                    KeyCode i = (KeyCode)e;
                     if (Input.GetKey(i))
                     {
                         if (!s_pressed.Contains(i))
@@ -52,7 +50,7 @@ namespace Solvira.Utility.Inputs
                     }
                 }
 
-                lastUpdateTime = DateTime.Now.Ticks;
+                lastUpdateTime = Time.frameCount;
             }
         }
 

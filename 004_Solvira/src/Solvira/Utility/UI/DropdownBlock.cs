@@ -75,7 +75,37 @@ namespace Solvira.Utility.UI
 
         protected override void SetValue(Dropdown interfaceElement, int value)
         {
-            interfaceElement.value = value;
+            // The parameter holds the option value, as in GetValueLabel, not the option index.
+            interfaceElement.value = Array.IndexOf(GetOptionValues(), value);
+        }
+
+        protected override void SetOnValueChangedEvent(Dropdown interfaceElement)
+        {
+            if (interfaceElement == null)
+                return;
+            interfaceElement.onValueChanged.RemoveAllListeners();
+            interfaceElement.onValueChanged.AddListener((index) =>
+            {
+                // The chosen index is written as its option value, read back by SetValue.
+                if (GPv3.GetParameterConstraint(parameterKey) != null)
+                {
+                    int value = GetOptionValues()[index];
+                    GPv3.TrySetParameter<int>(parameterKey, value);
+                    OnValueChanged.Invoke(value);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Stored value of each option, as in ChoiceBlock: the option value when it parses as an
+        /// int, otherwise its position.
+        /// </summary>
+        private int[] GetOptionValues()
+        {
+            Parameter p = GPv3.GetParameterConstraint(parameterKey);
+            if (p == null)
+                return new int[0];
+            return p.options.Values.Select((v, i) => int.TryParse(v, out int value) ? value : i).ToArray();
         }
     }
 }

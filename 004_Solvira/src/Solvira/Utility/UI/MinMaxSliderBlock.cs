@@ -138,8 +138,8 @@ namespace Solvira.Utility.UI
 					{
 						float coeff = GetCoefficient();
 						// The min value is capped at the top of the range less minimalDistance, so
-						// there is always room left for the max value.
-						var newValue = Mathf.Clamp(value / coeff, GetMinValue(), GetMaxValue() - this.minimalDistance);
+						// there is always room left for the max value, and at its own maximum.
+						var newValue = Mathf.Clamp(value / coeff, GetMinValue(), Mathf.Min(GetMaxValue() - this.minimalDistance, parameter.max));
 						// Ensure that minimalDistance distance can be travelled between both values
 						if (_sliderMax.value / coeff - _sliderMin.value / coeff < this.minimalDistance)
 							_sliderMax.value = _sliderMin.value + this.minimalDistance * coeff;
@@ -162,8 +162,8 @@ namespace Solvira.Utility.UI
 					{
 						float coeff = GetCoefficient();
 						// The max value is floored at the bottom of the range plus
-						// minimalDistance, mirroring the min slider.
-						var newValue = Mathf.Clamp(value / coeff, GetMinValue() + this.minimalDistance, GetMaxValue());
+						// minimalDistance, mirroring the min slider, and capped at its own maximum.
+						var newValue = Mathf.Clamp(value / coeff, GetMinValue() + this.minimalDistance, Mathf.Min(GetMaxValue(), parameter.max));
 						// Ensure that minimalDistance distance can be travelled between both values
 						if (_sliderMax.value / coeff - _sliderMin.value / coeff < this.minimalDistance)
 							_sliderMin.value = _sliderMax.value - this.minimalDistance * coeff;
@@ -239,9 +239,9 @@ namespace Solvira.Utility.UI
 			var parameterMax = GPv3.GetParameterConstraint(max_parameterKey);
 			if (parameterMin == null && parameterMax == null)
 				return false;
-			// Stepped if either parameter has a step of 0 or more. A missing side counts as -1,
-			// meaning unstepped.
-			return Mathf.Max(parameterMin?.step ?? -1.0f, parameterMax?.step ?? -1.0f) >= 0.0f;
+			// Stepped if either parameter has a positive step. A missing side counts as -1,
+			// meaning unstepped, as does a step of 0.
+			return Mathf.Max(parameterMin?.step ?? -1.0f, parameterMax?.step ?? -1.0f) > 0.0f;
 		}
 
 		private int GetStepDecimals()
@@ -259,7 +259,7 @@ namespace Solvira.Utility.UI
 			if (parameterMin == null && parameterMax == null)
 				return 1;
 			float step = Mathf.Max(parameterMin?.step ?? -1.0f, parameterMax?.step ?? -1.0f);
-			if (step >= 0)
+			if (step > 0)
 				return DecimalCount(step);
 			else
 				return Mathf.Max(
@@ -285,8 +285,8 @@ namespace Solvira.Utility.UI
 			var parameterMin = GPv3.GetParameterConstraint(min_parameterKey);
 			var parameterMax = GPv3.GetParameterConstraint(max_parameterKey);
 			float min = Mathf.Min(parameterMin?.min ?? 0.0f, parameterMax?.min ?? 0.0f);
-			// The upper bound is the smaller of the two maxima, and a missing side counts as 1.
-			float max = Mathf.Min(parameterMin?.max ?? 1.0f, parameterMax?.max ?? 1.0f);
+			// The upper bound is the larger of the two maxima, and a missing side counts as 0.
+			float max = Mathf.Max(parameterMin?.max ?? 0.0f, parameterMax?.max ?? 0.0f);
 			// An empty range (min == max) falls back to 1 so the slider still spans something.
 			if ((parameterMin == null && parameterMax == null) || min == max)
 				return 1.0f;

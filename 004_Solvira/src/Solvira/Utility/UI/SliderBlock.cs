@@ -89,9 +89,9 @@ namespace Solvira.Utility.UI
 			var parameter = GPv3.GetParameterConstraint(parameterKey);
 			if (parameter == null)
 				return false;
-			// A step of 0 or more turns on wholeNumbers, so the slider moves in scaled whole
-			// units.
-			return parameter.step >= 0;
+			// A positive step turns on wholeNumbers, so the slider moves in scaled whole units; a
+			// step of 0 is no step.
+			return parameter.step > 0;
 		}
 		
 		private int GetStepDecimals()
@@ -107,7 +107,7 @@ namespace Solvira.Utility.UI
 			var parameter = GPv3.GetParameterConstraint(parameterKey);
 			if (parameter == null)
 				return 1;
-			if (parameter.step >= 0)
+			if (parameter.step > 0)
 				return DecimalCount(parameter.step);
 			else
 				return Mathf.Max(
@@ -157,9 +157,9 @@ namespace Solvira.Utility.UI
 		private float GetCoefficient()
 		{
 			var parameter = GPv3.GetParameterConstraint(parameterKey);
-			// A step of -1 means there is no step, so the scale then comes from the displayed
-			// decimals.
-			if (parameter != null && parameter.step != -1)
+			// A step of -1 (or 0) means there is no step, so the scale then comes from the
+			// displayed decimals.
+			if (parameter != null && parameter.step > 0)
 				return 1.0f / parameter.step;
 			else
 				return Mathf.Pow(10.0f, (float)GetStepDecimals());
