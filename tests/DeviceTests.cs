@@ -239,16 +239,36 @@ namespace Tests
         {
             SocketType type = Enum.Parse<SocketType>(socket);
             int port = HardwareServerProcess.FreePort();
-            Server server = Server.Open(type, "127.0.0.1", (uint)port);
+            // On a machine without the settings folder yet, the server saves its address in a new one.
+            string folder = Path.GetPathRoot(Environment.ProcessPath) + "Solvira/Settings";
+            Directory.Move(folder, folder + ".kept");
+            Server server;
+            try
+            {
+                server = Server.Open(type, "127.0.0.1", (uint)port);
+                Assert.Contains($"\"{port}\"", File.ReadAllText(folder + "/hw_server.settings"));
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                Directory.Move(folder + ".kept", folder);
+            }
             var said = new List<string>();
+            var all = new List<string>();
+            server.on(m =>
+            {
+                lock (all)
+                    all.Add(m.eventName);
+            });
             server.on("Echo.Say", m =>
             {
                 lock (said)
                     said.Add(string.Join("|", m.args));
                 m.Reply("echo " + string.Join("|", m.args));
             });
-            server.Start();
             Client client = Client.Open(type, "127.0.0.1", (uint)port);
+            new Thread(() => { Thread.Sleep(300); server.Start(); }).Start(); // the client connects once the server listens
             TextWriter stdout = Console.Out, console = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(console));
             try
@@ -259,6 +279,8 @@ namespace Tests
                 string reply = null;
                 client.Get("Echo.Say", m => reply = m.args[0], CancellationToken.None, "a", "b c");
                 WaitFor(() => reply == "echo a|b c", "the reply");
+                lock (all)
+                    Assert.Contains("Echo.Say", all);
                 TimeSpan? ping = null;
                 client.Ping(t => ping = t);
                 WaitFor(() => ping.HasValue, "the pong");
@@ -281,6 +303,12 @@ namespace Tests
                     raw.Send(data.Substring(data.Length - 10));
                     WaitFor(() => Said("second"), "the rest of the frame");
                 }
+                // Text that never ends a frame: the server closes the connection past the buffer's size.
+                using (var raw = new RawClient(type, port))
+                {
+                    raw.Send(new string('x', SocketEventListener<MessageInfo>.BUFFER_SIZE + 1));
+                    Assert.True(raw.Closed());
+                }
 
                 client.Send(new MessageInfo("Nobody.Knows", "x"), CancellationToken.None);
                 WaitFor(() => console.ToString().Contains("Received unknown message: {\"eventName\":\"Nobody.Knows\",\"args\":[\"x\"]}"), "the unknown message");
@@ -291,6 +319,20 @@ namespace Tests
                 client.Close();
                 Stop(server);
             }
+        }
+
+        [Fact]
+        public void ServerEasy_ServerOutlivesACommandShortOfArgumentsAndAnAbortedClient()
+        {
+            using var server = new HardwareServerProcess("WebSocket");
+            var raw = new RawClient(SocketType.WebSocket, server.Port);
+            raw.Send(JsonConvert.SerializeObject(new MessageInfo("MotionVR.Move", "0.5")) + "<EOL>");
+            WaitFor(() => server.Received("[API] MotionVR.Move"), "the command");
+            raw.Abort();
+            WaitFor(() => server.Received(" disconnected !"), "the aborted client's end");
+            Thread.Sleep(1000); // an exception that escapes would have ended the process by now
+            server.Input("StaticVR.GetExtendedData");
+            WaitFor(() => server.Received("[API] StaticVR.GetExtendedData"), "a command after both");
         }
 
         [Fact]
@@ -580,6 +622,20 @@ namespace Tests
                 else
                     _ws.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None).Wait();
             }
+
+            /// <summary>Whether the server closes the connection (within 15 s).</summary>
+            public bool Closed()
+            {
+                var buffer = new byte[1];
+                if (_tcp != null)
+                {
+                    _tcp.ReceiveTimeout = 15000;
+                    return _tcp.GetStream().Read(buffer, 0, 1) == 0;
+                }
+                return _ws.ReceiveAsync(buffer, new CancellationTokenSource(15000).Token).Result.MessageType == WebSocketMessageType.Close;
+            }
+
+            public void Abort() => _ws.Abort();
 
             public void Dispose()
             {

@@ -110,7 +110,7 @@ namespace ServerEasy
             }
             catch (Exception listenerEx)
             {
-                
+                Console.WriteLine("[Server] Lobby thread error: " + listenerEx.Message);
             }
 
             Console.WriteLine("[Server] Lobby thread closed.");

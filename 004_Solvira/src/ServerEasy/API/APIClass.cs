@@ -73,12 +73,12 @@ namespace ServerEasy.API
 
         public static void AutoRegisterServerAPI<APIClassType>(SocketEventListener<ClientMessageInfo> listener) where APIClassType : Attribute
         {
-            AutoRegisterAPI<ClientMessageInfo, APIClass>(listener);
+            AutoRegisterAPI<ClientMessageInfo, APIClassType>(listener);
         }
 
         public static void AutoRegisterClientAPI<APIClassType>(SocketEventListener<ServerMessageInfo> listener) where APIClassType : Attribute
         {
-            AutoRegisterAPI<ServerMessageInfo, APIClass>(listener);
+            AutoRegisterAPI<ServerMessageInfo, APIClassType>(listener);
         }
 
         public static void Invoke<MInfo>(MInfo messageInfo, SocketEventListener<MInfo> listener) where MInfo : MessageInfo
@@ -140,7 +140,8 @@ namespace ServerEasy.API
                 string parameterValue = messageInfo.args.Length > i - 1 ? messageInfo.args[i - 1] : null;
                 if (parameterValue == null && !parameterInfo.HasDefaultValue)
                 {
-                    throw new TargetParameterCountException("Parameter count missmatch");
+                    Console.Error.WriteLine("Command error: Parameter count missmatch");
+                    return;
                 }
 
                 try

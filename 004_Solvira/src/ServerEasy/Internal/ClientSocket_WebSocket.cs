@@ -38,6 +38,8 @@ namespace ServerEasy.Internal
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                _client = new ClientWebSocket(); // a failed ClientWebSocket is disposed and cannot connect again
+                throw;
             }
         }
 

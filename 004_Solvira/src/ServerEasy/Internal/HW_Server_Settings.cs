@@ -180,6 +180,7 @@ namespace ServerEasy.Internal
             }
 
             // Save file
+            SettingsFile.Directory.Create();
             File.WriteAllText(SettingsFile.FullName, JsonConvert.SerializeObject(_settings, Formatting.Indented));
         }
 

@@ -72,6 +72,11 @@ namespace ServerEasy.Internal
                         InvokeEventFromReceivedMessage(receivedData.Substring(0, end), tCPClient);
                         receivedData = receivedData.Substring(end + endOfLine.Length);
                     }
+                    else if (receivedData.Length > BUFFER_SIZE)
+                    {
+                        Console.WriteLine("TCP message exceeds " + BUFFER_SIZE + " characters, closing connection.");
+                        break;
+                    }
 
                 }
                 catch (Exception ex)

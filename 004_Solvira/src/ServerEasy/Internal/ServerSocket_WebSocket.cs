@@ -104,7 +104,8 @@ namespace ServerEasy.Internal
                 throw new System.InvalidOperationException();
             }
 
-            socketClientInfo_WebSocket.clientSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Client closing", CancellationToken.None).Wait();
+            if (socketClientInfo_WebSocket.clientSocket.State != WebSocketState.Aborted)
+                socketClientInfo_WebSocket.clientSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Client closing", CancellationToken.None).Wait();
             base.CloseConnection(socketClientInfo);
         }
     }

@@ -113,6 +113,11 @@ namespace ServerEasy.Internal
             {
                 if (messageInfo != null)
                 {
+                    if (_events.ContainsKey("-all"))
+                    {
+                        _events["-all"](messageInfo);
+                    }
+
                     if (messageInfo.eventName == "ping")
                     {
                         Pong(messageInfo);
