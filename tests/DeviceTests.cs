@@ -338,6 +338,16 @@ namespace Tests
                 Assert.True(foot.gameObject.activeSelf);
                 Assert.Equal(TrackerManager.GetTracker(0), foot.transform.parent);
                 Assert.Equal(new[] { "new invertedTrackerTransform", "lost invertedTrackerTransform", "back invertedTrackerTransform" }, events);
+
+                // Another tracker at the index the first one left: it takes the index, and the first one comes back as new.
+                system.SetConnected(5, false);
+                system.SetDevice(5, ETrackedDeviceClass.GenericTracker, "LHR-B", "{htc}vr_tracker_vive_3_0", "product 129 rev 2.1.0 lot 2000/0/0 0");
+                system.SetConnected(5, true);
+                program.Step();
+                Assert.Equal("Tracker_LHR-B", foot.GetComponentInParent<SteamVR_TrackedObject>().name);
+                system.SetConnected(3, true);
+                program.Step();
+                Assert.Equal(2, TrackerManager.Count);
             }
             finally
             {

@@ -14,8 +14,8 @@ namespace Solvira.Device.Tracker
 {
     /// <summary>
     /// Single persistent instance that keeps one entry per tracker ever seen, keyed by its current
-    /// OpenVR device index. Every frame it also moves TrackerBehaviour content onto connected
-    /// trackers.
+    /// OpenVR device index, until another tracker connects at a disconnected one's index. Every
+    /// frame it also moves TrackerBehaviour content onto connected trackers.
     /// </summary>
     public class TrackerManager : PersistentSingleton<TrackerManager>
     {
@@ -291,7 +291,7 @@ namespace Solvira.Device.Tracker
 
         /// <summary>
         /// Connected trackers only by default. With showDisconnected, every tracker seen since
-        /// Awake.
+        /// Awake that still holds an index.
         /// </summary>
         internal int GetTrackersCount(bool showDisconnected = false)
         {
@@ -469,9 +469,12 @@ namespace Solvira.Device.Tracker
                 // the old index.
                 newTracker.TrackedObjectComponent.SetDeviceIndex(steamVRIndex);
                 newTracker.Connected = true;
-                // Dictionary.Add throws if this index still holds an entry under another serial.
-                // The reconnect branch removed its own old key first.
-                _trackers.Add(openVRIndex, newTracker);
+                // The reconnect branch removed its own old key first. An index still held by
+                // another, disconnected tracker passes to this one; that tracker's serial is
+                // dropped, so it is registered as new if it comes back.
+                if (_trackers.TryGetValue(openVRIndex, out TrackerInfo previousTracker))
+                    _serialNumberToIndex.Remove(previousTracker.SerialNumber);
+                _trackers[openVRIndex] = newTracker;
 
                 _serialNumberToIndex.Add(newTracker.SerialNumber, openVRIndex);
 
