@@ -218,6 +218,17 @@ namespace Tests
                     factor.buttons[(int)end].onClick.Invoke();
                     WaitFor(() => { EngineHost.Step(0.5f); var f = MotionVR.GetFactors(); return f.global == end && f.front == end && f.bottom == end; }, "the ramp to " + end);
                 }
+                // A ramp stopped with its object goes on when the object is shown again; destroyed, it leaves the controls unlocked.
+                factor.buttons[1].onClick.Invoke();
+                EngineHost.Step(0.5f);
+                factor.gameObject.SetActive(false);
+                EngineHost.Step(0.5f);
+                factor.gameObject.SetActive(true);
+                WaitFor(() => { EngineHost.Step(0.5f); return MotionVR.GetFactors().bottom == 1 && factor.Slider.interactable; }, "the ramp after the pause");
+                factor.buttons[0].onClick.Invoke();
+                Object.Destroy(factor.gameObject);
+                program.Step(2);
+                Assert.True(factors.slider_front.interactable);
 
                 MotionVR.SetEmergencyStop();
                 program.StepUntil(() => popups.popup_emergency.activeSelf && popups.blocker.activeSelf, "the emergency popup");

@@ -17,6 +17,10 @@ namespace Solvira.Device.External.UI
         public Text Label;
         public Slider Slider;
         private float value = -1;
+        /// <summary>
+        /// Target of the ramp this component runs and holds the lock for, NaN when none.
+        /// </summary>
+        private float rampTarget = float.NaN;
         public AnimationCurve animationCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
 
         /// <summary>
@@ -28,6 +32,23 @@ namespace Solvira.Device.External.UI
         bool Interactable => MotionVR.IsStarted() && !_pendingAction;
 
         public Button[] buttons;
+
+        void OnEnable()
+        {
+            // A ramp stopped with its object goes on from the current factors.
+            if (!float.IsNaN(rampTarget))
+                StartCoroutine(_SetFactorSmooth(rampTarget));
+        }
+
+        // Also stopped when only this component is disabled, so OnEnable never runs it twice.
+        void OnDisable() => StopAllCoroutines();
+
+        void OnDestroy()
+        {
+            // The ramp dies with its object, so its lock is released here.
+            if (!float.IsNaN(rampTarget))
+                _pendingAction = false;
+        }
 
         void Update()
         {
@@ -58,10 +79,12 @@ namespace Solvira.Device.External.UI
 
         public void SetFactorSmooth(float val)
         {
-            // Repeat requests are dropped until the running ramp clears the flag at its end.
+            // Repeat requests are dropped until the running ramp clears the flag at its end, or at
+            // its object's destroy.
             if (_pendingAction)
                 return;
             _pendingAction = true;
+            rampTarget = val;
             StartCoroutine(_SetFactorSmooth(val));
         }
 
@@ -106,6 +129,7 @@ namespace Solvira.Device.External.UI
             // The final write lands exactly on the target whatever ratio the last frame reached.
             SetFactors(targetFactors);
 
+            rampTarget = float.NaN;
             _pendingAction = false;
         }
 
