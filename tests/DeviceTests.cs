@@ -74,6 +74,9 @@ namespace Tests
             using var server = new HardwareServerProcess();
             server.Input("load 70 40 -60 -100 0 100 30");
             using var program = new DeviceProgram(Usage.Required, Usage.Required, Usage.Required);
+            // Before the platform's amplitudes arrive, angles give no movement.
+            LogicalModifiers early = MotionVR.GetLogicalModifiersFromAngles(12, 6, 1);
+            Assert.Equal(new[] { 0f, 0f, 0f }, new[] { early.Pitch, early.Roll, early.Heave });
             program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted() && StaticVR.GetWeight() == 70, "the devices start");
             Near(new Vector2(40, -60), StaticVR.GetRealCoP());
             Near(new Vector2(0.2f, -0.2f), StaticVR.GetCoP());

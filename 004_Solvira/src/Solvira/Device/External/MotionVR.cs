@@ -223,8 +223,11 @@ namespace Solvira.Device.External
         public static LogicalModifiers GetLogicalModifiersFromAngles(float pitchAngle, float rollAngle, float heaveValue)
         {
             // Divides by the full amplitude rather than half, so 15° with a 30° amplitude gives
-            // 0.5 here but 1 from GetLogicalModifiersFromTransform.
-            return new LogicalModifiers(pitchAngle / GetExtendedData().max_pitch_amplitude, rollAngle / GetExtendedData().max_roll_amplitude, heaveValue / GetExtendedData().max_heave_amplitude);
+            // 0.5 here but 1 from GetLogicalModifiersFromTransform. As there, a zero or negative
+            // amplitude yields 0 instead of dividing.
+            return new LogicalModifiers(GetExtendedData().max_pitch_amplitude <= 0 ? 0 : pitchAngle / GetExtendedData().max_pitch_amplitude,
+                GetExtendedData().max_roll_amplitude <= 0 ? 0 : rollAngle / GetExtendedData().max_roll_amplitude,
+                GetExtendedData().max_heave_amplitude <= 0 ? 0 : heaveValue / GetExtendedData().max_heave_amplitude);
         }
 
         /// <summary>
