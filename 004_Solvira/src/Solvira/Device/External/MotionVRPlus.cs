@@ -149,11 +149,11 @@ namespace Solvira.Device.External
         /// <param name="speed">Nouvelle demande de vélocité pour l'axe Speed non calibré si un valeur est passée, aucun changement sinon</param>
         public static void MoveReal(float? position, float? speed)
         {
-            // An omitted axis keeps its current normalised value and is not rescaled. Example:
-            // position 200 with a maximum of 800 sends 0.25. Values outside 0..maximum end up
-            // clamped by Move.
-            float surge = position == null ? Surge : position.Value / GetExtendedData().max_surge_amplitude;
-            float _speed = speed == null ? Speed : speed.Value / GetExtendedData().max_speed_amplitude;
+            // An omitted axis, or one whose maximum is not known yet (zero), keeps its current
+            // normalised value and is not rescaled. Example: position 200 with a maximum of 800
+            // sends 0.25. Values outside 0..maximum end up clamped by Move.
+            float surge = position == null || GetExtendedData().max_surge_amplitude <= 0 ? Surge : position.Value / GetExtendedData().max_surge_amplitude;
+            float _speed = speed == null || GetExtendedData().max_speed_amplitude <= 0 ? Speed : speed.Value / GetExtendedData().max_speed_amplitude;
 
             Move(surge, _speed);
         }
