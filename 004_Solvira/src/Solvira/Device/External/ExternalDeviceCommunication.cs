@@ -279,7 +279,7 @@ namespace Solvira.Device.External
         public override void Exit()
         {
             Debug.Log("State machine exit state : " + GetType().Name);
-            base.Enter();
+            base.Exit();
         }
     }
 
