@@ -69,6 +69,17 @@ namespace Tests
         }
 
         [Fact]
+        public void Link_OnStartedCountsAStartedDeviceBesideUnusedOnes()
+        {
+            using var server = new HardwareServerProcess();
+            using var program = new DeviceProgram(Usage.Required, Usage.Disabled, Usage.Disabled);
+            var started = new List<(bool, bool)>();
+            ExternalDeviceManager.OnStarted.AddListener((allRequired, any) => started.Add((allRequired, any)));
+            program.StepUntil(() => started.Count > 0, "OnStarted");
+            Assert.Equal(new[] { (true, true) }, started);
+        }
+
+        [Fact]
         public void Facades_ReturnTheStreamAndCommandsReachTheServer()
         {
             using var server = new HardwareServerProcess();
