@@ -69,11 +69,25 @@ namespace Tests
         }
 
         [Fact]
+        public void Link_OnStartedCountsAStartedDeviceBesideUnusedOnes()
+        {
+            using var server = new HardwareServerProcess();
+            using var program = new DeviceProgram(Usage.Required, Usage.Disabled, Usage.Disabled);
+            var started = new List<(bool, bool)>();
+            ExternalDeviceManager.OnStarted.AddListener((allRequired, any) => started.Add((allRequired, any)));
+            program.StepUntil(() => started.Count > 0, "OnStarted");
+            Assert.Equal(new[] { (true, true) }, started);
+        }
+
+        [Fact]
         public void Facades_ReturnTheStreamAndCommandsReachTheServer()
         {
             using var server = new HardwareServerProcess();
             server.Input("load 70 40 -60 -100 0 100 30");
             using var program = new DeviceProgram(Usage.Required, Usage.Required, Usage.Required);
+            // Before the platform's amplitudes arrive, angles give no movement.
+            LogicalModifiers early = MotionVR.GetLogicalModifiersFromAngles(12, 6, 1);
+            Assert.Equal(new[] { 0f, 0f, 0f }, new[] { early.Pitch, early.Roll, early.Heave });
             program.StepUntil(() => StaticVR.IsStarted() && MotionVR.IsStarted() && MotionVRPlus.IsStarted() && StaticVR.GetWeight() == 70, "the devices start");
             Near(new Vector2(40, -60), StaticVR.GetRealCoP());
             Near(new Vector2(0.2f, -0.2f), StaticVR.GetCoP());
@@ -218,6 +232,17 @@ namespace Tests
                     factor.buttons[(int)end].onClick.Invoke();
                     WaitFor(() => { EngineHost.Step(0.5f); var f = MotionVR.GetFactors(); return f.global == end && f.front == end && f.bottom == end; }, "the ramp to " + end);
                 }
+                // A ramp stopped with its object goes on when the object is shown again; destroyed, it leaves the controls unlocked.
+                factor.buttons[1].onClick.Invoke();
+                EngineHost.Step(0.5f);
+                factor.gameObject.SetActive(false);
+                EngineHost.Step(0.5f);
+                factor.gameObject.SetActive(true);
+                WaitFor(() => { EngineHost.Step(0.5f); return MotionVR.GetFactors().bottom == 1 && factor.Slider.interactable; }, "the ramp after the pause");
+                factor.buttons[0].onClick.Invoke();
+                Object.Destroy(factor.gameObject);
+                program.Step(2);
+                Assert.True(factors.slider_front.interactable);
 
                 MotionVR.SetEmergencyStop();
                 program.StepUntil(() => popups.popup_emergency.activeSelf && popups.blocker.activeSelf, "the emergency popup");
@@ -380,6 +405,16 @@ namespace Tests
                 Assert.True(foot.gameObject.activeSelf);
                 Assert.Equal(TrackerManager.GetTracker(0), foot.transform.parent);
                 Assert.Equal(new[] { "new invertedTrackerTransform", "lost invertedTrackerTransform", "back invertedTrackerTransform" }, events);
+
+                // Another tracker at the index the first one left: it takes the index, and the first one comes back as new.
+                system.SetConnected(5, false);
+                system.SetDevice(5, ETrackedDeviceClass.GenericTracker, "LHR-B", "{htc}vr_tracker_vive_3_0", "product 129 rev 2.1.0 lot 2000/0/0 0");
+                system.SetConnected(5, true);
+                program.Step();
+                Assert.Equal("Tracker_LHR-B", foot.GetComponentInParent<SteamVR_TrackedObject>().name);
+                system.SetConnected(3, true);
+                program.Step();
+                Assert.Equal(2, TrackerManager.Count);
             }
             finally
             {
