@@ -28,8 +28,6 @@ namespace HardwareServer
             i = Array.IndexOf(args, "--socket");
             SocketType type = i >= 0 ? Enum.Parse<SocketType>(args[i + 1], true) : SocketType.TCP;
 
-            // The settings file's folder on this drive, which ServerEasy does not create.
-            Directory.CreateDirectory(Path.GetPathRoot(Environment.ProcessPath) + "Solvira/Settings");
             HW_Server_Settings.Set(HW_Server_Settings.Variable.ExecutablePath, "");
             HW_Server_Settings.Set(HW_Server_Settings.Variable.SocketType, type.ToString());
 
