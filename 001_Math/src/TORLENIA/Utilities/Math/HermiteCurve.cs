@@ -40,7 +40,7 @@ namespace TORLENIA.Utilities.Math
             {
                 // t runs from 0 to 1 inclusive, so the first and last samples are exactly the
                 // endpoints. This needs stepsCount of at least 2.
-                _preloadedPath.Add(GetHermiteCurve(A, B, C, D, i / ((float)stepsCount - 1f)));
+                _preloadedPath.Add(GetHermiteCurve(A, B, C, D, i / (stepsCount - 1f)));
             }
 
             // _length is still -1 here, so GetLength computes the length and it is cached.
@@ -64,7 +64,7 @@ namespace TORLENIA.Utilities.Math
 
             for (int i = 0; i < stepsCount; i++)
             {
-                _preloadedPath.Add(GetHermiteCurve(A, B, C, D, i / ((float)stepsCount - 1f)));
+                _preloadedPath.Add(GetHermiteCurve(A, B, C, D, i / (stepsCount - 1f)));
             }
 
             _length = GetLength();
@@ -87,7 +87,7 @@ namespace TORLENIA.Utilities.Math
 
             for (int i = 0; i < stepsCount; i++)
             {
-                _preloadedPath.Add(GetHermiteCurve(A, B, C, D, i / ((float)stepsCount - 1f)));
+                _preloadedPath.Add(GetHermiteCurve(A, B, C, D, i / (stepsCount - 1f)));
             }
 
             _length = GetLength();
@@ -100,22 +100,22 @@ namespace TORLENIA.Utilities.Math
         {
             // Finds the two neighbouring samples around t and interpolates between them linearly.
             // t outside [0,1] is clamped to the end samples.
-            int i_t_l = Mathf.FloorToInt(t * (_stepsCount - 1));
-            int i_t_r = Mathf.CeilToInt(t * (_stepsCount - 1));
+            int leftIndex = Mathf.FloorToInt(t * (_stepsCount - 1));
+            int rightIndex = Mathf.CeilToInt(t * (_stepsCount - 1));
 
-            float f_t_l = (float)i_t_l / (float)(_stepsCount - 1f);
-            float f_t_r = (float)i_t_r / (float)(_stepsCount - 1f);
+            float leftT = leftIndex / (_stepsCount - 1f);
+            float rightT = rightIndex / (_stepsCount - 1f);
 
-            float ReMapedT = (f_t_r - f_t_l == 0) ? 0 : (t - f_t_l) / (f_t_r - f_t_l);
+            float remappedT = (rightT - leftT == 0) ? 0 : (t - leftT) / (rightT - leftT);
 
 
-            if (i_t_l < 0) i_t_l = 0;
-            if (i_t_l >= _stepsCount) i_t_l = _stepsCount - 1;
+            if (leftIndex < 0) leftIndex = 0;
+            if (leftIndex >= _stepsCount) leftIndex = _stepsCount - 1;
 
-            if (i_t_r < 0) i_t_r = 0;
-            if (i_t_r >= _stepsCount) i_t_r = _stepsCount - 1;
+            if (rightIndex < 0) rightIndex = 0;
+            if (rightIndex >= _stepsCount) rightIndex = _stepsCount - 1;
 
-            return Vector3.Lerp(_preloadedPath[i_t_l], _preloadedPath[i_t_r], ReMapedT);
+            return Vector3.Lerp(_preloadedPath[leftIndex], _preloadedPath[rightIndex], remappedT);
         }
 
         public Vector3 EvaluateDistance(float distance)
