@@ -13,9 +13,9 @@ public class Bomb : Ball
     /// Sports not listed, such as Cricket, keep scale 1. The scale multiplies the current values,
     /// so calling this twice compounds it.
     /// </summary>
-    public void SetSportScale(Sport s) {
+    public void SetSportScale(Sport sport) {
         float scale = 1f;
-        switch(s) {
+        switch(sport) {
             case Sport.Cricket:
                 scale = 1f;
                 break;

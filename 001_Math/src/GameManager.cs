@@ -497,10 +497,9 @@ public class GameManager : MonoBehaviour
 		float dist, angle;
 		GetLauncherDistAndAngleLimitedBySport(out dist, out angle);
 
-		var objective = angle;
 		// The angle is measured from the forward (z) axis, positive towards -x: angle 0 at dist 20
 		// puts the launcher at (0, 0, 20).
-		var offsetAngle = (-objective + 90) * Mathf.Deg2Rad;
+		var offsetAngle = (-angle + 90) * Mathf.Deg2Rad;
 		float xOffsetOnGround = (dist * Mathf.Cos(offsetAngle));
 		float zOffsetOnGround = (dist * Mathf.Sin(offsetAngle));
 		launcherObjective = new Vector3(xOffsetOnGround, 0f, zOffsetOnGround);
@@ -618,11 +617,11 @@ public class GameManager : MonoBehaviour
 	/// <summary>
 	/// Sports with no entry use scale 1; if a sport is listed twice, the first entry wins.
 	/// </summary>
-	public float GetTextScale(Sport s) {
+	public float GetTextScale(Sport sport) {
 		
 		SportScoreTextScale textScale = null;
 		for(int i = 0; i < scoreTextScaleBySport.Count && textScale == null ; ++i) {
-			if(scoreTextScaleBySport[i].sport == s) {
+			if(scoreTextScaleBySport[i].sport == sport) {
 				textScale = scoreTextScaleBySport[i];
 			}
 		}
