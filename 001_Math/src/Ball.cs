@@ -320,11 +320,11 @@ public class Ball : MonoBehaviour
         float time = 0;
 
         _materials.Clear();
-        MeshRenderer[] balls = gameObject.GetComponentsInChildren<MeshRenderer>();
+        MeshRenderer[] renderers = gameObject.GetComponentsInChildren<MeshRenderer>();
 
-        foreach(MeshRenderer mr in balls)
+        foreach(MeshRenderer meshRenderer in renderers)
         {
-            _materials.AddRange(mr.materials);
+            _materials.AddRange(meshRenderer.materials);
         }
 
         if(shadowSphere != null) {
