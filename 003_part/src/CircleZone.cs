@@ -46,7 +46,7 @@ public class CircleZone
         JToken parsed = JToken.Parse(json);
         // Id, Height, Width, CenterX, CenterY and Limb are required and throw when absent; the two
         // ball counters default to 0.
-        CircleZone json_object = new CircleZone((int)parsed["Id"])
+        return new CircleZone((int)parsed["Id"])
         {
             Height = (float)parsed["Height"],
             Width = (float)parsed["Width"],
@@ -56,7 +56,6 @@ public class CircleZone
             MissedBalls = parsed["MissedBalls"]?.Value<int>() ?? 0,
             HitBalls = parsed["HitBalls"]?.Value<int>() ?? 0
         };
-        return json_object;
     }
     /// <summary>
     /// Builds the JSON by hand with invariant culture so 0.5 is written as "0.5" and never "0,5",
