@@ -123,17 +123,16 @@ public static class LimbExtensions
     /// <summary>
     /// Dessine une sphère dans la scène pour visualiser la zone de la partie du corps donnée.
     /// </summary>
-    /// <param name="v">Position de la zone</param>
+    /// <param name="position">Position de la zone</param>
     /// <param name="radius">Rayon de la zone</param>
     /// <param name="color">Couleur de la zone</param>
-    public static void DrawGizmoDisk(this Vector3 v, float radius, Color color)
+    public static void DrawGizmoDisk(this Vector3 position, float radius, Color color)
     {
         // save gizmo state -- it's sadly a global variable
         var prevMatrix = Gizmos.matrix;
         Gizmos.color = color;
-        var identityQuaternion = Quaternion.identity;
         // Squashes the sphere along z so that it draws as a thin disk.
-        Gizmos.matrix = Matrix4x4.TRS(v, identityQuaternion, new Vector3(1, 1, GIZMO_DISK_THICKNESS));
+        Gizmos.matrix = Matrix4x4.TRS(position, Quaternion.identity, new Vector3(1, 1, GIZMO_DISK_THICKNESS));
         Gizmos.DrawSphere(Vector3.zero, radius);
         // restore old gizmo state
         Gizmos.matrix = prevMatrix;
