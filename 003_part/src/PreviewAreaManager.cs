@@ -77,15 +77,15 @@ public class PreviewAreaManager : MonoBehaviour
     /// </summary>
     public void addArea(Limb limb)
     {
-        var idx = 0;
+        var id = 0;
         if (circleZones.Count != 0)
         {
             // An id freed by deleting a zone from the middle is not reused, because only the last
             // zone is read.
-            idx = circleZones[circleZones.Count - 1].Id + 1;
+            id = circleZones[circleZones.Count - 1].Id + 1;
         }
         
-        addArea(idx, limb);
+        addArea(id, limb);
     }
 
     /// <summary>
@@ -115,9 +115,9 @@ public class PreviewAreaManager : MonoBehaviour
         {
             UpdateZone(zone);
         });
-        previewArea.OnZoneDelete.AddListener((o) =>
+        previewArea.OnZoneDelete.AddListener((zoneId) =>
         {
-            DeleteZone(o);
+            DeleteZone(zoneId);
         });
         area.transform.SetParent(transform, false);
     }
@@ -208,8 +208,8 @@ public class PreviewAreaManager : MonoBehaviour
 
     public void ClearZones()
     {
-        var y = this.GetComponentsInChildren<PreviewArea>();
-        foreach (var area in y)
+        var areas = this.GetComponentsInChildren<PreviewArea>();
+        foreach (var area in areas)
         {
             // Each area runs its own delete path, which reaches DeleteZone through OnZoneDelete.
             area.Delete();
