@@ -58,7 +58,6 @@ public class PreviewAreaManager : MonoBehaviour
     private void Start()
     {
         Init = false;
-        var transformArea = GetComponent<RectTransform>();
     }
 
     private void Update()
@@ -155,9 +154,7 @@ public class PreviewAreaManager : MonoBehaviour
     public void addArea()
     {
         var area = Instantiate(areaPrefab);
-        var previewArea = area.GetComponent<PreviewArea>();
         area.transform.SetParent(transform, false);
-        var areaTransform = area.GetComponent<RectTransform>();
     }
 
     private void UpdateZone(CircleZone circleZone)
