@@ -140,28 +140,28 @@ public class PreviewArea : MonoBehaviour, IPointerClickHandler, IPointerDownHand
             OnInit.Invoke(CircleZone);
 
             // The parent height covers 2.52 m vertically; the horizontal span in meters is
-            // widthRatio, which keeps the parent's aspect ratio.
-            float width = 2.52f;
-            float widthRatio = width / parentHeight * parentWidth;
+            // widthInMeters, which keeps the parent's aspect ratio.
+            float heightInMeters = 2.52f;
+            float widthInMeters = heightInMeters / parentHeight * parentWidth;
 
             float bot = CircleZone.CenterY - CircleZone.Height / 2;
             // Converts meters to parent units; with a parent height of 1000, a bottom at 1.26 m
             // gives an offset of 500.
-            float botDiff = parentHeight * bot / width;
+            float botDiff = parentHeight * bot / heightInMeters;
             rect.SetBottom(botDiff);
 
-            float up = width - (CircleZone.CenterY + CircleZone.Height / 2);
-            float upDiff = parentHeight * up / width;
+            float up = heightInMeters - (CircleZone.CenterY + CircleZone.Height / 2);
+            float upDiff = parentHeight * up / heightInMeters;
             rect.SetTop(upDiff);
 
             // The x axis in meters is centered on the parent, so the left edge is measured from
-            // -widthRatio/2.
-            float left = -widthRatio / 2 - (CircleZone.CenterX - CircleZone.Width / 2);
-            float leftDiff = parentWidth * Math.Abs(left) / widthRatio;
+            // -widthInMeters/2.
+            float left = -widthInMeters / 2 - (CircleZone.CenterX - CircleZone.Width / 2);
+            float leftDiff = parentWidth * Math.Abs(left) / widthInMeters;
             rect.SetLeft(leftDiff);
 
-            float right = widthRatio / 2 - (CircleZone.CenterX + CircleZone.Width / 2);
-            float rightDiff = parentWidth * right / widthRatio;
+            float right = widthInMeters / 2 - (CircleZone.CenterX + CircleZone.Width / 2);
+            float rightDiff = parentWidth * right / widthInMeters;
             rect.SetRight(rightDiff);
 
             UpdateStateAllChildren(true);
@@ -375,16 +375,16 @@ public class PreviewArea : MonoBehaviour, IPointerClickHandler, IPointerDownHand
         color.a = 0.5f;
         Circle.GetComponent<Image>().color = color;
         DeleteQuad.GetComponent<Image>().color = color;
-        var width = 2.52f;
-        var widthRatio = width / parentHeight * parentWidth;
+        var heightInMeters = 2.52f;
+        var widthInMeters = heightInMeters / parentHeight * parentWidth;
 
         // This is the inverse of the Init mapping: it turns the rect offsets back into meters
         // before the zone is published.
-        CircleZone.CenterX = widthRatio * (rect.rect.width / 2 + rect.GetLeft() - parentWidth / 2) / parentWidth;
-        CircleZone.CenterY = width * (rect.GetBottom() + rect.rect.height / 2) / parentHeight;
+        CircleZone.CenterX = widthInMeters * (rect.rect.width / 2 + rect.GetLeft() - parentWidth / 2) / parentWidth;
+        CircleZone.CenterY = heightInMeters * (rect.GetBottom() + rect.rect.height / 2) / parentHeight;
 
-        CircleZone.Width = widthRatio * rect.rect.width / parentWidth;
-        CircleZone.Height = width * rect.rect.height / parentHeight;
+        CircleZone.Width = widthInMeters * rect.rect.width / parentWidth;
+        CircleZone.Height = heightInMeters * rect.rect.height / parentHeight;
 
         OnZoneUpdate.Invoke(CircleZone);
     }
