@@ -58,7 +58,6 @@ public class PreviewAreaManager : MonoBehaviour
     private void Start()
     {
         Init = false;
-        var transformArea = GetComponent<RectTransform>();
     }
 
     private void Update()
@@ -77,15 +76,15 @@ public class PreviewAreaManager : MonoBehaviour
     /// </summary>
     public void addArea(Limb limb)
     {
-        var idx = 0;
+        var id = 0;
         if (circleZones.Count != 0)
         {
             // An id freed by deleting a zone from the middle is not reused, because only the last
             // zone is read.
-            idx = circleZones[circleZones.Count - 1].Id + 1;
+            id = circleZones[circleZones.Count - 1].Id + 1;
         }
         
-        addArea(idx, limb);
+        addArea(id, limb);
     }
 
     /// <summary>
@@ -115,9 +114,9 @@ public class PreviewAreaManager : MonoBehaviour
         {
             UpdateZone(zone);
         });
-        previewArea.OnZoneDelete.AddListener((o) =>
+        previewArea.OnZoneDelete.AddListener((zoneId) =>
         {
-            DeleteZone(o);
+            DeleteZone(zoneId);
         });
         area.transform.SetParent(transform, false);
     }
@@ -155,9 +154,7 @@ public class PreviewAreaManager : MonoBehaviour
     public void addArea()
     {
         var area = Instantiate(areaPrefab);
-        var previewArea = area.GetComponent<PreviewArea>();
         area.transform.SetParent(transform, false);
-        var areaTransform = area.GetComponent<RectTransform>();
     }
 
     private void UpdateZone(CircleZone circleZone)
@@ -208,8 +205,8 @@ public class PreviewAreaManager : MonoBehaviour
 
     public void ClearZones()
     {
-        var y = this.GetComponentsInChildren<PreviewArea>();
-        foreach (var area in y)
+        var areas = this.GetComponentsInChildren<PreviewArea>();
+        foreach (var area in areas)
         {
             // Each area runs its own delete path, which reaches DeleteZone through OnZoneDelete.
             area.Delete();
