@@ -60,12 +60,12 @@ public class MeasuresBlock : MonoBehaviour
 
     private void Refresh()
     {
-        int num = _elements.Count;
-        if (elementCount < num)
+        int currentCount = _elements.Count;
+        if (elementCount < currentCount)
         {
-            foreach (GameObject item in _emptyElements)
+            foreach (GameObject emptyElement in _emptyElements)
             {
-                UnityEngine.Object.Destroy(item);
+                UnityEngine.Object.Destroy(emptyElement);
             }
             _emptyElements.Clear();
             // Removes from the end so labels 1..n stay in order and _elements and _inputFields
@@ -80,33 +80,33 @@ public class MeasuresBlock : MonoBehaviour
             // fillers.
             while ((elementCount + _emptyElements.Count) % 6 != 0)
             {
-                GameObject gameObject = new GameObject();
-                gameObject.AddComponent<RectTransform>();
-                gameObject.transform.SetParent(elementsContainers[_elements.Count / 6]);
-                _emptyElements.Add(gameObject);
+                GameObject emptyElement = new GameObject();
+                emptyElement.AddComponent<RectTransform>();
+                emptyElement.transform.SetParent(elementsContainers[_elements.Count / 6]);
+                _emptyElements.Add(emptyElement);
             }
             inputFieldCount.text = elementCount.ToString("F0");
         }
-        else if (elementCount > num)
+        else if (elementCount > currentCount)
         {
-            foreach (GameObject item2 in _emptyElements)
+            foreach (GameObject emptyElement in _emptyElements)
             {
-                UnityEngine.Object.Destroy(item2);
+                UnityEngine.Object.Destroy(emptyElement);
             }
             _emptyElements.Clear();
             // Also capped at 24, the number of slots the six-per-row containers can hold.
             while (_elements.Count < elementCount && _elements.Count < 24)
             {
-                InputField item = InstantiateNewElement();
-                _elements.Add(item.transform.parent.gameObject);
-                _inputFields.Add(item);
+                InputField inputField = InstantiateNewElement();
+                _elements.Add(inputField.transform.parent.gameObject);
+                _inputFields.Add(inputField);
             }
             while ((elementCount + _emptyElements.Count) % 6 != 0)
             {
-                GameObject gameObject2 = new GameObject();
-                gameObject2.AddComponent<RectTransform>();
-                gameObject2.transform.SetParent(elementsContainers[_elements.Count / 6]);
-                _emptyElements.Add(gameObject2);
+                GameObject emptyElement = new GameObject();
+                emptyElement.AddComponent<RectTransform>();
+                emptyElement.transform.SetParent(elementsContainers[_elements.Count / 6]);
+                _emptyElements.Add(emptyElement);
             }
             inputFieldCount.text = elementCount.ToString("F0");
         }
@@ -129,9 +129,9 @@ public class MeasuresBlock : MonoBehaviour
 
     private InputField InstantiateNewElement()
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(template_element, elementsContainers[_elements.Count / 6]);
-        gameObject.transform.Find("Label").GetComponent<Text>().text = (_elements.Count + 1).ToString();
-        return gameObject.transform.Find("InputField").GetComponent<InputField>();
+        GameObject element = UnityEngine.Object.Instantiate(template_element, elementsContainers[_elements.Count / 6]);
+        element.transform.Find("Label").GetComponent<Text>().text = (_elements.Count + 1).ToString();
+        return element.transform.Find("InputField").GetComponent<InputField>();
     }
 
     public void Add()
@@ -176,9 +176,9 @@ public class MeasuresBlock : MonoBehaviour
 
     public void OnEndEdit_InputFieldMeasure(InputField inputField)
     {
-        float num = ParseFloat(inputField.text.Replace('.', ','), 0f);
-        Debug.Log("InputFieldMeasure : " + inputField.text + " -> " + num + " -> " + num.ToString("F1").Replace(',', '.'));
-        inputField.text = num.ToString("F1").Replace(',', '.');
+        float value = ParseFloat(inputField.text.Replace('.', ','), 0f);
+        Debug.Log("InputFieldMeasure : " + inputField.text + " -> " + value + " -> " + value.ToString("F1").Replace(',', '.'));
+        inputField.text = value.ToString("F1").Replace(',', '.');
     }
 
     private float ParseFloat(string str, float defaultValue = 0f)
@@ -200,56 +200,55 @@ public class MeasuresBlock : MonoBehaviour
         Debug.Log("Fill with Special Random angles");
         // The first half of the fields gets random angles and the second half gets their opposites
         // in shuffled order, so every angle appears with both signs.
-        int num = (int)Math.Floor((double)_inputFields.Count / 2.0);
-        Debug.Log("Count = " + num + " First values from 0 to " + (num - 1) + " last values from " + num + " to " + (_inputFields.Count - 1));
+        int halfCount = (int)Math.Floor((double)_inputFields.Count / 2.0);
+        Debug.Log("Count = " + halfCount + " First values from 0 to " + (halfCount - 1) + " last values from " + halfCount + " to " + (_inputFields.Count - 1));
         Debug.Log("Clear inputFields");
         foreach (InputField inputField in _inputFields)
         {
             inputField.text = "";
         }
-        int[] array = new int[18]
+        int[] angles = new int[18]
         {
             -45, -40, -35, -30, -25, -20, -15, -10, -5, 5,
             10, 15, 20, 25, 30, 35, 40, 45
         };
-        bool[] array2 = new bool[18];
-        for (int i = 0; i < array2.Length; i++)
+        bool[] assigned = new bool[18];
+        for (int i = 0; i < assigned.Length; i++)
         {
-            array2[i] = false;
+            assigned[i] = false;
         }
-        Debug.Log("Assigned values : {" + string.Join(";", from x in array2.ToList() select x.ToString()) + "}");
-        for (int j = 0; j < num; j++)
+        Debug.Log("Assigned values : {" + string.Join(";", from x in assigned.ToList() select x.ToString()) + "}");
+        for (int j = 0; j < halfCount; j++)
         {
             // Each of the 18 magnitudes is used once before any repeats.
             if (j % 18 == 0)
             {
-                for (int k = 0; k < array2.Length; k++)
+                for (int k = 0; k < assigned.Length; k++)
                 {
-                    array2[k] = false;
+                    assigned[k] = false;
                 }
             }
-            int num2 = UnityEngine.Random.Range(0, array2.Length);
-            Debug.Log("Choosen random value : " + num2);
-            while (array2[num2])
+            int angleIndex = UnityEngine.Random.Range(0, assigned.Length);
+            Debug.Log("Choosen random value : " + angleIndex);
+            while (assigned[angleIndex])
             {
-                num2 = (num2 + 1) % array2.Length;
-                Debug.Log("Already assigned! New random value : " + num2);
+                angleIndex = (angleIndex + 1) % assigned.Length;
+                Debug.Log("Already assigned! New random value : " + angleIndex);
             }
-            array2[num2] = true;
-            Debug.Log("Assigned values : {" + string.Join(";", from x in array2.ToList() select x.ToString()) + "}");
-            int num3 = array[num2];
-            int num4 = j;
-            int num5 = UnityEngine.Random.Range(0, num);
+            assigned[angleIndex] = true;
+            Debug.Log("Assigned values : {" + string.Join(";", from x in assigned.ToList() select x.ToString()) + "}");
+            int angle = angles[angleIndex];
+            int oppositeIndex = UnityEngine.Random.Range(0, halfCount);
             // Probes for a free slot in the second half and avoids putting the opposite at the
             // same position as its source, except for the last pair.
-            while (_inputFields[num + num5].text != "" || (num5 == num4 && j < num - 1))
+            while (_inputFields[halfCount + oppositeIndex].text != "" || (oppositeIndex == j && j < halfCount - 1))
             {
-                num5 = (num5 + 1) % num;
+                oppositeIndex = (oppositeIndex + 1) % halfCount;
             }
-            _inputFields[num4].text = num3.ToString("F1").Replace(",", ".");
-            _inputFields[num5 + num].text = (-num3).ToString("F1").Replace(",", ".");
-            Debug.Log("Assign value " + num3 + " to " + num4);
-            Debug.Log("Assign value " + -num3 + " to " + (num5 + num) + " (" + num5 + ")");
+            _inputFields[j].text = angle.ToString("F1").Replace(",", ".");
+            _inputFields[oppositeIndex + halfCount].text = (-angle).ToString("F1").Replace(",", ".");
+            Debug.Log("Assign value " + angle + " to " + j);
+            Debug.Log("Assign value " + -angle + " to " + (oppositeIndex + halfCount) + " (" + oppositeIndex + ")");
         }
     }
 }
