@@ -94,9 +94,9 @@ public class FinalResultPanel : MonoBehaviour
             // Results are laid out row by row: result i goes to head-angle row i / angles.Count,
             // so results must be recorded in that order and there must be a row container for each
             // head angle.
-            GameObject gameObject = Instantiate(template_text, containerInclinaisonModeAngle[Mathf.FloorToInt((float)i / OldVariables.Instance.angles.Count)]);
-            Text text = gameObject.transform.GetChild(0).GetComponent<Text>();
-            text.text = subjectiveVerticalRotation.resultsContainer.results[i].rodAngle.ToString("F1");
+            GameObject rodCell = Instantiate(template_text, containerInclinaisonModeAngle[Mathf.FloorToInt((float)i / OldVariables.Instance.angles.Count)]);
+            Text rodText = rodCell.transform.GetChild(0).GetComponent<Text>();
+            rodText.text = subjectiveVerticalRotation.resultsContainer.results[i].rodAngle.ToString("F1");
         }
 
         // Delete useless column
@@ -124,12 +124,12 @@ public class FinalResultPanel : MonoBehaviour
         // Put measures
         for (int i = 0; i < subjectiveVerticalRotation.resultsContainer.results.Count; i++)
         {
-            GameObject gameObject = Instantiate(template_text, containerNormalModeAngle);
-            Text text = gameObject.transform.GetChild(0).GetComponent<Text>();
-            text.text = subjectiveVerticalRotation.resultsContainer.results[i].rodAngle.ToString("F1");
-            GameObject gameObject2 = Instantiate(template_text, containerNormalModeHeadAngle);
-            Text text2 = gameObject2.transform.GetChild(0).GetComponent<Text>();
-            text2.text = subjectiveVerticalRotation.resultsContainer.results[i].headAngle.ToString("F1");
+            GameObject rodCell = Instantiate(template_text, containerNormalModeAngle);
+            Text rodText = rodCell.transform.GetChild(0).GetComponent<Text>();
+            rodText.text = subjectiveVerticalRotation.resultsContainer.results[i].rodAngle.ToString("F1");
+            GameObject headCell = Instantiate(template_text, containerNormalModeHeadAngle);
+            Text headText = headCell.transform.GetChild(0).GetComponent<Text>();
+            headText.text = subjectiveVerticalRotation.resultsContainer.results[i].headAngle.ToString("F1");
         }
 
         // Delete useless elemnts
