@@ -146,13 +146,13 @@ public class SubjectiveVerticalRotation : MonoBehaviour
     {
         // The rod is shown only while the head is within half the tolerance of the requested tilt,
         // or always when tilt mode is off.
-        bool isArrowActive = Mathf.Abs(GetHeadAngle() - GetWantedHeadRotation()) < OldVariables.Instance.headAngleTolerance / 2f || !OldVariables.Instance.modeInclinaison;
+        bool isHeadTiltCorrect = Mathf.Abs(GetHeadAngle() - GetWantedHeadRotation()) < OldVariables.Instance.headAngleTolerance / 2f || !OldVariables.Instance.modeInclinaison;
 
-        verticalBar.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.VERTICAL && OldVariables.Instance.currentType == OldVariables.Types.ROD && isArrowActive);
-        horizontalBar.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.HORIZONTAL && OldVariables.Instance.currentType == OldVariables.Types.ROD && isArrowActive);
+        verticalBar.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.VERTICAL && OldVariables.Instance.currentType == OldVariables.Types.ROD && isHeadTiltCorrect);
+        horizontalBar.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.HORIZONTAL && OldVariables.Instance.currentType == OldVariables.Types.ROD && isHeadTiltCorrect);
         
-        verticalImage.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.VERTICAL && OldVariables.Instance.currentType == OldVariables.Types.IMAGE && isArrowActive);
-        horizontalImage.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.HORIZONTAL && OldVariables.Instance.currentType == OldVariables.Types.IMAGE && isArrowActive);
+        verticalImage.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.VERTICAL && OldVariables.Instance.currentType == OldVariables.Types.IMAGE && isHeadTiltCorrect);
+        horizontalImage.gameObject.SetActive(OldVariables.Instance.currentMode == OldVariables.Modes.HORIZONTAL && OldVariables.Instance.currentType == OldVariables.Types.IMAGE && isHeadTiltCorrect);
         
         // With asservissement on, the rod follows the camera, so head movement moves the rod.
         RodObjects.SetParent(OldVariables.Instance.asservissement ? mainCamera.transform : null);
@@ -230,11 +230,11 @@ public class SubjectiveVerticalRotation : MonoBehaviour
         }
 
 
-        bool moveLeftSlow = triggerAction.GetState(SteamVR_Input_Sources.LeftHand);
-        bool moveRightSlow = triggerAction.GetState(SteamVR_Input_Sources.RightHand);
+        bool moveLeftFast = triggerAction.GetState(SteamVR_Input_Sources.LeftHand);
+        bool moveRightFast = triggerAction.GetState(SteamVR_Input_Sources.RightHand);
         // Triggers count as fast input; both pressed cancel out, and the sum is clamped to [-1,
         // 1].
-        float triggersInput = (moveLeftSlow ? -1 : 0) + (moveRightSlow ? 1 : 0);
+        float triggersInput = (moveLeftFast ? -1 : 0) + (moveRightFast ? 1 : 0);
         float axisFast = Mathf.Clamp(Input.GetAxis("MoveFast") + triggersInput, -1, 1);
         float axisSlow = Mathf.Clamp(Input.GetAxis("MoveSlow"), -1, 1);
         float totalSpeed = ((speedFast * axisFast) + (speedLow * axisSlow));
