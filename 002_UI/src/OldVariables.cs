@@ -236,9 +236,7 @@ public class OldVariables : MonoBehaviour
 
         // A missing or unreadable parameter gives an empty list.
         string array = TryGetParameter<object>(name, "[]").ToString();
-        List<float> value = JsonUtility.FromJson<ArrayObject>("{\"array\":" + array + "}").array.ToList();
-
-        return value;
+        return JsonUtility.FromJson<ArrayObject>("{\"array\":" + array + "}").array.ToList();
     }
 
     private T TryGetParameter<T>(string name, T defaultValue = default)
