@@ -126,14 +126,12 @@ public class ConditionSequence : MonoBehaviour
 
             for (int i = 0; i < length; i++)
             {
-                Condition.IConditionElement tmp = (Condition.IConditionElement)result;
-
-                float current_x = tmp.staticvr_x[i];
-                float current_y = tmp.staticvr_y[i];
-                float current_timestamp = tmp.timestamp[i];
+                float current_x = conditionElement.staticvr_x[i];
+                float current_y = conditionElement.staticvr_y[i];
+                float current_timestamp = conditionElement.timestamp[i];
 
                 // Keeps the last transition length for the quit delay in EndOfSequence.
-                transition_duration = tmp.TTransition;
+                transition_duration = conditionElement.TTransition;
 
                 // We don't care about the first timestamps because it's during the transition
                 if (current_timestamp <= transition_duration || i == 0)
@@ -142,8 +140,8 @@ public class ConditionSequence : MonoBehaviour
                 }
 
                 // Calculate speed 
-                float diffCOP = Vector2.Distance(new Vector2(current_x, current_y), new Vector2(tmp.staticvr_x[i - 1], tmp.staticvr_y[i - 1]));
-                float diffTime = tmp.timestamp[i] - tmp.timestamp[i - 1];
+                float diffCOP = Vector2.Distance(new Vector2(current_x, current_y), new Vector2(conditionElement.staticvr_x[i - 1], conditionElement.staticvr_y[i - 1]));
+                float diffTime = conditionElement.timestamp[i] - conditionElement.timestamp[i - 1];
 
                 // Speed is in raw plate units per second. For example, 0.5 over 1/90 s gives 45.
                 // It is computed before normalisation.
@@ -249,25 +247,25 @@ public class ConditionSequence : MonoBehaviour
         if (hasSentResult)
             return;
 
-        string[] tmp;
+        string[] conditionJsons;
         int length = Variables.Instance.conditions.Count;
 
         // Sends nothing when no condition has finished.
         if (length == 0)
             return;
 
-        tmp = new string[length];
+        conditionJsons = new string[length];
 
         for (int i = 0; i < length; i++)
         {
-            tmp[i] = Variables.Instance.conditions[i];
-            Debug.Log(tmp[i]);
+            conditionJsons[i] = Variables.Instance.conditions[i];
+            Debug.Log(conditionJsons[i]);
         }
 
-        Debug.Log(tmp);
+        Debug.Log(conditionJsons);
 
         // Sends every stored condition JSON as one array under "condition".
-        PatientManager.GPv3.SetResult<object>("condition", tmp);
+        PatientManager.GPv3.SetResult<object>("condition", conditionJsons);
 
         PatientManager.Communication.UpdateAllParameters();
         PatientManager.Communication.UpdateAllResults();
