@@ -69,12 +69,12 @@ public class ParametersSequence : MonoBehaviour
             if (conditionSequence.conditions[i] == null)
                 continue;
             // get the condition as optokinetic or opticalflow
-            Condition.IConditionElement damn = (Condition.IConditionElement)conditionSequence.conditions[i].GetConditionResume();
-            if (damn.type == "optokinetic")
+            Condition.IConditionElement conditionElement = (Condition.IConditionElement)conditionSequence.conditions[i].GetConditionResume();
+            if (conditionElement.type == "optokinetic")
             {
                 ((ConditionOptokinetic)conditionSequence.conditions[i]).optoSpeed = optokinetic_speed;
             }
-            else if (damn.type == "opticalflow")
+            else if (conditionElement.type == "opticalflow")
             {
                 // keep the sign for the direction
                 if (((ConditionOpticalFlow)conditionSequence.conditions[i]).flowSpeed != 0)
