@@ -23,8 +23,8 @@ public class GraphController : MonoBehaviour
     private float tempWeight = float.NaN;
     private float maxW;
     private int frameCounter;
-    private int j;
-    int x;
+    private int framesBelow;
+    int framesAbove;
     UILineRenderer uileft;
     UILineRenderer uiright;
     UILineRenderer uiTotal;
@@ -141,7 +141,7 @@ public class GraphController : MonoBehaviour
     {
         int numberOfLine = 10;
         // Each label is a time value; a durationSave of 20 gives 2.0, 4.0 … 20.0.
-        float contentWeight = ScriptManager.sessionController.durationSave / (numberOfLine);
+        float contentTime = ScriptManager.sessionController.durationSave / (numberOfLine);
         float half = gridContainer.rect.width / 2;
         float pas = gridContainer.rect.width / (numberOfLine);
         float deplacementV = 0;
@@ -149,9 +149,9 @@ public class GraphController : MonoBehaviour
         for (int i = 0; i < numberOfLine; i++)
         {
             deplacementV += pas;
-            GameObject instHorizontalline = Instantiate(verticalLinePrefab, verticalLineContainer.transform, false);
-            instHorizontalline.transform.localPosition = new Vector3(deplacementV - half, 0, 0);
-            instHorizontalline.GetComponentInChildren<TextMeshProUGUI>().text = ((contentWeight * (i + 1)).ToString("F1"));
+            GameObject instVerticalLine = Instantiate(verticalLinePrefab, verticalLineContainer.transform, false);
+            instVerticalLine.transform.localPosition = new Vector3(deplacementV - half, 0, 0);
+            instVerticalLine.GetComponentInChildren<TextMeshProUGUI>().text = ((contentTime * (i + 1)).ToString("F1"));
         }
 
         initAVG.text = ScriptManager.sessionController.initialWeightAvg.ToString("F1") +" Kg";
@@ -200,17 +200,17 @@ public class GraphController : MonoBehaviour
                     regTime = DateTime.Now;
                     timeStamp.Add((float)(regTime - initRegTime).TotalSeconds);
 
-                    float input = ScriptManager.weightController.leftWeight;
-                    pntsLeft.Add(new Vector2((float)(regTime - initRegTime).TotalSeconds, input));
+                    float leftWeight = ScriptManager.weightController.leftWeight;
+                    pntsLeft.Add(new Vector2((float)(regTime - initRegTime).TotalSeconds, leftWeight));
                     // maxW only grows, so a new peak rescales every point already plotted.
-                    maxW = Math.Max(maxW, input);
+                    maxW = Math.Max(maxW, leftWeight);
                     // x is divided by durationSave so a full session fills the width, and y by
                     // maxW so the peak reaches the top.
                     uileft.Points = WindowSmooth(pntsLeft.Select(pt => new Vector2(pt.x/ ScriptManager.sessionController.durationSave, pt.y / maxW)).ToArray(), 6);
 
-                    float input1 = ScriptManager.weightController.rightWeight;
-                    pntsRight.Add(new Vector2((float)(regTime - initRegTime).TotalSeconds, input1));
-                    maxW = Math.Max(maxW, input1);
+                    float rightWeight = ScriptManager.weightController.rightWeight;
+                    pntsRight.Add(new Vector2((float)(regTime - initRegTime).TotalSeconds, rightWeight));
+                    maxW = Math.Max(maxW, rightWeight);
                     uiright.Points = WindowSmooth(pntsRight.Select(pt => new Vector2(pt.x / ScriptManager.sessionController.durationSave, pt.y / maxW)).ToArray(), 6);
 
 
@@ -220,12 +220,12 @@ public class GraphController : MonoBehaviour
                     // repeated readings out of it.
                     if (ScriptManager.weightController.weight != tempWeight)
                     {
-                        float input2 = ScriptManager.weightController.weight;
-                        Vector2 newpoint = new Vector2((float)(regTime - initRegTime).TotalSeconds, input2);
+                        float totalWeight = ScriptManager.weightController.weight;
+                        Vector2 newpoint = new Vector2((float)(regTime - initRegTime).TotalSeconds, totalWeight);
                         tempWeight = ScriptManager.weightController.weight;
                         pntsTotal.Add(newpoint);
 
-                        maxW = Math.Max(maxW, input2);
+                        maxW = Math.Max(maxW, totalWeight);
                         uiTotal.Points = WindowSmooth(pntsTotal.Select(pt => new Vector2(pt.x/ ScriptManager.sessionController.durationSave, pt.y / maxW)).ToArray(), 6);
 
                         // uiComp is only set here; tempWeight starts as NaN, so the first running
@@ -243,19 +243,19 @@ public class GraphController : MonoBehaviour
                     // 4 above the initial average.
                     if (WindowSmooth(uiComp, 15)[uiComp.Length - 1].y > ScriptManager.sessionController.initialWeightAvg + 4f)
                     {
-                        x++;
+                        framesAbove++;
                     }
                     // It ends once the smoothed total drops back below that level after having
                     // gone above it.
-                    if (WindowSmooth(uiComp, 15)[uiComp.Length - 1].y < ScriptManager.sessionController.initialWeightAvg + 4f && x != 0)
+                    if (WindowSmooth(uiComp, 15)[uiComp.Length - 1].y < ScriptManager.sessionController.initialWeightAvg + 4f && framesAbove != 0)
                     {
-                        j++;
+                        framesBelow++;
                     }
 
-                    if (x != 0 && j != 0)
+                    if (framesAbove != 0 && framesBelow != 0)
                     {
-                        x = 0;
-                        j = 0;
+                        framesAbove = 0;
+                        framesBelow = 0;
                         numberOfReps += 1;
                         paceTxt.text = (numberOfReps).ToString();
                     }
