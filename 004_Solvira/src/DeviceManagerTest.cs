@@ -18,9 +18,9 @@ public class DeviceManagerTest : MonoBehaviour
     {
         // The first flag means every required device started, the second that at least one
         // used device started.
-        ExternalDeviceManager.OnStarted.AddListener((allRequired, all) =>
+        ExternalDeviceManager.OnStarted.AddListener((allRequired, atLeastOne) =>
         {
-            if(all)
+            if(atLeastOne)
                 Debug.Log("All devices started !" );
             else if(allRequired)
                 Debug.Log("All required devices started !");

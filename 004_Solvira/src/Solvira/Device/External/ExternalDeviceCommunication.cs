@@ -239,12 +239,11 @@ namespace Solvira.Device.External
                 if (!_communicationEtablished)
                     return false;
 
-                var list = args.ToList();
                 // Each argument is sent as its ToString text. A null argument throws and is
                 // reported as a failed send.
-                string[] ss = list.Select((x) => { return x.ToString(); }).ToArray();
+                string[] argTexts = args.Select((x) => { return x.ToString(); }).ToArray();
 
-                _serverSocket.Send(new MessageInfo(eventName, ss), CancellationToken.None);
+                _serverSocket.Send(new MessageInfo(eventName, argTexts), CancellationToken.None);
                 return true;
             }
             catch (Exception e)

@@ -78,17 +78,17 @@ namespace Solvira.Device.External
             // clears it: on the first frame where every required device has started.
             if (!_startedCallbackSent && ExternalDeviceCommunication._communicationEtablished)
             {
-                bool area1AreRequiredAndStarted = (StaticVR != Usage.Required || staticVRData.started)
+                bool allRequiredStarted = (StaticVR != Usage.Required || staticVRData.started)
                                             && (MotionVR != Usage.Required || motionVRData.started)
                                             && (MotionVRPlus != Usage.Required || motionVRPlusData.started);
 
-                bool atLeastOneAreRequiredAndStarted = StaticVR != Usage.NotUsed && staticVRData.started
+                bool atLeastOneStarted = StaticVR != Usage.NotUsed && staticVRData.started
                                                         || MotionVR != Usage.NotUsed && motionVRData.started
                                                         || MotionVRPlus != Usage.NotUsed && motionVRPlusData.started;
 
-                _startedCallbackSent = area1AreRequiredAndStarted;
+                _startedCallbackSent = allRequiredStarted;
                 if (_startedCallbackSent)
-                    OnStarted.Invoke(area1AreRequiredAndStarted, atLeastOneAreRequiredAndStarted);
+                    OnStarted.Invoke(allRequiredStarted, atLeastOneStarted);
             }
 
             // While a device is connected but not started, this runs every frame and resends its
