@@ -167,9 +167,9 @@ namespace Solvira.Device.External
             // normal does not have to be unit length.
             Vector3 ProjectPointOnPlane(Vector3 plane_origin, Vector3 plane_normal, Vector3 point)
             {
-                var plane = plane_normal.normalized;
-                var distance = Vector3.Dot(point - plane_origin, plane);
-                return point - plane * distance;
+                var unitNormal = plane_normal.normalized;
+                var distance = Vector3.Dot(point - plane_origin, unitNormal);
+                return point - unitNormal * distance;
             }
 
             // Angle in degrees from "from" to "to" around axis, positive when their cross product

@@ -76,16 +76,16 @@ namespace Solvira.Device.External
 		/// <returns>Return a new TickInfo with the baseline being calculated off.</returns>
 		public TickInfo ApplyBaseLine(TickInfo baseline)
 		{
-			TickInfo ftickinfo = new TickInfo();
-			ftickinfo.tick = tick;
+			TickInfo result = new TickInfo();
+			result.tick = tick;
 			// Both ticks must hold 4 channels. Tick and date come from this instance, not from the
 			// baseline.
-			ftickinfo.channels = new float[]{ 	channels[0] - baseline.channels[0],
+			result.channels = new float[]{ 	channels[0] - baseline.channels[0],
 												channels[1] - baseline.channels[1],
 												channels[2] - baseline.channels[2],
 												channels[3] - baseline.channels[3]};
-			ftickinfo.date = date;
-			return ftickinfo;
+			result.date = date;
+			return result;
 		}
 
 		/// <summary>
