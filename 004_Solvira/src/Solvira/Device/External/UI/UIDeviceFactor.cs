@@ -108,8 +108,8 @@ namespace Solvira.Device.External.UI
 
             // This order becomes the order of the array passed to SetFactors.
             var start_vals = new List<float>() { start_fs.global, start_fs.front, start_fs.rear, start_fs.left, start_fs.right, start_fs.top, start_fs.bottom };
-            var diffsSum = start_vals.Select(x => Mathf.Abs(x - val)).ToArray();
-            var dist = Mathf.Max(diffsSum);
+            var diffs = start_vals.Select(x => Mathf.Abs(x - val)).ToArray();
+            var dist = Mathf.Max(diffs);
 
             float time = 0;
             // Ten seconds per full unit of the largest gap, e.g. factors at 0.2 ramped to 0.8 take

@@ -138,54 +138,54 @@ namespace Solvira.Device.External.UI
         {
             if (Interactable && !_preventEvent)
             {
-                MotionVRExtendedData.AmplitudeFactors n = MotionVR.GetFactors();
-                n.front = Mathf.Clamp01(slider_front.normalizedValue);
-                MotionVR.SetFactors(n);
+                MotionVRExtendedData.AmplitudeFactors factors = MotionVR.GetFactors();
+                factors.front = Mathf.Clamp01(slider_front.normalizedValue);
+                MotionVR.SetFactors(factors);
             }
         }
         public void OnSliderChanged_Rear()
         {
             if (Interactable && !_preventEvent)
             {
-                MotionVRExtendedData.AmplitudeFactors n = MotionVR.GetFactors();
-                n.rear = Mathf.Clamp01(slider_rear.normalizedValue);
-                MotionVR.SetFactors(n);
+                MotionVRExtendedData.AmplitudeFactors factors = MotionVR.GetFactors();
+                factors.rear = Mathf.Clamp01(slider_rear.normalizedValue);
+                MotionVR.SetFactors(factors);
             }
         }
         public void OnSliderChanged_Left()
         {
             if (Interactable && !_preventEvent)
             {
-                MotionVRExtendedData.AmplitudeFactors n = MotionVR.GetFactors();
-                n.left = Mathf.Clamp01(slider_left.normalizedValue);
-                MotionVR.SetFactors(n);
+                MotionVRExtendedData.AmplitudeFactors factors = MotionVR.GetFactors();
+                factors.left = Mathf.Clamp01(slider_left.normalizedValue);
+                MotionVR.SetFactors(factors);
             }
         }
         public void OnSliderChanged_Right()
         {
             if (Interactable && !_preventEvent)
             {
-                MotionVRExtendedData.AmplitudeFactors n = MotionVR.GetFactors();
-                n.right = Mathf.Clamp01(slider_right.normalizedValue);
-                MotionVR.SetFactors(n);
+                MotionVRExtendedData.AmplitudeFactors factors = MotionVR.GetFactors();
+                factors.right = Mathf.Clamp01(slider_right.normalizedValue);
+                MotionVR.SetFactors(factors);
             }
         }
         public void OnSliderChanged_Top()
         {
             if (Interactable && !_preventEvent)
             {
-                MotionVRExtendedData.AmplitudeFactors n = MotionVR.GetFactors();
-                n.top = Mathf.Clamp01(slider_top.normalizedValue);
-                MotionVR.SetFactors(n);
+                MotionVRExtendedData.AmplitudeFactors factors = MotionVR.GetFactors();
+                factors.top = Mathf.Clamp01(slider_top.normalizedValue);
+                MotionVR.SetFactors(factors);
             }
         }
         public void OnSliderChanged_Bottom()
         {
             if (Interactable && !_preventEvent)
             {
-                MotionVRExtendedData.AmplitudeFactors n = MotionVR.GetFactors();
-                n.bottom = Mathf.Clamp01(slider_bottom.normalizedValue);
-                MotionVR.SetFactors(n);
+                MotionVRExtendedData.AmplitudeFactors factors = MotionVR.GetFactors();
+                factors.bottom = Mathf.Clamp01(slider_bottom.normalizedValue);
+                MotionVR.SetFactors(factors);
             }
         }
     }
