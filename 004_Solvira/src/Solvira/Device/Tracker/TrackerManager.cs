@@ -45,12 +45,12 @@ namespace Solvira.Device.Tracker
             /// 0.0.0, which compares below any nonzero revision. Example: "2.1.0" gives 2.1.0,
             /// "2.1" gives 0.0.0.
             /// </summary>
-            public static new Version Parse(string version)
+            public static Version Parse(string version)
             {
                 try
                 {
-                    List<int> test = version.Split('.').ToList().Select(x => int.Parse(x)).ToList();
-                    return new Version(test[0], test[1], test[2]);
+                    List<int> parts = version.Split('.').Select(x => int.Parse(x)).ToList();
+                    return new Version(parts[0], parts[1], parts[2]);
                 } catch (Exception)
                 {
                     Debug.Log("Can't parse " + version + " as version number");
@@ -359,7 +359,7 @@ namespace Solvira.Device.Tracker
 
             if (connected)
             {
-                (bool isTracker, ETrackedPropertyError ePropertyError) = IsTracker((uint)steamVRIndex);
+                (bool isTracker, ETrackedPropertyError ePropertyError) = IsTracker(openVRIndex);
 
                 // Si le device n'est pas un tracker on skip cette intruction 
                 if (!isTracker)
