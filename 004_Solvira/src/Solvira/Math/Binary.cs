@@ -28,8 +28,8 @@ namespace Solvira.Math
 
         protected uint GetEnumValue(T element)
         {
-            var values = System.Enum.GetNames(typeof(T));
-            var index = values.ToList().IndexOf(element.ToString());
+            var names = System.Enum.GetNames(typeof(T));
+            var index = names.ToList().IndexOf(element.ToString());
             if (index >= 0)
                 return (uint)Mathf.RoundToInt(Mathf.Pow(2, index));
             else
