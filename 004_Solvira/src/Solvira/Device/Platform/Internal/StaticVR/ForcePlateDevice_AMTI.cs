@@ -875,10 +875,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             if (GetState() != State.Running) return 0f;
 
             // _smoothedData is null until GetDataFromPlate has run once.
-            float m     = _smoothedData?.force.magnitude ?? 0f;
-            float value = m / GRAVITY_CONSTANT;
+            float force  = _smoothedData?.force.magnitude ?? 0f;
+            float weight = force / GRAVITY_CONSTANT;
 
-            return Mathf.Abs(value) < PersistentSingleton<StaticVR_Manager>.Instance.minimalWeight ? 0f : value;
+            return Mathf.Abs(weight) < PersistentSingleton<StaticVR_Manager>.Instance.minimalWeight ? 0f : weight;
         }
 
         public Vector2 GetRawCoP()
@@ -910,7 +910,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         /// <summary>
         /// Calls all necessary functions to write initialisation of AMTI device
         /// </summary>
-        internal async Task<bool> InitDLL(int packetSize = 512, int dataFormat = 1, int runMode = 0, int genLock = 0)
+        internal async Task<bool> InitDLL(int packetSize = PACKET_SIZE, int dataFormat = 1, int runMode = 0, int genLock = 0)
         {
             // -- Init the DLL
             fmDLLInit();

@@ -52,13 +52,13 @@ namespace Solvira.Device.Platform.Internal.StaticVR
                     return 0.5f;
 
                 // Handle first half of image space
-                float value1 = leftDelta * size / totalSpace;
+                float leftValue = leftDelta * size / totalSpace;
 
                 // Handle right half of image space
-                float value2 = 1f - size / totalSpace + rightDelta * size / totalSpace;
+                float rightValue = 1f - size / totalSpace + rightDelta * size / totalSpace;
 
                 //Mix both halves
-                return Mathf.Lerp(value1, value2, rightWeight / (leftWeight + rightWeight));
+                return Mathf.Lerp(leftValue, rightValue, rightWeight / (leftWeight + rightWeight));
             }
 
             /// <summary>
