@@ -272,21 +272,21 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                 try
                 {
                     IPEndPoint endP = new IPEndPoint(ip, port);
-                    Socket s = new Socket(endP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-                    s.ReceiveTimeout = 500;
-                    s.SendTimeout = 500;
+                    Socket socket = new Socket(endP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                    socket.ReceiveTimeout = 500;
+                    socket.SendTimeout = 500;
 
                     UnityEngine.Debug.Log("TempSocket created. Trying to connect...");
 
-                    s.Connect(endP);
+                    socket.Connect(endP);
                     UnityEngine.Debug.Log("TempSocket connection function passed...");
-                    if (s.Connected)
+                    if (socket.Connected)
                     {
                         UnityEngine.Debug.Log("TempSocket connected !");
 
-                        s.ReceiveTimeout = -1;
-                        s.SendTimeout = -1;
-                        return s;
+                        socket.ReceiveTimeout = -1;
+                        socket.SendTimeout = -1;
+                        return socket;
                     }
                     UnityEngine.Debug.Log("TempSocket connection error...");
                 }
@@ -313,9 +313,9 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             IPGlobalProperties properties = IPGlobalProperties.GetIPGlobalProperties();
             TcpConnectionInformation[] connections = properties.GetActiveTcpConnections();
 
-            foreach (TcpConnectionInformation tcpi in connections)
+            foreach (TcpConnectionInformation connection in connections)
             {
-                if (tcpi.LocalEndPoint.Port == port) // the port is in use 
+                if (connection.LocalEndPoint.Port == port) // the port is in use 
                     return false;
             }
             return true;
@@ -447,8 +447,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
         {
             if (_pendingReceivedMessages.Count > 0)
             {
-                var dequeued = _pendingReceivedMessages.Dequeue();
-                return dequeued;
+                return _pendingReceivedMessages.Dequeue();
             }
             byte[] buffer;
             buffer = new byte[_messageSize];
