@@ -132,33 +132,33 @@ namespace Solvira.PatientManager
         {
             /// Check --deviceSettings arg
             var args = Environment.GetCommandLineArgs().ToList();
-            int localSettingsArgIndex = args.IndexOf("--deviceSettings") + 1;
-            if (localSettingsArgIndex > 0)
+            int deviceSettingsArgIndex = args.IndexOf("--deviceSettings") + 1;
+            if (deviceSettingsArgIndex > 0)
             {
                 try
                 {
-                    var argumentJson = args[localSettingsArgIndex];
+                    var argumentJson = args[deviceSettingsArgIndex];
                     argumentJson = IgnoreJSONProperties(argumentJson, new[] { "__TYPE__" });
                     var settings = new JsonSerializerSettings
                     {
                         MissingMemberHandling = MissingMemberHandling.Error,
                         ContractResolver = new RequireObjectPropertiesContractResolver()
                     };
-                    var localargSetting = JsonConvert.DeserializeObject<DeviceSettings>(argumentJson, settings);
-                    if (localargSetting != null)
+                    var deviceArgSetting = JsonConvert.DeserializeObject<DeviceSettings>(argumentJson, settings);
+                    if (deviceArgSetting != null)
                     {
-                        DeviceSettings.Singleton = localargSetting;
+                        DeviceSettings.Singleton = deviceArgSetting;
                         return true;
                     }
                 }
                 catch (Exception) { }
             }
-            SolviraPackageDebug.LogWarning("Can't parse received argument", "--deviceSettings " + localSettingsArgIndex);
+            SolviraPackageDebug.LogWarning("Can't parse received argument", "--deviceSettings " + deviceSettingsArgIndex);
             /// If not : check local file
-            var localSettings = FileLoader.ImportSerializable<DeviceSettings>(SolviraLocalFolder + "/devices.settings", out var result);
-            if (localSettings != null)
+            var deviceSettings = FileLoader.ImportSerializable<DeviceSettings>(SolviraLocalFolder + "/devices.settings", out var result);
+            if (deviceSettings != null)
             {
-                DeviceSettings.Singleton = localSettings;
+                DeviceSettings.Singleton = deviceSettings;
                 if (result == ImportationResult.INCOMPLETE)
                 {
                     FileLoader.ExportSerializable(DeviceSettings.Singleton, SolviraLocalFolder + "/devices.settings");
@@ -189,33 +189,33 @@ namespace Solvira.PatientManager
         {
             /// Check --commonSettings arg
             var args = Environment.GetCommandLineArgs().ToList();
-            int localSettingsArgIndex = args.IndexOf("--commonSettings") + 1;
-            if (localSettingsArgIndex > 0)
+            int commonSettingsArgIndex = args.IndexOf("--commonSettings") + 1;
+            if (commonSettingsArgIndex > 0)
             {
                 try
                 {
-                    var argumentJson = args[localSettingsArgIndex];
+                    var argumentJson = args[commonSettingsArgIndex];
                     argumentJson = IgnoreJSONProperties(argumentJson, new[] { "__TYPE__" });
                     var settings = new JsonSerializerSettings
                     {
                         MissingMemberHandling = MissingMemberHandling.Error,
                         ContractResolver = new RequireObjectPropertiesContractResolver()
                     };
-                    var localargSetting = JsonConvert.DeserializeObject<CommonSettings>(argumentJson, settings);
-                    if (localargSetting != null)
+                    var commonArgSetting = JsonConvert.DeserializeObject<CommonSettings>(argumentJson, settings);
+                    if (commonArgSetting != null)
                     {
-                        CommonSettings.Singleton = localargSetting;
+                        CommonSettings.Singleton = commonArgSetting;
                         return true;
                     }
                 }
                 catch (Exception) { }
             }
-            SolviraPackageDebug.LogWarning("Can't parse received argument", "--commonSettings " + localSettingsArgIndex);
+            SolviraPackageDebug.LogWarning("Can't parse received argument", "--commonSettings " + commonSettingsArgIndex);
             /// If not : check local file
-            var localSettings = FileLoader.ImportSerializable<CommonSettings>(SolviraDataFolder + "/common.settings", out var result);
-            if (localSettings != null)
+            var commonSettings = FileLoader.ImportSerializable<CommonSettings>(SolviraDataFolder + "/common.settings", out var result);
+            if (commonSettings != null)
             {
-                CommonSettings.Singleton = localSettings;
+                CommonSettings.Singleton = commonSettings;
                 if (result == ImportationResult.INCOMPLETE)
                 {
                     FileLoader.ExportSerializable(CommonSettings.Singleton, SolviraDataFolder + "/common.settings");
@@ -496,8 +496,8 @@ namespace Solvira.PatientManager
             }
             try
             {
-                string text2 = File.ReadAllText(path);
-                text = IgnoreJSONProperties(encryption ? Encryption.Decrypt(text2) : text2, new[] { "__TYPE__" });
+                string fileContent = File.ReadAllText(path);
+                text = IgnoreJSONProperties(encryption ? Encryption.Decrypt(fileContent) : fileContent, new[] { "__TYPE__" });
                 var settings = new JsonSerializerSettings
                 {
                     MissingMemberHandling = MissingMemberHandling.Error,
@@ -660,8 +660,7 @@ namespace Solvira.PatientManager
             }
 
             string text = File.ReadAllText(path);
-            var result = JsonConvert.DeserializeObject<Dictionary<TKey, TValue>>(encryption ? Encryption.Decrypt(text) : text);
-            return result;
+            return JsonConvert.DeserializeObject<Dictionary<TKey, TValue>>(encryption ? Encryption.Decrypt(text) : text);
         }
 
         /// <summary>
@@ -670,18 +669,18 @@ namespace Solvira.PatientManager
         /// </summary>
         static string IgnoreJSONProperties(string json, string[] ignoredNames)
         {
-            JObject s = JObject.Parse(json);
-            s = IgnoreJObjectProperties(s, ignoredNames);
-            return s?.ToString() ?? "";
+            JObject jObject = JObject.Parse(json);
+            jObject = IgnoreJObjectProperties(jObject, ignoredNames);
+            return jObject?.ToString() ?? "";
         }
 
         static JObject IgnoreJObjectProperties(JObject jObject, string[] ignoredNames)
         {
-            foreach (string names in ignoredNames)
+            foreach (string name in ignoredNames)
             {
                 // Removes the named properties at every depth of nested objects. Objects inside
                 // arrays are not visited.
-                jObject.Remove(names);
+                jObject.Remove(name);
             }
 
             foreach (KeyValuePair<string, JToken> item in jObject)
