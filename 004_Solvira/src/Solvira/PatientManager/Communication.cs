@@ -65,8 +65,7 @@ namespace Solvira.PatientManager
                     throw new NullReferenceException();
                 }
 
-                string url = EntryPoint;
-                socketClient = new SocketIO(url, new SocketIOOptions
+                socketClient = new SocketIO(EntryPoint, new SocketIOOptions
                 {
                     Query = new List<KeyValuePair<string, string>>
                     {
@@ -98,8 +97,7 @@ namespace Solvira.PatientManager
                 {
                     // content[0] is an object of parameter name/value pairs. A bad value is logged
                     // and the remaining keys are still applied.
-                    var param0 = content[0];
-                    foreach (var param in param0.EnumerateObject())
+                    foreach (var param in content[0].EnumerateObject())
                     {
                         try
                         {
@@ -402,8 +400,7 @@ namespace Solvira.PatientManager
             {
                 // Held as a Newtonsoft JToken, as params.json's defaults are, so Send writes the
                 // same JSON back.
-                var rawString = element.GetRawText();
-                GPv3.SetParameter<object>(key, JToken.Parse(rawString));
+                GPv3.SetParameter<object>(key, JToken.Parse(element.GetRawText()));
             }
         }
     }
