@@ -471,9 +471,9 @@ namespace Solvira.PatientManager
         public static Dictionary<string, object> GetParameterTuples()
         {
             Initialize();
-            IEnumerable<KeyValuePair<string, object>> results = s_parameters.ToList().Select(x => new KeyValuePair<string, object>(x.Key, x.Value.value));
+            IEnumerable<KeyValuePair<string, object>> tuples = s_parameters.ToList().Select(x => new KeyValuePair<string, object>(x.Key, x.Value.value));
             Dictionary<string, object> dict = new Dictionary<string, object>();
-            foreach (KeyValuePair<string, object> r in results)
+            foreach (KeyValuePair<string, object> r in tuples)
             {
                 dict.Add(r.Key, r.Value);
             }
