@@ -41,8 +41,7 @@ namespace ServerEasy.API
             {
                 ReplyMethod reply = (args) => Console.WriteLine(string.Join(" ", args));
 
-                var apiCommunication = new APICommunication(reply, Guid.NewGuid().ToString());
-                return apiCommunication;
+                return new APICommunication(reply, Guid.NewGuid().ToString());
             }
         }
     }

@@ -25,7 +25,6 @@ namespace ServerEasy.Internal
         public ClientMessageInfo(SocketClientInfo sender, MessageInfo messageInfo) : base(messageInfo)
         {
             this.sender = sender;
-            this.sender = sender;
         }
 
         /// <summary>

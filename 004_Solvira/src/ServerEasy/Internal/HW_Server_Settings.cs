@@ -60,11 +60,10 @@ namespace ServerEasy.Internal
 
         internal static DateTime? GetSettingsLastWriteTime(string disk)
         {
-            string filePath2 = disk + filePath;
-            bool Found = File.Exists(filePath2);
-            if (Found)
+            string settingsFilePath = disk + filePath;
+            if (File.Exists(settingsFilePath))
             {
-                return File.GetLastWriteTime(filePath2);
+                return File.GetLastWriteTime(settingsFilePath);
             }
             return null;
         }
@@ -81,14 +80,14 @@ namespace ServerEasy.Internal
             if (_settings == null)
             {
                 List<string> commandLineArgs = Environment.GetCommandLineArgs().ToList();
-                int settingsArgs = commandLineArgs.IndexOf("--hwServerSettings") + 1;
+                int settingsArgIndex = commandLineArgs.IndexOf("--hwServerSettings") + 1;
 
-                if (settingsArgs > 0)
+                if (settingsArgIndex > 0)
                 {
                     try
                     {
                         UnityEngine.Debug.Log("[Config] Load server configuration GP arguments");
-                        _settings = JsonConvert.DeserializeObject<Dictionary<string, string>>(commandLineArgs[settingsArgs]);
+                        _settings = JsonConvert.DeserializeObject<Dictionary<string, string>>(commandLineArgs[settingsArgIndex]);
                         
                         if (_settings != null) return;
                     }

@@ -29,11 +29,11 @@ namespace ServerEasy.Internal
         {
             try
             {
-                TcpClient _clientSocket = _server.AcceptTcpClient();
+                TcpClient clientSocket = _server.AcceptTcpClient();
 
-                if (_clientSocket.Client.RemoteEndPoint != null)
+                if (clientSocket.Client.RemoteEndPoint != null)
                 {
-                    return new SocketClientInfo_TCP(_clientSocket, (IPEndPoint)_clientSocket.Client.RemoteEndPoint);
+                    return new SocketClientInfo_TCP(clientSocket, (IPEndPoint)clientSocket.Client.RemoteEndPoint);
                 }
             }
             catch (Exception ex)

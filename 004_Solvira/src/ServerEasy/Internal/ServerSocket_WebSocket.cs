@@ -30,9 +30,7 @@ namespace ServerEasy.Internal
                 try
                 {
                     WebSocketContext wsContext = context.AcceptWebSocketAsync(null).GetAwaiter().GetResult();
-                    var scInfo = new SocketClientInfo_WebSocket(wsContext.WebSocket, context.Request.RemoteEndPoint);
-
-                    return scInfo;
+                    return new SocketClientInfo_WebSocket(wsContext.WebSocket, context.Request.RemoteEndPoint);
                 }
                 catch (System.Exception e)
                 {
