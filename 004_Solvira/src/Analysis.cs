@@ -193,8 +193,8 @@ public static class Analysis
 
     private static T[] Resample_Frequency<T>(T[] samples, int sampling, ElementParsing<T> parse, ElementFactor<T> getTime, ElementValue<T> getValue)
     {
-        float duration = getTime(samples.First());
-        float realDuration = getTime(samples.Last()) - duration;
+        float startTime = getTime(samples.First());
+        float realDuration = getTime(samples.Last()) - startTime;
         // Returns null when the time span is not positive, for example with one sample or equal
         // timestamps.
         if(realDuration <= 0) return null;
@@ -409,7 +409,7 @@ public static class Analysis
 
         // confidence ellipsis
 
-        var (a, b, _, ___) = GetConfidenceEllipsis(_datasets.Select(dataset => new Vector2(dataset.cop_real_x, dataset.cop_real_y)).ToArray());
+        var (a, b, _, _) = GetConfidenceEllipsis(_datasets.Select(dataset => new Vector2(dataset.cop_real_x, dataset.cop_real_y)).ToArray());
         // a and b are half-axes, so the area is π·a·b.
         analysisResult.ellipse_surface = Mathf.PI * a * b;
 
