@@ -45,7 +45,7 @@ public static class InternalTranslationTerms
 			// Placeholder tokens such as {{poids}}, {{unit}} and {{factor}} are not translated and
 			// are spelled the same in both tables. Some texts embed <b>…</b> tags and \n line
 			// breaks; keep the tags paired when editing.
-			var f = new Dictionary<string, string>
+			return new Dictionary<string, string>
 			{
 				//HUD TIMERS
 				{ "elapsed_time", "Temps écoulé" },
@@ -163,8 +163,6 @@ public static class InternalTranslationTerms
 				{ "posturographic_report_amplitude_x", "Amplitude X : ML" },
 				{ "posturographic_report_amplitude_y", "Amplitude Y : AP" },
 			};
-
-			return f;
 		}
 	}
 
@@ -177,7 +175,7 @@ public static class InternalTranslationTerms
 		{
 			// The weight text reuses the {{poids}} token from the French table. Token names are
 			// shared across languages, so rename a token in both tables or in neither.
-			var e = new Dictionary<string, string>
+			return new Dictionary<string, string>
 			{
 				//HUD TIMERS
 				{ "elapsed_time", "Elapsed time" },
@@ -295,8 +293,6 @@ public static class InternalTranslationTerms
 				{ "posturographic_report_amplitude_x", "X Amplitude : ML" },
 				{ "posturographic_report_amplitude_y", "Y Amplitude : AP" },
 			};
-
-			return e;
 		}
 	}
 }
