@@ -77,9 +77,9 @@ namespace Solvira.Utility.UI
         {
 
             // A missing or non-positive parameter (default -1) selects the elapsed-time caption.
-            var paramKey = GPv3.TryGetParameter<int>(timerKey, -1) > 0 ?
+            var labelTerm = GPv3.TryGetParameter<int>(timerKey, -1) > 0 ?
                 countdownLabel : durationLabel;
-            var label = GPv3.GetTranslation(paramKey);
+            var label = GPv3.GetTranslation(labelTerm);
             if (string.IsNullOrEmpty(label))
             {
                 return "<empty text>";
@@ -102,23 +102,23 @@ namespace Solvira.Utility.UI
                 Mathf.CeilToInt(Mathf.Max(explicitExerciseDuration - ElapsedDuration, 0f)) :
                 Mathf.FloorToInt(ElapsedDuration);
 
-            // From here sec holds whole minutes and duration the leftover seconds; 3725 gives
-            // hr=1, sec=2, duration=5, shown as "1h 2min 5s".
-            var sec = Mathf.FloorToInt(duration / 60f);
+            // From here minutes holds whole minutes and duration the leftover seconds; 3725 gives
+            // hr=1, minutes=2, duration=5, shown as "1h 2min 5s".
+            var minutes = Mathf.FloorToInt(duration / 60f);
             duration %= 60;
-            var hr = Mathf.FloorToInt(sec / 60f);
-            sec %= 60;
+            var hr = Mathf.FloorToInt(minutes / 60f);
+            minutes %= 60;
 
             if (hr > 0)
             {
                 return ValueText(hr) + UnitText("h") + " " +
-                    ValueText(sec) + UnitText("min") + " " +
+                    ValueText(minutes) + UnitText("min") + " " +
                     ValueText(duration) + UnitText("s");
             }
 
-            if (sec > 0)
+            if (minutes > 0)
             {
-                return ValueText(sec) + UnitText("min") + " " +
+                return ValueText(minutes) + UnitText("min") + " " +
                     ValueText(duration) + UnitText("s");
             }
 
