@@ -10,8 +10,8 @@ namespace Solvira.Utility.Inputs
     /// </summary>
     public class UnblockingInput
     {
-        List<KeyCode> s_pressed = new List<KeyCode>();
-        List<KeyCode> s_pressedPrevious = new List<KeyCode>();
+        List<KeyCode> _pressed = new List<KeyCode>();
+        List<KeyCode> _pressedPrevious = new List<KeyCode>();
         static Array s_keycodes;
 
         private long lastUpdateTime = -1;
@@ -32,21 +32,21 @@ namespace Solvira.Utility.Inputs
             {
                 // Copied before the scan so the previous snapshot is unaffected by the changes
                 // below.
-                s_pressedPrevious = new List<KeyCode>(s_pressed);
+                _pressedPrevious = new List<KeyCode>(_pressed);
 
                 // Scans the KeyCode members by value: their numbers are sparse, up to 509.
-                foreach (KeyCode i in s_keycodes)
+                foreach (KeyCode keyCode in s_keycodes)
                 {
-                    if (Input.GetKey(i))
+                    if (Input.GetKey(keyCode))
                     {
-                        if (!s_pressed.Contains(i))
+                        if (!_pressed.Contains(keyCode))
                         {
-                            s_pressed.Add(i);
+                            _pressed.Add(keyCode);
                         }
                     }
-                    else if (s_pressed.Contains(i))
+                    else if (_pressed.Contains(keyCode))
                     {
-                        s_pressed.Remove(i);
+                        _pressed.Remove(keyCode);
                     }
                 }
 
@@ -57,19 +57,19 @@ namespace Solvira.Utility.Inputs
         public bool GetKeyDown(KeyCode keyCode)
         {
             Update();
-            return s_pressed.Contains(keyCode) && !s_pressedPrevious.Contains(keyCode);
+            return _pressed.Contains(keyCode) && !_pressedPrevious.Contains(keyCode);
         }
 
         public bool GetKey(KeyCode keyCode)
         {
             Update();
-            return s_pressed.Contains(keyCode);
+            return _pressed.Contains(keyCode);
         }
 
         public bool GetKeyUp(KeyCode keyCode)
         {
             Update();
-            return !s_pressed.Contains(keyCode) && s_pressedPrevious.Contains(keyCode);
+            return !_pressed.Contains(keyCode) && _pressedPrevious.Contains(keyCode);
         }
 
         public bool IsControlPressed()
