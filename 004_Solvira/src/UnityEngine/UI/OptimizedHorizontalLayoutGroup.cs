@@ -30,7 +30,7 @@ namespace UnityEngine.UI
             {
                 this.horizontalLayoutGroup.padding = this.padding;
                 // Spacing is kept in whole units and widened to float.
-                this.horizontalLayoutGroup.spacing = (float)this.spacing;
+                this.horizontalLayoutGroup.spacing = this.spacing;
                 this.horizontalLayoutGroup.childAlignment = this.childAlignment;
                 this.horizontalLayoutGroup.childControlWidth = this.childControlWidth;
                 this.horizontalLayoutGroup.childControlHeight = this.childControlHeight;

@@ -305,7 +305,7 @@ namespace Solvira.Utility.UI
 			else if (parameterMax != null && parameterMax.step > 0.0f)
 				return 1.0f / parameterMax.step;
 			else
-				return Mathf.Pow(10.0f, (float)GetStepDecimals());
+				return Mathf.Pow(10.0f, GetStepDecimals());
 		}
 	}
 }

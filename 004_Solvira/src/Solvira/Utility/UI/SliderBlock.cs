@@ -162,7 +162,7 @@ namespace Solvira.Utility.UI
 			if (parameter != null && parameter.step > 0)
 				return 1.0f / parameter.step;
 			else
-				return Mathf.Pow(10.0f, (float)GetStepDecimals());
+				return Mathf.Pow(10.0f, GetStepDecimals());
 		}
 	}
 }
