@@ -143,14 +143,14 @@ namespace Solvira.Tools
 
         private static void DuplicateAllComponents(GameObject source, GameObject destination)
         {
-            foreach (Component c in source.GetComponents<Component>())
+            foreach (Component component in source.GetComponents<Component>())
             {
-                if (c.GetType() == typeof(Transform))
+                if (component.GetType() == typeof(Transform))
                 {
                     continue;
                 }
 
-                CopyComponent(c, destination);
+                CopyComponent(component, destination);
             }
         }
 
@@ -158,20 +158,20 @@ namespace Solvira.Tools
         {
             System.Type type = component.GetType();
             Component copy = destination.AddComponent(type);
-            System.Reflection.PropertyInfo[] fields = type.GetProperties();
+            System.Reflection.PropertyInfo[] properties = type.GetProperties();
 
-            var listToRemove = new System.Collections.Generic.List<string>
+            var skippedProperties = new System.Collections.Generic.List<string>
             {
                 "name", "transform", "gameObject", "rigidbody", "camera", "scene"
             };
-            foreach (System.Reflection.PropertyInfo field in fields)
+            foreach (System.Reflection.PropertyInfo property in properties)
             {
                 try
                 {
-                    if (listToRemove.Contains(field.Name))
+                    if (skippedProperties.Contains(property.Name))
                         continue;
 
-                    field.SetValue(copy, field.GetValue(component));
+                    property.SetValue(copy, property.GetValue(component));
                 }
                 catch (Exception)
                 {
