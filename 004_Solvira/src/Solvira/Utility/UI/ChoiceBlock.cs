@@ -96,16 +96,16 @@ namespace Solvira.Utility.UI
                 if (parameter != null)
                 {
                     string[] values = parameter.options.Values.ToArray();
-                    int index = i;
+                    int optionValue = i;
                     // An option value that parses as an int is the parameter value for that
                     // toggle; otherwise its position is used. Values "0","5" map toggles to 0 and
                     // 5; values "a","b" map them to 0 and 1.
                     if (int.TryParse(values[i], out int resultValue))
                     {
-                        index = resultValue;
+                        optionValue = resultValue;
                     }
                     // Toggles are matched by value, so when no option matches, all are off.
-                    choices[i].isOn = (index == value);
+                    choices[i].isOn = (optionValue == value);
                 }
                 else
                 {
