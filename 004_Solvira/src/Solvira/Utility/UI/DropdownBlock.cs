@@ -37,15 +37,15 @@ namespace Solvira.Utility.UI
 
         private string[] GetOptions()
         {
-            Parameter p = GPv3.GetParameterConstraint(parameterKey);
-            if (p == null)
+            Parameter parameter = GPv3.GetParameterConstraint(parameterKey);
+            if (parameter == null)
             {
                 // An unknown parameter gives an empty dropdown instead of throwing.
                 return new string[0];
             }
             else
             {
-                string[] keys = p.options.Keys.ToArray();
+                string[] keys = parameter.options.Keys.ToArray();
                 for (int i = 0; i < keys.Length; ++i)
                 {
                     keys[i] = GPv3.GetTranslation(keys[i]);
@@ -56,8 +56,8 @@ namespace Solvira.Utility.UI
 
         protected override string GetValueLabel()
         {
-            Parameter p = GPv3.GetParameterConstraint(parameterKey);
-            if (p == null)
+            Parameter parameter = GPv3.GetParameterConstraint(parameterKey);
+            if (parameter == null)
             {
                 return "---";
             }
@@ -67,7 +67,7 @@ namespace Solvira.Utility.UI
                 // Matches the value against the option value strings; when nothing matches, Find
                 // returns a default pair whose Key is null, so the lookup then uses an empty
                 // string.
-                string valueKey = p.options.ToList().Find(pair => pair.Value == value.ToString()).Key;
+                string valueKey = parameter.options.ToList().Find(pair => pair.Value == value.ToString()).Key;
 
                 return GPv3.GetTranslation(valueKey ?? "");
             }
@@ -102,10 +102,10 @@ namespace Solvira.Utility.UI
         /// </summary>
         private int[] GetOptionValues()
         {
-            Parameter p = GPv3.GetParameterConstraint(parameterKey);
-            if (p == null)
+            Parameter parameter = GPv3.GetParameterConstraint(parameterKey);
+            if (parameter == null)
                 return new int[0];
-            return p.options.Values.Select((v, i) => int.TryParse(v, out int value) ? value : i).ToArray();
+            return parameter.options.Values.Select((v, i) => int.TryParse(v, out int value) ? value : i).ToArray();
         }
     }
 }
