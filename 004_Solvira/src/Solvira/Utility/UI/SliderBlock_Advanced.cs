@@ -54,28 +54,28 @@ namespace Solvira.Utility.UI
 
             // InverseLerp maps the bound onto the global limits, e.g. limits 0..200 and min 50
             // give 0.25.
-            var _val = Mathf.InverseLerp(constraint.min,constraint.max,value);
+            var normalizedBound = Mathf.InverseLerp(constraint.min,constraint.max,value);
             
             // The min slider hides when its bound is at or below the global minimum, and the max
             // slider hides when its bound is at or above the global maximum.
             if(!inverted)
             {
-                slider.gameObject.SetActive(_val>0f);
+                slider.gameObject.SetActive(normalizedBound>0f);
             }
             else
             {
-                slider.gameObject.SetActive(_val<1f);
+                slider.gameObject.SetActive(normalizedBound<1f);
             }
             
             // The max slider fills from the opposite end, so its value is flipped: max 150 on
             // 0..200 gives 1 - 0.75 = 0.25.
             if (inverted)
             {
-                slider.normalizedValue = 1.0f-Mathf.Clamp01(_val);
+                slider.normalizedValue = 1.0f-Mathf.Clamp01(normalizedBound);
             }
             else
             {
-                slider.normalizedValue = Mathf.Clamp01(_val);
+                slider.normalizedValue = Mathf.Clamp01(normalizedBound);
             }
         }
 

@@ -63,9 +63,9 @@ namespace Solvira.Utility.UI
                 var anchorMax = _currentAnchorMinPosition + 0.5f;
 
                 // Move the switch
-                RectTransform t = _checkmark.GetComponent<RectTransform>();
-                t.anchorMin = new Vector2(anchorMin, 0);
-                t.anchorMax = new Vector2(anchorMax, 1);
+                RectTransform checkmarkRect = _checkmark.GetComponent<RectTransform>();
+                checkmarkRect.anchorMin = new Vector2(anchorMin, 0);
+                checkmarkRect.anchorMax = new Vector2(anchorMax, 1);
             }
         }
 

@@ -56,11 +56,11 @@ namespace Solvira.Utility.UI
         {
             if (pauseButton)
             {
-                RectTransform t = pauseButton.GetComponent<RectTransform>();
+                RectTransform pauseRect = pauseButton.GetComponent<RectTransform>();
                 // With stop shown, pause loses 72 units of width and shifts 36 left, so its left
                 // edge stays put and its right side frees room for stop.
-                t.sizeDelta = new Vector2(displayStopButton ? -72 : 0, 0);
-                t.anchoredPosition = new Vector2(displayStopButton ? -36 : 0, 0);
+                pauseRect.sizeDelta = new Vector2(displayStopButton ? -72 : 0, 0);
+                pauseRect.anchoredPosition = new Vector2(displayStopButton ? -36 : 0, 0);
             }
         }
 
