@@ -164,13 +164,13 @@ namespace Solvira.Tools
             public string ConvertToJSON()
             {
                 // Dictionary.Add throws if two elements share a version string.
-                Dictionary<string, ChangeLog> GPV3 = new Dictionary<string, ChangeLog>();
+                Dictionary<string, ChangeLog> gpv3Changelogs = new Dictionary<string, ChangeLog>();
                 foreach(Element element in elements){
-                    GPV3.Add(element.version, element.changelog.ConvertToGPv3(element.version));
+                    gpv3Changelogs.Add(element.version, element.changelog.ConvertToGPv3(element.version));
                 }
                 // The JSON is built by hand: one object keyed by version, each holding the ID and
                 // its translations.
-                return "{\n" + string.Join(",\n", GPV3.ToList().Select(pair => "\"" + pair.Key + "\":" + pair.Value.ConvertToJSON()).ToList()) + "\n}";
+                return "{\n" + string.Join(",\n", gpv3Changelogs.ToList().Select(pair => "\"" + pair.Key + "\":" + pair.Value.ConvertToJSON()).ToList()) + "\n}";
             }
             public List<Element> elements = new List<Element>();
 
