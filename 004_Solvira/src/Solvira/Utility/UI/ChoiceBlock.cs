@@ -161,9 +161,7 @@ namespace Solvira.Utility.UI
                     if (isOn)
                     {
                         GPv3.TrySetParameter<int>(parameterKey, value);
-#pragma warning disable CS0252, CS0253
                         if (OnValueChanged != null)
-#pragma warning restore CS0252, CS0253
                             OnValueChanged.Invoke(value);
                     }
                 });

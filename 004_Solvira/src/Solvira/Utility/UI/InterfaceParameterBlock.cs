@@ -117,9 +117,7 @@ namespace Solvira.Utility.UI
                     if (GPv3.GetParameterConstraint(parameterKey) != null)
                     {
                         GPv3.TrySetParameter<T>(parameterKey, value);
-#pragma warning disable CS0252, CS0253
                         if (OnValueChanged != null)
-#pragma warning restore CS0252, CS0253
                             OnValueChanged.Invoke(value);
                     }
                 });
